@@ -1,0 +1,307 @@
+using AutoMapper;
+using QUADARIO.Security.Rest.v1;
+using log4net;
+using Newtonsoft.Json;
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Formatting;
+using System.Runtime.Caching;
+using System.Security.Claims;
+using System.Security.Cryptography;
+using System.Text;
+using System.Web;
+using System.Web.Http;
+using System.Web.Http.Description;
+
+namespace QUADARIO.Security.Rest.v1
+{
+    /// <summary>
+    /// Base for the service's API controllers: reads the signed-in user from
+    /// ClaimsPrincipal.Current, registers the AutoMapper maps once per process and fills the
+    /// log4net audit context.
+    /// </summary>
+    public class BaseApiController : ApiController
+    {
+        #region Cac thuoc tinh
+        protected string EmailNguoiDangNhap
+        {
+            get
+            {
+                if (!ClaimsPrincipal.Current.Identity.IsAuthenticated)
+                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                return ClaimsPrincipal.Current.Identity.Name;
+            }
+        }
+        /// <summary>
+        /// Throws 401 when not authenticated. The "userId" claim must be present and hold an
+        /// integer, or int.Parse throws, so this never actually returns null.
+        /// </summary>
+        protected int? IdNguoiDangNhap
+        {
+            get
+            {
+                if (!ClaimsPrincipal.Current.Identity.IsAuthenticated)
+                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                return int.Parse(ClaimsPrincipal.Current.FindFirst("userId").Value);
+            }
+        }
+
+        /// <summary>
+        /// Same rules as IdNguoiDangNhap, reading the "phongBanId" claim.
+        /// </summary>
+        protected int? phongBanIdClams
+        {
+            get
+            {
+                if (!ClaimsPrincipal.Current.Identity.IsAuthenticated)
+                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                return int.Parse(ClaimsPrincipal.Current.FindFirst("phongBanId").Value);
+            }
+        }
+
+        /// <summary>
+        /// True for either role, so SuperAdmin users also pass every Administrators check. Unlike
+        /// the other members it does not throw when the user is not authenticated; it just returns
+        /// false.
+        /// </summary>
+        protected bool NguoiDungHienTaiIsAdministrator
+        {
+            get
+            {
+                if (ClaimsPrincipal.Current.IsInRole("Administrators") || ClaimsPrincipal.Current.IsInRole("SuperAdmin"))
+                    return true;
+                else return false;
+
+            }
+        }
+        protected bool NguoiDungHienTaiIsSuperAdmin
+        {
+            get
+            {
+                if (ClaimsPrincipal.Current.IsInRole("SuperAdmin"))
+                    return true;
+                else return false;
+
+            }
+        }
+
+        protected bool NguoiDungHienTaiIsAdminKySo
+        {
+            get
+            {
+                if (ClaimsPrincipal.Current.IsInRole("AdminKySo"))
+                    return true;
+                else return false;
+
+            }
+        }
+
+        /// <summary>
+        /// Returns a plain int read from the "donViId" claim. A missing claim or a non-integer
+        /// value throws instead of returning a default.
+        /// </summary>
+        protected int DonViIdNguoiDanhNhap
+        {
+            get
+            {
+                if (!ClaimsPrincipal.Current.Identity.IsAuthenticated)
+                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                return int.Parse(ClaimsPrincipal.Current.FindFirst("donViId").Value);
+            }
+        }
+
+        /// <summary>
+        /// Looks the unit up on every read, so each access costs a data call. A unit that cannot be
+        /// found gives 401, not 404.
+        /// </summary>
+        protected ApiPhongBan DonViHienTaiCuaNguoiDangLogin
+        {
+            get
+            {
+                if (!ClaimsPrincipal.Current.Identity.IsAuthenticated)
+                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                int donViIdNguoiDangNhap = int.Parse(ClaimsPrincipal.Current.FindFirst("donViId").Value);
+                var donVi = NDContext.PhongBans.Single(donViIdNguoiDangNhap);
+                if (donVi == null)
+                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                return Mapper.Map<PhongBan, ApiPhongBan>(donVi);
+            }
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Returns the SHA-256 of the UTF-8 bytes, Base64-encoded: always 44 characters for any
+        /// input. There is no salt, so equal inputs give equal hashes. A null input throws in
+        /// GetBytes.
+        /// </summary>
+        public string GetHash(string input)
+        {
+            HashAlgorithm hashAlgorithm = new SHA256CryptoServiceProvider();
+
+            byte[] byteValue = System.Text.Encoding.UTF8.GetBytes(input);
+
+            byte[] byteHash = hashAlgorithm.ComputeHash(byteValue);
+
+            return Convert.ToBase64String(byteHash);
+        }
+
+        /// <summary>
+        /// Static constructors run once per type in a process. This flag only guards a second run
+        /// inside this class, so calling it again would not register the global maps twice.
+        /// </summary>
+        private static bool initialized = false;
+        /// <summary>
+        /// Registers every map on the static Mapper before any controller deriving from this class
+        /// is used. Any map a controller relies on has to be added here.
+        /// </summary>
+        static BaseApiController()
+        {
+            if (!initialized)
+            {
+                // Outgoing maps fill Href from the record Id through HrefHelper, so each link
+                // depends on the root set there.
+                Mapper.CreateMap<ChucNang, ApiChucNang>()
+                    .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToChucNangHref(src.Id)));
+
+                Mapper.CreateMap<ChucVu, ApiChucVu>()
+                    .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToChucVuHref(src.Id)));
+
+                Mapper.CreateMap<DoiTuongDuocPhanQuyen, ApiDoiTuongDuocPhanQuyen>()
+                    .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToDoiTuongDuocPhanQuyenHref(src.Id)));
+
+                Mapper.CreateMap<NguoiDung, ApiNguoiDung>()
+                    .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToNguoiDungHref(src.Id)))
+                    .ForMember(dest => dest.DanhSachNhomQuyenCuaNguoiDung, opt => opt.MapFrom(src => src.DanhSachNhomQuyenCuaNguoiDung))
+                    .ForMember(dest => dest.DanhSachNhomLamViecCuaNguoiDung, opt => opt.MapFrom(src => src.DanhSachNhomLamViecCuaNguoiDung)); ;
+
+                Mapper.CreateMap<PhanMem, ApiPhanMem>()
+                    .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToPhanMemHref(src.Id)));
+
+                Mapper.CreateMap<NhanVien, ApiNhanVien>()
+                    .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToNhanVienHref(src.Id)));
+                // ApiQuanLyNhanVien is built from NguoiDung but gets a "nhanviens/" link, the same
+                // route as NhanVien.
+                Mapper.CreateMap<NguoiDung, ApiQuanLyNhanVien>()
+                    .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToNhanVienHref(src.Id)));
+
+                Mapper.CreateMap<NguoiDungThamGiaNhom, ApiNguoiDungThamGiaNhom>()
+                    .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToNhanVienThamGiaNhomHref(src.Id)));
+
+                Mapper.CreateMap<NguoiDungThuocNhomQuyen, ApiNguoiDungThuocNhomQuyen>()
+                    .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToNhanVienThuocNhomQuyenHref(src.Id)));
+
+                Mapper.CreateMap<NhomLamViec, ApiNhomLamViec>()
+                    .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToNhomLamViecHref(src.Id)));
+
+                Mapper.CreateMap<NhomQuyen, ApiNhomQuyen>()
+                    .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToNhomQuyenHref(src.Id)));
+
+                Mapper.CreateMap<PhanQuyen, ApiPhanQuyen>()
+                    .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToPhanQuyenHref(src.Id)));
+
+                // There is no Href mapping for units and administrative units, even though
+                // HrefHelper has builders for them.
+                Mapper.CreateMap<PhongBan, ApiPhongBan>();
+                Mapper.CreateMap<DonViHanhChinh, ApiDonViHanhChinh>();
+
+                Mapper.CreateMap<Menu, ApiMenu>()
+                   .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToMenuHref(src.Id)));
+
+                Mapper.CreateMap<DonViPhanMem, ApiDonViPhamMem>()
+                   .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToDonViPhanMemHref(src.Id)));
+
+                Mapper.CreateMap<RefreshToken, ApiRefreshToken>();
+
+
+
+
+
+
+                // Incoming maps get Id back from the last segment of Href. A model with no Href
+                // gets a null Id, and a last segment that is not numeric throws while mapping.
+                Mapper.CreateMap<ApiChucNang, ChucNang>()
+                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
+
+                Mapper.CreateMap<ApiChucVu, ChucVu>()
+                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
+
+                Mapper.CreateMap<ApiDoiTuongDuocPhanQuyen, DoiTuongDuocPhanQuyen>()
+                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
+
+                Mapper.CreateMap<ApiNguoiDung, NguoiDung>()
+                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
+
+                Mapper.CreateMap<ApiPhanMem, PhanMem>()
+                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
+
+
+
+                Mapper.CreateMap<ApiNhanVien, NhanVien>()
+                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
+                Mapper.CreateMap<ApiQuanLyNhanVien, NguoiDung>()
+                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
+
+
+
+                Mapper.CreateMap<ApiNguoiDungThamGiaNhom, NguoiDungThamGiaNhom>()
+                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
+
+                Mapper.CreateMap<ApiNguoiDungThuocNhomQuyen, NguoiDungThuocNhomQuyen>()
+                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
+
+                Mapper.CreateMap<ApiNhomLamViec, NhomLamViec>()
+                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
+
+                Mapper.CreateMap<ApiNhomQuyen, NhomQuyen>()
+                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
+
+                Mapper.CreateMap<ApiPhanQuyen, PhanQuyen>()
+                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
+
+                Mapper.CreateMap<ApiPhongBan, PhongBan>();
+                Mapper.CreateMap<ApiDonViHanhChinh, DonViHanhChinh>();
+
+                Mapper.CreateMap<ApiDonViPhamMem, DonViPhanMem>()
+                   .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
+
+                // The menu and route-link maps take no Id from Href, so Id comes over only if the
+                // API model carries it by name.
+                Mapper.CreateMap<ApiMenu, Menu>();
+
+                Mapper.CreateMap<ApiConfigRouteLink, ConfigRouteLink>();
+                Mapper.CreateMap<ConfigRouteLink, ApiConfigRouteLink>();
+
+
+
+                Mapper.CreateMap<ApiCauHinhChung, CauHinhChung>();
+                Mapper.CreateMap<CauHinhChung, ApiCauHinhChung>();
+
+                Mapper.CreateMap<ApiDanhSachNgayNghi, DanhSachNgayNghi>();
+                Mapper.CreateMap<DanhSachNgayNghi, ApiDanhSachNgayNghi>();
+
+
+                // ReverseMap registers both directions with default member matching only.
+                Mapper.CreateMap<BanDich, ApiBanDich>().ReverseMap();
+                Mapper.CreateMap<NgonNgu, ApiNgonNgu>().ReverseMap();
+                initialized = true;
+            }
+        }
+
+        /// <summary>
+        /// Writes to log4net GlobalContext, which all threads share, so concurrent requests can
+        /// overwrite each other's values before the log entry is written. Call this right before
+        /// logging. HttpContext.Current must exist, or the Path line throws.
+        /// </summary>
+        public static void SetLog(int? userId = null, object oldObject = null, object newObject = null)
+        {
+            log4net.GlobalContext.Properties["UserId"] = userId;
+            log4net.GlobalContext.Properties["Path"] = HttpContext.Current.Request.Url == null ? "" : HttpContext.Current.Request.Url.PathAndQuery;
+            // A null object serialises to the string "null", not to an empty value.
+            log4net.GlobalContext.Properties["Old"] = Newtonsoft.Json.JsonConvert.SerializeObject(oldObject);
+            log4net.GlobalContext.Properties["New"] = Newtonsoft.Json.JsonConvert.SerializeObject(newObject);
+        }
+    }
+}

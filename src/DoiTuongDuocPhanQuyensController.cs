@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+
+using System.Net.Http;
+using System.Web.Http;
+using VALRIVIA_HRM.Models.Repositories;
+using AutoMapper;
+using QUADARIO.Base.Logging;
+using log4net;
+using QUADARIO.Security.Multitenancy;
+using VALRIVIA.UseFul.Exceptions;
+using VALRIVIA_HRM.Models;
+
+using QUADARIO.Base.Rest.v1.Filters;
+using QUADARIO.Security.External;
+using QUADARIO.Base.ExeptionLogging;
+
+namespace QUADARIO.Security.Rest.v1
+{
+	/// <summary>
+	/// Stub controller: every action returns an empty record or list, or echoes the request body;
+	/// nothing reads or writes the repository.
+	/// </summary>
+	public class DoiTuongDuocPhanQuyensController : BaseApiController
+	{
+		[HttpGet]
+		public IEnumerable<ApiDoiTuongDuocPhanQuyen> Get(string expand = "")
+		{
+			// The expand argument is ignored; callers always get an empty list.
+			return new List<ApiDoiTuongDuocPhanQuyen>();
+		}
+
+		[HttpGet]
+		public ApiDoiTuongDuocPhanQuyen Get(int? id, string expand = "")
+		{
+			return new ApiDoiTuongDuocPhanQuyen();
+		}
+
+		[HttpPost]
+		public ApiDoiTuongDuocPhanQuyen Post([FromBody] ApiDoiTuongDuocPhanQuyen apidoituongduocphanquyen)
+		{
+			// Echoes the posted body unchanged, so a null body returns null.
+			return apidoituongduocphanquyen;
+		}
+
+		[HttpPut]
+		public ApiDoiTuongDuocPhanQuyen Put(int? id, [FromBody] ApiDoiTuongDuocPhanQuyen apidoituongduocphanquyen)
+		{
+			// The id is not checked against the body; the body is returned as sent.
+			return apidoituongduocphanquyen;
+		}
+
+		[HttpDelete]
+		public ApiDoiTuongDuocPhanQuyen Delete(int? id)
+		{
+			return new ApiDoiTuongDuocPhanQuyen();
+		}
+	}
+}
