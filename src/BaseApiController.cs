@@ -161,59 +161,61 @@ namespace QUADARIO.Security.Rest.v1
         {
             if (!initialized)
             {
+                Mapper.Initialize(cfg =>
+                {
                 // Outgoing maps fill Href from the record Id through HrefHelper, so each link
                 // depends on the root set there.
-                Mapper.CreateMap<ChucNang, ApiChucNang>()
+                cfg.CreateMap<ChucNang, ApiChucNang>()
                     .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToChucNangHref(src.Id)));
 
-                Mapper.CreateMap<ChucVu, ApiChucVu>()
+                cfg.CreateMap<ChucVu, ApiChucVu>()
                     .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToChucVuHref(src.Id)));
 
-                Mapper.CreateMap<DoiTuongDuocPhanQuyen, ApiDoiTuongDuocPhanQuyen>()
+                cfg.CreateMap<DoiTuongDuocPhanQuyen, ApiDoiTuongDuocPhanQuyen>()
                     .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToDoiTuongDuocPhanQuyenHref(src.Id)));
 
-                Mapper.CreateMap<NguoiDung, ApiNguoiDung>()
+                cfg.CreateMap<NguoiDung, ApiNguoiDung>()
                     .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToNguoiDungHref(src.Id)))
                     .ForMember(dest => dest.DanhSachNhomQuyenCuaNguoiDung, opt => opt.MapFrom(src => src.DanhSachNhomQuyenCuaNguoiDung))
                     .ForMember(dest => dest.DanhSachNhomLamViecCuaNguoiDung, opt => opt.MapFrom(src => src.DanhSachNhomLamViecCuaNguoiDung)); ;
 
-                Mapper.CreateMap<PhanMem, ApiPhanMem>()
+                cfg.CreateMap<PhanMem, ApiPhanMem>()
                     .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToPhanMemHref(src.Id)));
 
-                Mapper.CreateMap<NhanVien, ApiNhanVien>()
+                cfg.CreateMap<NhanVien, ApiNhanVien>()
                     .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToNhanVienHref(src.Id)));
                 // ApiQuanLyNhanVien is built from NguoiDung but gets a "nhanviens/" link, the same
                 // route as NhanVien.
-                Mapper.CreateMap<NguoiDung, ApiQuanLyNhanVien>()
+                cfg.CreateMap<NguoiDung, ApiQuanLyNhanVien>()
                     .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToNhanVienHref(src.Id)));
 
-                Mapper.CreateMap<NguoiDungThamGiaNhom, ApiNguoiDungThamGiaNhom>()
+                cfg.CreateMap<NguoiDungThamGiaNhom, ApiNguoiDungThamGiaNhom>()
                     .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToNhanVienThamGiaNhomHref(src.Id)));
 
-                Mapper.CreateMap<NguoiDungThuocNhomQuyen, ApiNguoiDungThuocNhomQuyen>()
+                cfg.CreateMap<NguoiDungThuocNhomQuyen, ApiNguoiDungThuocNhomQuyen>()
                     .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToNhanVienThuocNhomQuyenHref(src.Id)));
 
-                Mapper.CreateMap<NhomLamViec, ApiNhomLamViec>()
+                cfg.CreateMap<NhomLamViec, ApiNhomLamViec>()
                     .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToNhomLamViecHref(src.Id)));
 
-                Mapper.CreateMap<NhomQuyen, ApiNhomQuyen>()
+                cfg.CreateMap<NhomQuyen, ApiNhomQuyen>()
                     .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToNhomQuyenHref(src.Id)));
 
-                Mapper.CreateMap<PhanQuyen, ApiPhanQuyen>()
+                cfg.CreateMap<PhanQuyen, ApiPhanQuyen>()
                     .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToPhanQuyenHref(src.Id)));
 
                 // There is no Href mapping for units and administrative units, even though
                 // HrefHelper has builders for them.
-                Mapper.CreateMap<PhongBan, ApiPhongBan>();
-                Mapper.CreateMap<DonViHanhChinh, ApiDonViHanhChinh>();
+                cfg.CreateMap<PhongBan, ApiPhongBan>();
+                cfg.CreateMap<DonViHanhChinh, ApiDonViHanhChinh>();
 
-                Mapper.CreateMap<Menu, ApiMenu>()
+                cfg.CreateMap<Menu, ApiMenu>()
                    .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToMenuHref(src.Id)));
 
-                Mapper.CreateMap<DonViPhanMem, ApiDonViPhamMem>()
+                cfg.CreateMap<DonViPhanMem, ApiDonViPhamMem>()
                    .ForMember(dest => dest.Href, opt => opt.MapFrom(src => HrefHelper.ToDonViPhanMemHref(src.Id)));
 
-                Mapper.CreateMap<RefreshToken, ApiRefreshToken>();
+                cfg.CreateMap<RefreshToken, ApiRefreshToken>();
 
 
 
@@ -222,70 +224,71 @@ namespace QUADARIO.Security.Rest.v1
 
                 // Incoming maps get Id back from the last segment of Href. A model with no Href
                 // gets a null Id, and a last segment that is not numeric throws while mapping.
-                Mapper.CreateMap<ApiChucNang, ChucNang>()
+                cfg.CreateMap<ApiChucNang, ChucNang>()
                     .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
 
-                Mapper.CreateMap<ApiChucVu, ChucVu>()
+                cfg.CreateMap<ApiChucVu, ChucVu>()
                     .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
 
-                Mapper.CreateMap<ApiDoiTuongDuocPhanQuyen, DoiTuongDuocPhanQuyen>()
+                cfg.CreateMap<ApiDoiTuongDuocPhanQuyen, DoiTuongDuocPhanQuyen>()
                     .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
 
-                Mapper.CreateMap<ApiNguoiDung, NguoiDung>()
+                cfg.CreateMap<ApiNguoiDung, NguoiDung>()
                     .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
 
-                Mapper.CreateMap<ApiPhanMem, PhanMem>()
-                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
-
-
-
-                Mapper.CreateMap<ApiNhanVien, NhanVien>()
-                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
-                Mapper.CreateMap<ApiQuanLyNhanVien, NguoiDung>()
+                cfg.CreateMap<ApiPhanMem, PhanMem>()
                     .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
 
 
 
-                Mapper.CreateMap<ApiNguoiDungThamGiaNhom, NguoiDungThamGiaNhom>()
+                cfg.CreateMap<ApiNhanVien, NhanVien>()
+                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
+                cfg.CreateMap<ApiQuanLyNhanVien, NguoiDung>()
                     .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
 
-                Mapper.CreateMap<ApiNguoiDungThuocNhomQuyen, NguoiDungThuocNhomQuyen>()
+
+
+                cfg.CreateMap<ApiNguoiDungThamGiaNhom, NguoiDungThamGiaNhom>()
                     .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
 
-                Mapper.CreateMap<ApiNhomLamViec, NhomLamViec>()
+                cfg.CreateMap<ApiNguoiDungThuocNhomQuyen, NguoiDungThuocNhomQuyen>()
                     .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
 
-                Mapper.CreateMap<ApiNhomQuyen, NhomQuyen>()
+                cfg.CreateMap<ApiNhomLamViec, NhomLamViec>()
                     .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
 
-                Mapper.CreateMap<ApiPhanQuyen, PhanQuyen>()
+                cfg.CreateMap<ApiNhomQuyen, NhomQuyen>()
                     .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
 
-                Mapper.CreateMap<ApiPhongBan, PhongBan>();
-                Mapper.CreateMap<ApiDonViHanhChinh, DonViHanhChinh>();
+                cfg.CreateMap<ApiPhanQuyen, PhanQuyen>()
+                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
 
-                Mapper.CreateMap<ApiDonViPhamMem, DonViPhanMem>()
+                cfg.CreateMap<ApiPhongBan, PhongBan>();
+                cfg.CreateMap<ApiDonViHanhChinh, DonViHanhChinh>();
+
+                cfg.CreateMap<ApiDonViPhamMem, DonViPhanMem>()
                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => HrefHelper.ToId(src.Href)));
 
                 // The menu and route-link maps take no Id from Href, so Id comes over only if the
                 // API model carries it by name.
-                Mapper.CreateMap<ApiMenu, Menu>();
+                cfg.CreateMap<ApiMenu, Menu>();
 
-                Mapper.CreateMap<ApiConfigRouteLink, ConfigRouteLink>();
-                Mapper.CreateMap<ConfigRouteLink, ApiConfigRouteLink>();
+                cfg.CreateMap<ApiConfigRouteLink, ConfigRouteLink>();
+                cfg.CreateMap<ConfigRouteLink, ApiConfigRouteLink>();
 
 
 
-                Mapper.CreateMap<ApiCauHinhChung, CauHinhChung>();
-                Mapper.CreateMap<CauHinhChung, ApiCauHinhChung>();
+                cfg.CreateMap<ApiCauHinhChung, CauHinhChung>();
+                cfg.CreateMap<CauHinhChung, ApiCauHinhChung>();
 
-                Mapper.CreateMap<ApiDanhSachNgayNghi, DanhSachNgayNghi>();
-                Mapper.CreateMap<DanhSachNgayNghi, ApiDanhSachNgayNghi>();
+                cfg.CreateMap<ApiDanhSachNgayNghi, DanhSachNgayNghi>();
+                cfg.CreateMap<DanhSachNgayNghi, ApiDanhSachNgayNghi>();
 
 
                 // ReverseMap registers both directions with default member matching only.
-                Mapper.CreateMap<BanDich, ApiBanDich>().ReverseMap();
-                Mapper.CreateMap<NgonNgu, ApiNgonNgu>().ReverseMap();
+                cfg.CreateMap<BanDich, ApiBanDich>().ReverseMap();
+                cfg.CreateMap<NgonNgu, ApiNgonNgu>().ReverseMap();
+                });
                 initialized = true;
             }
         }
@@ -295,13 +298,13 @@ namespace QUADARIO.Security.Rest.v1
         /// overwrite each other's values before the log entry is written. Call this right before
         /// logging. HttpContext.Current must exist, or the Path line throws.
         /// </summary>
-        public static void SetLog(int? userId = null, object oldObject = null, object newObject = null)
+        public static void SetLog(int? userId = null, object oldobj = null, object newobj = null)
         {
             log4net.GlobalContext.Properties["UserId"] = userId;
             log4net.GlobalContext.Properties["Path"] = HttpContext.Current.Request.Url == null ? "" : HttpContext.Current.Request.Url.PathAndQuery;
             // A null object serialises to the string "null", not to an empty value.
-            log4net.GlobalContext.Properties["Old"] = Newtonsoft.Json.JsonConvert.SerializeObject(oldObject);
-            log4net.GlobalContext.Properties["New"] = Newtonsoft.Json.JsonConvert.SerializeObject(newObject);
+            log4net.GlobalContext.Properties["Old"] = Newtonsoft.Json.JsonConvert.SerializeObject(oldobj);
+            log4net.GlobalContext.Properties["New"] = Newtonsoft.Json.JsonConvert.SerializeObject(newobj);
         }
     }
 }

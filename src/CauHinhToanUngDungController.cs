@@ -1,6 +1,5 @@
 using Bytescout.Spreadsheet;
 using QUADARIO.Base.Rest.v1;
-using QUADARIO.Security.Core;
 using PSC.UseFul;
 using System;
 using System.Collections.Generic;
@@ -71,7 +70,7 @@ namespace QUADARIO.Security.Rest.v1
             foreach (ApiPhongBan apiPhongBan in phongbansApi)
             {
                 PhongBan phongBan = new PhongBan();
-                PhongBan phongBan1 = NDContext.PhongBans.All(where: "Ten = @0", param: apiPhongBan.Ten).FirstOrDefault();
+                PhongBan phongBan1 = NDContext.PhongBans.All(where: "Ten = @0", args: apiPhongBan.Ten).FirstOrDefault();
                 if (phongBan1 == null)
                 {
                     phongBan.Ten = apiPhongBan.Ten;
@@ -86,7 +85,7 @@ namespace QUADARIO.Security.Rest.v1
                 ChucVu chucVu = new ChucVu();
                 if (!string.IsNullOrEmpty(tenchucvu))
                 {
-                    ChucVu chuc = NDContext.ChucVus.All(where: "Ten = @0", param: tenchucvu).FirstOrDefault();
+                    ChucVu chuc = NDContext.ChucVus.All(where: "Ten = @0", args: tenchucvu).FirstOrDefault();
                     if (chuc == null)
                     {
                         chucVu.Ten = tenchucvu;
@@ -98,20 +97,20 @@ namespace QUADARIO.Security.Rest.v1
             {
                 NguoiDung nguoiDung = new NguoiDung(tam.Email, tam.Ten, tam.Ho, tam.SoDT, tam.HocHamHocVi, PwDefault);
                 NguoiDung nguoiDung1 = new NguoiDung();
-                if (!string.IsNullOrEmpty(tam.Email)) nguoiDung1 = NDContext.NguoiDungs.All(where: "Email = @0", param: tam.Email).FirstOrDefault();
+                if (!string.IsNullOrEmpty(tam.Email)) nguoiDung1 = NDContext.NguoiDungs.All(where: "Email = @0", args: tam.Email).FirstOrDefault();
                 else
                 {
                     string[] Hos = tam.Ho.Trim().Split(' ');
                     string HoVietTat = string.Join("", Hos.Select(s => s.Substring(0, 1)));
                     string chuoimoi = (HoVietTat + " " + tam.Ten).AsNonUnicode();
-                    nguoiDung1 = NDContext.NguoiDungs.All(where: "TenDangNhap = @0", param: chuoimoi).FirstOrDefault();
+                    nguoiDung1 = NDContext.NguoiDungs.All(where: "TenDangNhap = @0", args: chuoimoi).FirstOrDefault();
                 }
                 if (nguoiDung1 == null)
                 {
                     nguoiDung.DonViId = DonViPhanMem;
                     nguoiDung.Id = nguoiDung.Insert();
                     NhanVien nv = new NhanVien();
-                    PhongBan pb = NDContext.PhongBans.Single(where: "Ten = @0", param: tam.PhongBan.Ten);
+                    PhongBan pb = NDContext.PhongBans.Single(where: "Ten = @0", args: tam.PhongBan.Ten);
                     if (pb != null) nv.PhongBanId = pb.Id;
                     if (tam.ChucVu.ToLower().Contains("trưởng phòng") || tam.ChucVu.ToLower().Contains("trưởng khoa"))
                     {
@@ -124,7 +123,7 @@ namespace QUADARIO.Security.Rest.v1
                             string[] tenchucvu = tam.ChucVu.Replace("; ", ";").Split(';');
                             foreach (string chucvu in tenchucvu)
                             {
-                                ChucVu chuc = NDContext.ChucVus.Single(where: "Ten = @0", param: chucvu);
+                                ChucVu chuc = NDContext.ChucVus.Single(where: "Ten = @0", args: chucvu);
                                 if (chuc != null)
                                 {
                                     nv.ChucVuId = chuc.Id;
@@ -137,7 +136,7 @@ namespace QUADARIO.Security.Rest.v1
                         }
                         else
                         {
-                            ChucVu chuc = NDContext.ChucVus.Single(where: "Ten = @0", param: tam.ChucVu);
+                            ChucVu chuc = NDContext.ChucVus.Single(where: "Ten = @0", args: tam.ChucVu);
                             if (chuc != null)
                             {
                                 nv.ChucVuId = chuc.Id;
@@ -154,7 +153,7 @@ namespace QUADARIO.Security.Rest.v1
                         nv.NguoiDungId = nguoiDung.Id;
                         nv.Id = nv.Insert();
                     }
-                    NguoiDungThuocNhomQuyen ct = NDContext.NguoiDungThuocNhomQuyens.Single(where: "NguoiDungId = @0", param: nguoiDung.Id);
+                    NguoiDungThuocNhomQuyen ct = NDContext.NguoiDungThuocNhomQuyens.Single(where: "NguoiDungId = @0", args: nguoiDung.Id);
                     if (ct == null)
                     {
                         NguoiDungThuocNhomQuyen ngduoc = new NguoiDungThuocNhomQuyen();
@@ -271,7 +270,7 @@ namespace QUADARIO.Security.Rest.v1
         public IEnumerable<ApiConfigRouteLink> GetConfigRouteLink()
         {
             var linkConfig = NDContext.ConfigRouteLinks.All();
-            return AutoMapper.Mapper.Map<IEnumerable<QUADARIO.Security.Core.ConfigRouteLink>, IEnumerable<QUADARIO.Security.Rest.v1.ApiConfigRouteLink>>(linkConfig);
+            return AutoMapper.Mapper.Map<IEnumerable<ConfigRouteLink>, IEnumerable<QUADARIO.Security.Rest.v1.ApiConfigRouteLink>>(linkConfig);
         }
         [HttpGet]
         [AllowAnonymous]
@@ -295,7 +294,7 @@ namespace QUADARIO.Security.Rest.v1
             try
             {
                 if (string.IsNullOrWhiteSpace(apiConfig.AppName)) throw new BusinessLayerException(500, "Vui lòng nhập tên");
-                var config = AutoMapper.Mapper.Map<QUADARIO.Security.Rest.v1.ApiConfigRouteLink, QUADARIO.Security.Core.ConfigRouteLink>(apiConfig);
+                var config = AutoMapper.Mapper.Map<QUADARIO.Security.Rest.v1.ApiConfigRouteLink, ConfigRouteLink>(apiConfig);
                 config.Insert();
                 return apiConfig;
             }
@@ -315,7 +314,7 @@ namespace QUADARIO.Security.Rest.v1
             try
             {
                 if (string.IsNullOrWhiteSpace(apiConfig.AppName)) throw new BusinessLayerException(500, "Vui lòng nhập tên");
-                var config = AutoMapper.Mapper.Map<QUADARIO.Security.Rest.v1.ApiConfigRouteLink, QUADARIO.Security.Core.ConfigRouteLink>(apiConfig);
+                var config = AutoMapper.Mapper.Map<QUADARIO.Security.Rest.v1.ApiConfigRouteLink, ConfigRouteLink>(apiConfig);
                 config.Update();
                 return apiConfig;
             }
@@ -382,20 +381,20 @@ namespace QUADARIO.Security.Rest.v1
                     {
                         using (NDUnitOfWork tempUnitOfWork = new NDUnitOfWork())
                         {
-                            QUADARIO.Security.Core.ChucVu exit = NDContext.ChucVus.All(where: "HRMOid='" + chucvu.Oid.ToString() + "'").FirstOrDefault();
+                            ChucVu exit = NDContext.ChucVus.All(where: "HRMOid='" + chucvu.Oid.ToString() + "'").FirstOrDefault();
                             if (exit == null)
                             {
-                                QUADARIO.Security.Core.ChucVu chuc = new QUADARIO.Security.Core.ChucVu();
+                                ChucVu chuc = new ChucVu();
                                 chuc.Ten = chucvu.TenChucVu;
                                 chuc.HRMOid = chucvu.Oid;
-                                tempUnitOfWork.Insert<QUADARIO.Security.Core.ChucVu>(chuc);
+                                tempUnitOfWork.Insert<ChucVu>(chuc);
                             }
                             else
                             {
-                                QUADARIO.Security.Core.ChucVu exitchuc = NDContext.ChucVus.All(where: "HRMOid='" + chucvu.Oid.ToString() + "'").FirstOrDefault();
+                                ChucVu exitchuc = NDContext.ChucVus.All(where: "HRMOid='" + chucvu.Oid.ToString() + "'").FirstOrDefault();
                                 exitchuc.Ten = chucvu.TenChucVu;
                                 exitchuc.HRMOid = chucvu.Oid;
-                                tempUnitOfWork.Update<QUADARIO.Security.Core.ChucVu>(exitchuc);
+                                tempUnitOfWork.Update<ChucVu>(exitchuc);
                             }
                             tempUnitOfWork.Complete();
                         }
@@ -417,7 +416,7 @@ namespace QUADARIO.Security.Rest.v1
                                 if (item.Data.Oid == idDonVi)
                                 {
                                     
-                                    QUADARIO.Security.Core.PhongBan phong = new QUADARIO.Security.Core.PhongBan
+                                    PhongBan phong = new PhongBan
                                     {
                                         Ten = bophan.TenBoPhan,
                                         MaPhongBan = bophan.MaQuanLy,
@@ -426,12 +425,12 @@ namespace QUADARIO.Security.Rest.v1
                                         PhongBanParentId = null,
                                         Loai = "donvi"
                                     };
-                                    unitOfWorkPhongBan.Insert<QUADARIO.Security.Core.PhongBan>(phong);
+                                    unitOfWorkPhongBan.Insert<PhongBan>(phong);
                                 }
                                 else
                                 {
-                                    QUADARIO.Security.Core.PhongBan bofo = NDContext.PhongBans.All(where: "HRMOid='" + bophan.BoPhanCha + "'").First();
-                                    QUADARIO.Security.Core.PhongBan phong = new QUADARIO.Security.Core.PhongBan
+                                    PhongBan bofo = NDContext.PhongBans.All(where: "HRMOid='" + bophan.BoPhanCha + "'").First();
+                                    PhongBan phong = new PhongBan
                                     {
                                         Ten = bophan.TenBoPhan,
                                         MaPhongBan = bophan.MaQuanLy,
@@ -440,12 +439,12 @@ namespace QUADARIO.Security.Rest.v1
                                         PhongBanParentId = bofo == null ? (int?)null : bofo.Id,
                                         Loai = "phongban"
                                     };
-                                    unitOfWorkPhongBan.Insert<QUADARIO.Security.Core.PhongBan>(phong);
+                                    unitOfWorkPhongBan.Insert<PhongBan>(phong);
                                 }
                             }
                             else
                             {
-                                QUADARIO.Security.Core.PhongBan phong = NDContext.PhongBans.All(where: "HRMOid='" + item.Data.Oid.ToString() + "'").FirstOrDefault();
+                                PhongBan phong = NDContext.PhongBans.All(where: "HRMOid='" + item.Data.Oid.ToString() + "'").FirstOrDefault();
                                 HRM.Domain.BoPhan bophan = HRM.Domain.HRMContext.BoPhans.Single("Oid='" + item.Data.Oid.ToString() + "'");
                                 if (item.Data.Oid == idDonVi)
                                 {
@@ -455,24 +454,24 @@ namespace QUADARIO.Security.Rest.v1
                                     phong.HRMChaOid = bophan.BoPhanCha;
                                     phong.PhongBanParentId = null;
                                     phong.Loai = "donvi";
-                                    unitOfWorkPhongBan.Update<QUADARIO.Security.Core.PhongBan>(phong);
+                                    unitOfWorkPhongBan.Update<PhongBan>(phong);
 
                                 }
                                 else
                                 {
-                                    QUADARIO.Security.Core.PhongBan bofo = NDContext.PhongBans.All(where: "HRMOid='" + bophan.BoPhanCha + "'").  First();
+                                    PhongBan bofo = NDContext.PhongBans.All(where: "HRMOid='" + bophan.BoPhanCha + "'").  First();
                                     phong.Ten = bophan.TenBoPhan;
                                     phong.MaPhongBan = bophan.MaQuanLy;
                                     phong.HRMOid = bophan.Oid;
                                     phong.HRMChaOid = bophan.BoPhanCha;
                                     phong.PhongBanParentId = bofo == null ? (int?)null : bofo.Id;
                                     phong.Loai = "phongban";
-                                    unitOfWorkPhongBan.Update<QUADARIO.Security.Core.PhongBan>(phong);
+                                    unitOfWorkPhongBan.Update<PhongBan>(phong);
                                 }
 
                             }
                             unitOfWorkPhongBan.Complete();
-                            QUADARIO.Security.Core.PhongBan donvi = NDContext.PhongBans.All(where: "HRMOid='" + idDonVi.ToString() + "'").First();
+                            PhongBan donvi = NDContext.PhongBans.All(where: "HRMOid='" + idDonVi.ToString() + "'").First();
                             //Thêm mới hoặc Chỉnh sửa các thuộc tính tương ứng của bảng Người dùng
                             string query = "select nv.* from NhanVien nv join TinhTrang tt on nv.TinhTrang=tt.Oid where BoPhan=@0 and ISNULL(tt.DaNghiViec,0)<>1";
                             List<HRM.Domain.NhanVien> nhanViens = HRM.Domain.HRMContext.NhanViens.Query(query, item.Data.Oid).ToList();
@@ -496,7 +495,7 @@ namespace QUADARIO.Security.Rest.v1
                                                     if (check1 == 0)
 
                                                     {
-                                                        QUADARIO.Security.Core.NguoiDung nguoiDung = new QUADARIO.Security.Core.NguoiDung
+                                                        NguoiDung nguoiDung = new NguoiDung
                                                         {
                                                             HoVaTenDem = hoSoResult.Ho,
                                                             Ten = hoSoResult.Ten,
@@ -524,7 +523,7 @@ namespace QUADARIO.Security.Rest.v1
                                                     else
                                                     {
 
-                                                        QUADARIO.Security.Core.NguoiDung nguoiDung2 = NDContext.NguoiDungs.All(where: "HRMOid= '" + hoSoResult.Oid.ToString() + "'").FirstOrDefault();
+                                                        NguoiDung nguoiDung2 = NDContext.NguoiDungs.All(where: "HRMOid= '" + hoSoResult.Oid.ToString() + "'").FirstOrDefault();
                                                         nguoiDung2.HoVaTenDem = hoSoResult.Ho;
                                                         nguoiDung2.Ten = hoSoResult.Ten;
                                                         nguoiDung2.TenDayDu = hoSoResult.Ho[hoSoResult.Ho.Length - 1] == ' ' ? hoSoResult.Ho + hoSoResult.Ten : hoSoResult.Ho + " " + hoSoResult.Ten;
@@ -558,11 +557,11 @@ namespace QUADARIO.Security.Rest.v1
                                                     HRM.Domain.ThongTinNhanVien thongTinNhanVien = HRM.Domain.HRMContext.ThongTinNhanViens.Single("Oid='" + nhanVien1.Oid.ToString() + "'");
                                                     if (thongTinNhanVien != null)
                                                     {
-                                                        QUADARIO.Security.Core.PhongBan phongBanNguoiDung = NDContext.PhongBans.All(where: "HRMOid= '" + item.Data.Oid.ToString() + "'").FirstOrDefault();
-                                                        QUADARIO.Security.Core.ChucVu chucVuNguoiDung = thongTinNhanVien.ChucVu == null ? null : NDContext.ChucVus.All(where: "HRMOid= '" + thongTinNhanVien.ChucVu.ToString() + "'").FirstOrDefault();
-                                                        QUADARIO.Security.Core.NguoiDung nguoiDung2 = NDContext.NguoiDungs.All(where: "HRMOid= '" + nhanVien1.Oid.ToString() + "'").FirstOrDefault();
-                                                        QUADARIO.Security.Core.NhanVien nVien
-                                                            = new QUADARIO.Security.Core.NhanVien
+                                                        PhongBan phongBanNguoiDung = NDContext.PhongBans.All(where: "HRMOid= '" + item.Data.Oid.ToString() + "'").FirstOrDefault();
+                                                        ChucVu chucVuNguoiDung = thongTinNhanVien.ChucVu == null ? null : NDContext.ChucVus.All(where: "HRMOid= '" + thongTinNhanVien.ChucVu.ToString() + "'").FirstOrDefault();
+                                                        NguoiDung nguoiDung2 = NDContext.NguoiDungs.All(where: "HRMOid= '" + nhanVien1.Oid.ToString() + "'").FirstOrDefault();
+                                                        NhanVien nVien
+                                                            = new NhanVien
                                                             {
                                                                 HRMHoSoOid = nhanVien1.Oid,
                                                                 HRMBoPhanOid = nhanVien1.BoPhan,
@@ -573,27 +572,27 @@ namespace QUADARIO.Security.Rest.v1
                                                                 NguoiDungId = nguoiDung2 == null ? (int?)null : nguoiDung2.Id,
                                                                 ThuocDonViId = donvi == null ? (int?)null : donvi.Id
                                                             };
-                                                        unitOfWorkNhanVien.Insert<QUADARIO.Security.Core.NhanVien>(nVien);
+                                                        unitOfWorkNhanVien.Insert<NhanVien>(nVien);
                                                         if (nguoiDung2 != null)
                                                         {
-                                                            QUADARIO.Security.Core.NguoiDungThuocNhomQuyen nguoiDungThuocNhomQuyen = new QUADARIO.Security.Core.NguoiDungThuocNhomQuyen
+                                                            NguoiDungThuocNhomQuyen nguoiDungThuocNhomQuyen = new NguoiDungThuocNhomQuyen
                                                             {
                                                                 NguoiDungId = nguoiDung2.Id,
                                                                 NhomQuyenId = nhomQuyenMacDinh
                                                             };
-                                                            unitOfWorkNhanVien.Insert<QUADARIO.Security.Core.NguoiDungThuocNhomQuyen>(nguoiDungThuocNhomQuyen);
+                                                            unitOfWorkNhanVien.Insert<NguoiDungThuocNhomQuyen>(nguoiDungThuocNhomQuyen);
                                                         }
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    QUADARIO.Security.Core.NhanVien nVien = NDContext.NhanViens.All(where: "HRMHoSoOid='" + nhanVien1.Oid.ToString() + "'").FirstOrDefault();
+                                                    NhanVien nVien = NDContext.NhanViens.All(where: "HRMHoSoOid='" + nhanVien1.Oid.ToString() + "'").FirstOrDefault();
                                                     HRM.Domain.ThongTinNhanVien thongTinNhanVien = HRM.Domain.HRMContext.ThongTinNhanViens.Single("Oid='" + nhanVien1.Oid.ToString() + "'");
                                                     if (thongTinNhanVien != null)
                                                     {
-                                                        QUADARIO.Security.Core.PhongBan phongBanNguoiDung = NDContext.PhongBans.All(where: "HRMOid= '" + item.Data.Oid.ToString() + "'").FirstOrDefault();
-                                                        QUADARIO.Security.Core.ChucVu chucVuNguoiDung = thongTinNhanVien.ChucVu == null ? null : NDContext.ChucVus.All(where: "HRMOid= '" + thongTinNhanVien.ChucVu.ToString() + "'").FirstOrDefault();
-                                                        QUADARIO.Security.Core.NguoiDung nguoiDung2 = NDContext.NguoiDungs.All(where: "HRMOid= '" + nhanVien1.Oid.ToString() + "'").FirstOrDefault();
+                                                        PhongBan phongBanNguoiDung = NDContext.PhongBans.All(where: "HRMOid= '" + item.Data.Oid.ToString() + "'").FirstOrDefault();
+                                                        ChucVu chucVuNguoiDung = thongTinNhanVien.ChucVu == null ? null : NDContext.ChucVus.All(where: "HRMOid= '" + thongTinNhanVien.ChucVu.ToString() + "'").FirstOrDefault();
+                                                        NguoiDung nguoiDung2 = NDContext.NguoiDungs.All(where: "HRMOid= '" + nhanVien1.Oid.ToString() + "'").FirstOrDefault();
                                                         nVien.HRMHoSoOid = nhanVien1.Oid;
                                                         nVien.HRMBoPhanOid = nhanVien1.BoPhan;
                                                         nVien.HRMChucVuOid = thongTinNhanVien.ChucVu;
@@ -602,7 +601,7 @@ namespace QUADARIO.Security.Rest.v1
                                                         nVien.ChucVuText = chucVuNguoiDung == null ? null : chucVuNguoiDung.Ten;
                                                         nVien.NguoiDungId = nguoiDung2 == null ? (int?)null : nguoiDung2.Id;
                                                         nVien.ThuocDonViId = donvi == null ? (int?)null : donvi.Id;
-                                                        unitOfWorkNhanVien.Update<QUADARIO.Security.Core.NhanVien>(nVien);
+                                                        unitOfWorkNhanVien.Update<NhanVien>(nVien);
                                                     }
                                                 }
                                                 unitOfWorkNhanVien.Complete();
@@ -623,7 +622,7 @@ namespace QUADARIO.Security.Rest.v1
                                                     if (check1 == 0)
 
                                                     {
-                                                        QUADARIO.Security.Core.NguoiDung nguoiDung = new QUADARIO.Security.Core.NguoiDung
+                                                        NguoiDung nguoiDung = new NguoiDung
                                                         {
                                                             HoVaTenDem = hoSoResult.Ho,
                                                             Ten = hoSoResult.Ten,
@@ -651,7 +650,7 @@ namespace QUADARIO.Security.Rest.v1
                                                     else
                                                     {
 
-                                                        QUADARIO.Security.Core.NguoiDung nguoiDung2 = NDContext.NguoiDungs.All(where: "HRMOid= '" + hoSoResult.Oid.ToString() + "'").FirstOrDefault();
+                                                        NguoiDung nguoiDung2 = NDContext.NguoiDungs.All(where: "HRMOid= '" + hoSoResult.Oid.ToString() + "'").FirstOrDefault();
                                                         nguoiDung2.HoVaTenDem = hoSoResult.Ho;
                                                         nguoiDung2.Ten = hoSoResult.Ten;
                                                         nguoiDung2.TenDayDu = hoSoResult.Ho[hoSoResult.Ho.Length - 1] == ' ' ? hoSoResult.Ho + hoSoResult.Ten : hoSoResult.Ho + " " + hoSoResult.Ten;
@@ -685,11 +684,11 @@ namespace QUADARIO.Security.Rest.v1
                                                     HRM.Domain.ThongTinNhanVien thongTinNhanVien = HRM.Domain.HRMContext.ThongTinNhanViens.Single("Oid='" + nhanVien1.Oid.ToString() + "'");
                                                     if (thongTinNhanVien != null)
                                                     {
-                                                        QUADARIO.Security.Core.PhongBan phongBanNguoiDung = NDContext.PhongBans.All(where: "HRMOid= '" + item.Data.Oid.ToString() + "'").FirstOrDefault();
-                                                        QUADARIO.Security.Core.ChucVu chucVuNguoiDung = thongTinNhanVien.ChucVu == null ? null : NDContext.ChucVus.All(where: "HRMOid= '" + thongTinNhanVien.ChucVu.ToString() + "'").FirstOrDefault();
-                                                        QUADARIO.Security.Core.NguoiDung nguoiDung2 = NDContext.NguoiDungs.All(where: "HRMOid= '" + nhanVien1.Oid.ToString() + "'").FirstOrDefault();
-                                                        QUADARIO.Security.Core.NhanVien nVien
-                                                            = new QUADARIO.Security.Core.NhanVien
+                                                        PhongBan phongBanNguoiDung = NDContext.PhongBans.All(where: "HRMOid= '" + item.Data.Oid.ToString() + "'").FirstOrDefault();
+                                                        ChucVu chucVuNguoiDung = thongTinNhanVien.ChucVu == null ? null : NDContext.ChucVus.All(where: "HRMOid= '" + thongTinNhanVien.ChucVu.ToString() + "'").FirstOrDefault();
+                                                        NguoiDung nguoiDung2 = NDContext.NguoiDungs.All(where: "HRMOid= '" + nhanVien1.Oid.ToString() + "'").FirstOrDefault();
+                                                        NhanVien nVien
+                                                            = new NhanVien
                                                             {
                                                                 HRMHoSoOid = nhanVien1.Oid,
                                                                 HRMBoPhanOid = nhanVien1.BoPhan,
@@ -700,27 +699,27 @@ namespace QUADARIO.Security.Rest.v1
                                                                 NguoiDungId = nguoiDung2 == null ? (int?)null : nguoiDung2.Id,
                                                                 ThuocDonViId = donvi == null ? (int?)null : donvi.Id
                                                             };
-                                                        unitOfWorkNhanVien.Insert<QUADARIO.Security.Core.NhanVien>(nVien);
+                                                        unitOfWorkNhanVien.Insert<NhanVien>(nVien);
                                                         if (nguoiDung2 != null)
                                                         {
-                                                            QUADARIO.Security.Core.NguoiDungThuocNhomQuyen nguoiDungThuocNhomQuyen = new QUADARIO.Security.Core.NguoiDungThuocNhomQuyen
+                                                            NguoiDungThuocNhomQuyen nguoiDungThuocNhomQuyen = new NguoiDungThuocNhomQuyen
                                                             {
                                                                 NguoiDungId = nguoiDung2.Id,
                                                                 NhomQuyenId = nhomQuyenMacDinh
                                                             };
-                                                            unitOfWorkNhanVien.Insert<QUADARIO.Security.Core.NguoiDungThuocNhomQuyen>(nguoiDungThuocNhomQuyen);
+                                                            unitOfWorkNhanVien.Insert<NguoiDungThuocNhomQuyen>(nguoiDungThuocNhomQuyen);
                                                         }
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    QUADARIO.Security.Core.NhanVien nVien = NDContext.NhanViens.All(where: "HRMHoSoOid='" + nhanVien1.Oid.ToString() + "'").FirstOrDefault();
+                                                    NhanVien nVien = NDContext.NhanViens.All(where: "HRMHoSoOid='" + nhanVien1.Oid.ToString() + "'").FirstOrDefault();
                                                     HRM.Domain.ThongTinNhanVien thongTinNhanVien = HRM.Domain.HRMContext.ThongTinNhanViens.Single("Oid='" + nhanVien1.Oid.ToString() + "'");
                                                     if (thongTinNhanVien != null)
                                                     {
-                                                        QUADARIO.Security.Core.PhongBan phongBanNguoiDung = NDContext.PhongBans.All(where: "HRMOid= '" + item.Data.Oid.ToString() + "'").FirstOrDefault();
-                                                        QUADARIO.Security.Core.ChucVu chucVuNguoiDung = thongTinNhanVien.ChucVu == null ? null : NDContext.ChucVus.All(where: "HRMOid= '" + thongTinNhanVien.ChucVu.ToString() + "'").FirstOrDefault();
-                                                        QUADARIO.Security.Core.NguoiDung nguoiDung2 = NDContext.NguoiDungs.All(where: "HRMOid= '" + nhanVien1.Oid.ToString() + "'").FirstOrDefault();
+                                                        PhongBan phongBanNguoiDung = NDContext.PhongBans.All(where: "HRMOid= '" + item.Data.Oid.ToString() + "'").FirstOrDefault();
+                                                        ChucVu chucVuNguoiDung = thongTinNhanVien.ChucVu == null ? null : NDContext.ChucVus.All(where: "HRMOid= '" + thongTinNhanVien.ChucVu.ToString() + "'").FirstOrDefault();
+                                                        NguoiDung nguoiDung2 = NDContext.NguoiDungs.All(where: "HRMOid= '" + nhanVien1.Oid.ToString() + "'").FirstOrDefault();
                                                         nVien.HRMHoSoOid = nhanVien1.Oid;
                                                         nVien.HRMBoPhanOid = nhanVien1.BoPhan;
                                                         nVien.HRMChucVuOid = thongTinNhanVien.ChucVu;
@@ -729,7 +728,7 @@ namespace QUADARIO.Security.Rest.v1
                                                         nVien.ChucVuText = chucVuNguoiDung == null ? null : chucVuNguoiDung.Ten;
                                                         nVien.NguoiDungId = nguoiDung2 == null ? (int?)null : nguoiDung2.Id;
                                                         nVien.ThuocDonViId = donvi == null ? (int?)null : donvi.Id;
-                                                        unitOfWorkNhanVien.Update<QUADARIO.Security.Core.NhanVien>(nVien);
+                                                        unitOfWorkNhanVien.Update<NhanVien>(nVien);
                                                     }
                                                 }
                                                 unitOfWorkNhanVien.Complete();

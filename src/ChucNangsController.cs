@@ -1,6 +1,5 @@
 using AutoMapper;
 using QUADARIO.Base.Rest.v1;
-using QUADARIO.Security.Rest.v1.Models;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Web.Http;

@@ -1,8 +1,6 @@
 using AutoMapper;
 using QUADARIO.Base.Rest.v1;
-using QUADARIO.Base.Rest.v1.Exceptions;
 using log4net;
-using QUADARIO.Security.Rest.v1.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,7 +35,7 @@ namespace QUADARIO.Security.Rest.v1
                 else chucVus = SecurityCache.ChucVus.ToList();
 
                 apiChucVus = Mapper.Map<IEnumerable<ChucVu>, IEnumerable<ApiChucVu>>(chucVus).ToList();
-                result["ApiDonVis"] = Mapper.Map<IEnumerable<PhongBan>, IEnumerable<ApiPhongBan>>(NDContext.PhongBans.All(filter: "Loai = @0", param: "donvi")).ToList();
+                result["ApiDonVis"] = Mapper.Map<IEnumerable<PhongBan>, IEnumerable<ApiPhongBan>>(NDContext.PhongBans.All(where: "Loai = @0", args: "donvi")).ToList();
                 result["ApiChucVus"] = apiChucVus;
                 result["TotalRow"] = totalRow;
                 return result;

@@ -1,8 +1,6 @@
 using AutoMapper;
 using log4net;
 using QUADARIO.Base.Rest.v1;
-using QUADARIO.Base.Rest.v1.Exceptions;
-using QUADARIO.Security.Rest.v1.Models;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -84,11 +82,11 @@ namespace QUADARIO.Security.Rest.v1
                 IEnumerable<ApiDanhSachNgayNghi> result = null;
                 if (donviid != null)
                 {
-                    result = Mapper.Map<IEnumerable<DanhSachNgayNghi>, IEnumerable<ApiDanhSachNgayNghi>>(NDContext.DanhSachNgayNghis.All(filter: "DonViId=" + donviid.Value.ToString()));
+                    result = Mapper.Map<IEnumerable<DanhSachNgayNghi>, IEnumerable<ApiDanhSachNgayNghi>>(NDContext.DanhSachNgayNghis.All(where: "DonViId=" + donviid.Value.ToString()));
                 }
                 if (result == null || result.Count() == 0)
                 {
-                    result = Mapper.Map<IEnumerable<DanhSachNgayNghi>, IEnumerable<ApiDanhSachNgayNghi>>(NDContext.DanhSachNgayNghis.All(filter: "DonViId IS NULL"));
+                    result = Mapper.Map<IEnumerable<DanhSachNgayNghi>, IEnumerable<ApiDanhSachNgayNghi>>(NDContext.DanhSachNgayNghis.All(where: "DonViId IS NULL"));
                 }
                 return result;
             }

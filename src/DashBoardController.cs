@@ -1,7 +1,5 @@
 using AutoMapper;
 using QUADARIO.Base.Rest.v1;
-using QUADARIO.Security.Domain;
-using QUADARIO.Security.Rest.v1.Models;
 using log4net;
 
 using System.Net.Http;

@@ -2,17 +2,9 @@ using System.Collections.Generic;
 
 using System.Net.Http;
 using System.Web.Http;
-using VALRIVIA_HRM.Models.Repositories;
 using AutoMapper;
-using QUADARIO.Base.Logging;
 using log4net;
-using QUADARIO.Security.Multitenancy;
-using VALRIVIA.UseFul.Exceptions;
-using VALRIVIA_HRM.Models;
 
-using QUADARIO.Base.Rest.v1.Filters;
-using QUADARIO.Security.External;
-using QUADARIO.Base.ExeptionLogging;
 
 namespace QUADARIO.Security.Rest.v1
 {

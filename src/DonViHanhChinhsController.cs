@@ -26,7 +26,7 @@ namespace QUADARIO.Security.Rest.v1
                 int totalRow = 0;
                 IEnumerable<ApiDonViHanhChinh> apidonvihanhchinhs = new List<ApiDonViHanhChinh>();
                 if (filter == null) filter = "";
-                filter += (string.IsNullOrWhiteSpace(filter) ? "" : " and") + " cap='tinhthanh'";
+                filter += (string.IsNullOrWhiteSpace(filter) ? "" : " and") + " cap='tinhthanhpho'";
                 IEnumerable<DonViHanhChinh> paged = NDContext.DonViHanhChinhs
                     .Paged(out totalRow, filter, sort, page, pageSize);
                 apidonvihanhchinhs = AutoMapper.Mapper.Map<IEnumerable<DonViHanhChinh>, IEnumerable<ApiDonViHanhChinh>>(paged);
@@ -146,7 +146,7 @@ namespace QUADARIO.Security.Rest.v1
 
                 var donvihanhchinh = AutoMapper.Mapper.Map<ApiDonViHanhChinh, DonViHanhChinh>(apidonvihanhchinh);
 
-                SetLog<DonViHanhChinh>(IdNguoiDangNhap, null, donvihanhchinh);
+                SetLog(IdNguoiDangNhap, null, donvihanhchinh);
 
 
                 donvihanhchinh.Id = donvihanhchinh.Insert();
@@ -186,7 +186,7 @@ namespace QUADARIO.Security.Rest.v1
                 var donvihanhchinh = AutoMapper.Mapper.Map<ApiDonViHanhChinh, DonViHanhChinh>(apidonvihanhchinh);
 
                 var donViHanhChinhUpdate =SecurityCache.DonViHanhChinhs.Single(t => t.Id == donvihanhchinh.Id);
-                SetLog<DonViHanhChinh>(IdNguoiDangNhap, NDContext.DonViHanhChinhs.Single(id), donvihanhchinh);
+                SetLog(IdNguoiDangNhap, NDContext.DonViHanhChinhs.Single(id), donvihanhchinh);
 
                 donvihanhchinh.Update();
                 Log.InfoFormat($"Cập nhật đơn vị hành chính - Id: {id}");
@@ -215,7 +215,7 @@ namespace QUADARIO.Security.Rest.v1
                 {
                     var donvihanhchinh = donvihanhchinhs[i];
                     donvihanhchinh.ThuTu = i + 1;
-                    SetLog<DonViHanhChinh>(IdNguoiDangNhap, NDContext.DonViHanhChinhs.Single(donvihanhchinh.Id), donvihanhchinh);
+                    SetLog(IdNguoiDangNhap, NDContext.DonViHanhChinhs.Single(donvihanhchinh.Id), donvihanhchinh);
 
                     donvihanhchinh.Update();
                     Log.InfoFormat($"Cập nhật đơn vị hành chính - Id: {donvihanhchinh.Id}");
@@ -239,7 +239,7 @@ namespace QUADARIO.Security.Rest.v1
             try
             {
                 var donvihanhchinh = SecurityCache.DonViHanhChinhs.Single(t => t.Id == id);
-                SetLog<DonViHanhChinh>(IdNguoiDangNhap, NDContext.DonViHanhChinhs.Single(id), null);
+                SetLog(IdNguoiDangNhap, NDContext.DonViHanhChinhs.Single(id), null);
 
                 donvihanhchinh.Delete();
                 Log.InfoFormat($"Xóa đơn vị hành chính - Id: {id}");
@@ -299,7 +299,7 @@ namespace QUADARIO.Security.Rest.v1
         {
             try
             {
-                SetLog<IEnumerable<ApiDonViHanhChinh>>(IdNguoiDangNhap, apidonvihanhchinhs,null);
+                SetLog(IdNguoiDangNhap, apidonvihanhchinhs,null);
                 foreach (var donvihanhchinh in apidonvihanhchinhs)
                 {
                     var donvihanhchinhdelete = SecurityCache.DonViHanhChinhs.Single(i => i.Id == donvihanhchinh.Id);

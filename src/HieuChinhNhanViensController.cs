@@ -1,10 +1,5 @@
 using HRM.Domain;
 using log4net;
-using QUADARIO.AppBase;
-using QUADARIO.AppBase.Controller.BaseAPIController;
-using QUADARIO.Base.Controller;
-using QUADARIO.Base.Controller.Rest;
-using QUADARIO.Base.Rest.v1.Attributes;
 using QUADARIO.Security;
 using AutoMapper;
 using System;
@@ -91,8 +86,8 @@ namespace QUADARIO.Security.Rest.v1
                     var nhanViens = NDContext.NhanViens.All("NguoiDungId = @0", null, 0, nguoiDung.Id).ToList();
                     var apiThemNhanViens = new ApiThemNhanVien();
                     apiThemNhanViens.ApiNguoiDung = Mapper.Map<NguoiDung, ApiNguoiDung>(NDContext.NguoiDungs.Single(nguoiDung.Id));
-                    apiThemNhanViens.ApiNhomQuyens = Mapper.Map<List<NhomQuyen>, List<ApiNhomQuyen>>(NDContext.NhomQuyens.All(nguoiDungThuocNhomQuyen.CommaSeparate(x => x.NhomQuyenId)).ToList());
-                    apiThemNhanViens.ApiNhomLamViecs = Mapper.Map<List<NhomLamViec>, List<ApiNhomLamViec>>(NDContext.NhomLamViecs.All(nguoiDungThamGiaNhom.CommaSeparate(x => x.NhomLamViecId)).ToList());
+                    apiThemNhanViens.ApiNhomQuyens = Mapper.Map<List<NhomQuyen>, List<ApiNhomQuyen>>(NDContext.NhomQuyens.All("Id In (" + nguoiDungThuocNhomQuyen.CommaSeparate(x => x.NhomQuyenId) + ")").ToList());
+                    apiThemNhanViens.ApiNhomLamViecs = Mapper.Map<List<NhomLamViec>, List<ApiNhomLamViec>>(NDContext.NhomLamViecs.All("Id In (" + nguoiDungThamGiaNhom.CommaSeparate(x => x.NhomLamViecId) + ")").ToList());
                     apiThemNhanViens.ApiNhanVienChucVus = new List<ApiNhanVienPhongBanChucVu>();
                     foreach (var nhanVien in nhanViens)
                     {

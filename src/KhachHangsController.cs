@@ -1,6 +1,4 @@
 using QUADARIO.Base.Rest.v1;
-using QUADARIO.Security.Rest.v1.Models;
-using QUADARIO.Security.Domain;
 using PSC.UseFul;
 using System;
 using System.Linq;

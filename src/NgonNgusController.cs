@@ -5,8 +5,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
 using System.Web.Http.Description;
-using QUADARIO.Security.Rest.v1.Models;
-using QUADARIO.Base.Rest.v1.Exceptions;
 using QUADARIO.Base.Rest.v1;
 using System.Runtime.Caching;
 
@@ -49,7 +47,7 @@ namespace QUADARIO.Security.Rest.v1
         {
             var ngonNgu = Mapper.Map<ApiNgonNgu, NgonNgu>(apiNgonNgu);
             ngonNgu.Insert();
-            var banDichs = NDContext.BanDichs.All(filter: "NgonNguId= 5");
+            var banDichs = NDContext.BanDichs.All(where: "NgonNguId= 5");
             foreach (var banDich in banDichs)
             {
                 banDich.Dich = string.Empty;

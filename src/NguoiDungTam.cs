@@ -1,10 +1,8 @@
 using AutoMapper;
 using QUADARIO.Base.Rest.v1;
-using QUADARIO.Base.Rest.v1.Exceptions;
 using log4net;
 using QUADARIO.Security;
 using QUADARIO.Security.Rest.v1;
-using QUADARIO.Security.Rest.v1.Models;
 using System.Net.Http;
 using System.Web.Http;
 using System.Web.Http.Description;

@@ -51,12 +51,12 @@ namespace QUADARIO.Security.Rest.v1
                 NguoiDung nguoiDung = NDContext.NguoiDungs.Single(item.NguoiDungId);
                 apiNguoiDungThuocPhongBan.ApiNguoiDung = Mapper.Map<NguoiDung, ApiNguoiDung>(nguoiDung);
 
-                IEnumerable<NhanVien> nhanviendemo = NDContext.NhanViens.All("Id=@0", null, item.Id);
+                IEnumerable<NhanVien> nhanviendemo = NDContext.NhanViens.All("Id=@0", null, 0, item.Id);
                 var chucvuid = nhanviendemo.CommaSeparate(t=>t.ChucVuId);
                 IEnumerable<ChucVu> chucVus2 = NDContext.ChucVus.All(" Id In (" + chucvuid + ")");
                 apiNguoiDungThuocPhongBan.ApiChucVus.AddRange(Mapper.Map<IEnumerable<ChucVu>, IEnumerable<ApiChucVu>>(chucVus2));
 
-                IEnumerable<NguoiDungThuocNhomQuyen> nguoiDungThuocNhomQuyens = NDContext.NguoiDungThuocNhomQuyens.All("NguoiDungId=@0", null, item.NguoiDungId);
+                IEnumerable<NguoiDungThuocNhomQuyen> nguoiDungThuocNhomQuyens = NDContext.NguoiDungThuocNhomQuyens.All("NguoiDungId=@0", null, 0, item.NguoiDungId);
                 var nhomquyenid = nguoiDungThuocNhomQuyens.CommaSeparate(t => t.NhomQuyenId);
                 apiNguoiDungThuocPhongBan.ApiNhomQuyens = Mapper.Map<IEnumerable<NhomQuyen>, IEnumerable<ApiNhomQuyen>>(NDContext.NhomQuyens.All("Id In (" + nhomquyenid + ")")).ToList();
                 apiNguoiDungThuocPhongBans.Add(apiNguoiDungThuocPhongBan);
@@ -72,7 +72,7 @@ namespace QUADARIO.Security.Rest.v1
         [HttpPut]
         public ApiNguoiDungThuocPhongBan Put([FromBody]ApiNguoiDungThuocPhongBan apiNguoiDungThuocPhongBan)
         {
-            IEnumerable<NhanVien> nhanviens = NDContext.NhanViens.All("Id=@0", null, apiNguoiDungThuocPhongBan.NhanVienId);
+            IEnumerable<NhanVien> nhanviens = NDContext.NhanViens.All("Id=@0", null, 0, apiNguoiDungThuocPhongBan.NhanVienId);
             foreach (NhanVien nhanvien in nhanviens)
             {
                 nhanvien.Delete();
@@ -84,7 +84,7 @@ namespace QUADARIO.Security.Rest.v1
                 nhanVien.ChucVuId = item.Id;
                 nhanVien.Insert();
             }
-            IEnumerable<NguoiDungThuocNhomQuyen> nguoiDungThuocNhomQuyens = NDContext.NguoiDungThuocNhomQuyens.All("NguoiDungId=@0",null, apiNguoiDungThuocPhongBan.ApiNguoiDung.Id);
+            IEnumerable<NguoiDungThuocNhomQuyen> nguoiDungThuocNhomQuyens = NDContext.NguoiDungThuocNhomQuyens.All("NguoiDungId=@0",null, 0, apiNguoiDungThuocPhongBan.ApiNguoiDung.Id);
             foreach (NguoiDungThuocNhomQuyen nguoiDungThuocNhomQuyen in nguoiDungThuocNhomQuyens)
             {
                 nguoiDungThuocNhomQuyen.Delete();

@@ -1,5 +1,6 @@
 using QUADARIO.Base.Rest.v1;
 using QUADARIO.Security.Jwt;
+using PSC.UseFul;
 using QUADARIO.Security.Rest.v1;
 using HRM.Domain;
 using System;
@@ -17,11 +18,10 @@ using log4net;
 using System.Net.Http.Formatting;
 using Newtonsoft.Json;
 using System.Net.Http;
-using QUADARIO.Security.SecurityCache;
+using static QUADARIO.Security.Rest.v1.SecurityCache;
 using System.Web.Http.Results;
 using Newtonsoft.Json.Linq;
 using System.Web.Http.Description;
-using QUADARIO.Integration;
 using System.Text.RegularExpressions;
 
 namespace QUADARIO.Security.Rest.v1
@@ -602,7 +602,7 @@ namespace QUADARIO.Security.Rest.v1
             try
             {
                 var lstReturn = new List<NguoiDung>();
-                lstReturn = NDContext.NguoiDungs.All(filter, sort, page: 0).ToList();
+                lstReturn = NDContext.NguoiDungs.All(filter, sort, limit: 0).ToList();
                 return lstReturn;
             }
             catch (BusinessLayerException ex)

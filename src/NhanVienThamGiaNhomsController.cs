@@ -1,11 +1,8 @@
-using QUADARIO.AppBase.Controller.BaseAPIController;
-using QUADARIO.Base.Rest.v1.Attributes;
 using AutoMapper;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Web.Http;
 using QUADARIO.Base;
-using QUADARIO.Base.Controller;
 
 
 

@@ -1,5 +1,3 @@
-using QUADARIO.AppBase.Controller.BaseAPIController;
-using QUADARIO.Base.Rest.v1.Attributes;
 using QUADARIO.Security.Rest.v1;
 using AutoMapper;
 using System.Collections.Generic;
@@ -7,7 +5,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
 using QUADARIO.Base;
-using QUADARIO.Base.Controller;
 
 namespace QUADARIO.Security.Rest.v1
 {
@@ -24,7 +21,7 @@ namespace QUADARIO.Security.Rest.v1
             var nhomQuyens = NDContext.NhomQuyens.All();
             var apiNhomQuyens = Mapper.Map<IEnumerable<NhomQuyen>, IEnumerable<ApiNhomQuyen>>(nhomQuyens);
 
-            var nguoiDungs = NDContext.NguoiDungs.Paged(ref totalRow, filter, sort, page, pageSize);
+            var nguoiDungs = NDContext.NguoiDungs.Paged(out totalRow, filter, sort, page, pageSize);
             var apinhanviens = Mapper.Map<IEnumerable<NguoiDung>, IEnumerable<ApiNguoiDung>>(nguoiDungs);
 
             dictionary["NhomQuyens"] = apiNhomQuyens;

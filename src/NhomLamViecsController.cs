@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PSC.UseFul;
 
 namespace QUADARIO.Security.Rest.v1
 {
@@ -38,7 +39,7 @@ namespace QUADARIO.Security.Rest.v1
                     nhomlamviecs = NDContext.NhomLamViecs.Paged(out totalLength, filter, sort, page, pageSize.Value);
                 else
                 {
-                    nhomlamviecs = QUADARIO.Security.SecurityCache.NhomLamViecs.ToList();
+                    nhomlamviecs = SecurityCache.NhomLamViecs.ToList();
                 }
                 apinhomlamviecs = nhomlamviecs.Map<IEnumerable<NhomLamViec>, IEnumerable<ApiNhomLamViec>>().ToList();
                 dic["ApiDonVis"]    = NDContext.PhongBans.All("Loai = @0", null, 0, "donvi").Map<IEnumerable<PhongBan>, IEnumerable<ApiPhongBan>>().ToList();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PSC.UseFul;
 
 namespace QUADARIO.Security.Rest.v1
 {

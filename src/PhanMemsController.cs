@@ -1,8 +1,6 @@
 using AutoMapper;
 using QUADARIO.Base.Rest.v1;
-using QUADARIO.Base.Rest.v1.Exceptions;
 using log4net;
-using QUADARIO.Security.Rest.v1.Models;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -252,10 +250,10 @@ namespace QUADARIO.Security.Rest.v1
         public DataQuanLyPhanMem GetTreePhanMem(int? id)
         {
             DataQuanLyPhanMem PhanMemTrees = new DataQuanLyPhanMem();
-            var cyTrees = QUADARIO.Security.SecurityCache.PhanMemTree(id).
-                RenderPhanMem(t => t.Id, t => t.Ten, t => t.MoTa,
-                t => t.Loai, t => t.ParentId);
-            PhanMemTrees.ApiPhanMem = Mapper.Map<PhanMem, ApiPhanMem>(cyTrees);
+            var cyTrees = SecurityCache.PhanMemTree.First(t => t.Data.Id == id).
+                RenderListPhanMem(t => t.Id, t => t.Ten, t => t.MoTa,
+                t => t.ParentId, t => t.AppId, t => t.Loai);
+            PhanMemTrees.ApiPhanMem = cyTrees;
             return PhanMemTrees;
         }
     }

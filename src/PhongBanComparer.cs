@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using QUADARIO.Security.Rest.v1.Models;
 
 namespace QUADARIO.Security.Rest.v1
 {

@@ -56,7 +56,7 @@ namespace QUADARIO.Security.Rest.v1
         {
             try
             {
-                return Mapper.Map<IEnumerable<PhongBan>, IEnumerable<ApiPhongBan>>(NDContext.PhongBans.All(dk: "Id = @0", values:donViTiepNhanId)).ToList();
+                return Mapper.Map<IEnumerable<PhongBan>, IEnumerable<ApiPhongBan>>(NDContext.PhongBans.All(where: "Id = @0", args:donViTiepNhanId)).ToList();
             }
             catch (BusinessLayerException ex)
             {

@@ -22,7 +22,7 @@ namespace QUADARIO.Security.Rest.v1
         {
             var result = new DataQuanLyMenu();
 
-            result.ApiMenu = SecurityCache.MenuTree.RenderList<Menu>(
+            result.ApiMenu = SecurityCache.MenuTree.RenderList(
                 t => t.Id,
                 t => t.Ten,
                 t => t.DuongDan, 

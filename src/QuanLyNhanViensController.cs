@@ -1,7 +1,4 @@
 using log4net;
-using QUADARIO.AppBase.Controller.BaseAPIController;
-using QUADARIO.AppBase.Controller.NDSession;
-using QUADARIO.Base.Rest.v1.Attributes;
 using QUADARIO.Security;
 using QUADARIO.Security.Rest.v1;
 using AutoMapper;
@@ -11,7 +8,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
 using QUADARIO.Base;
-using QUADARIO.Base.Controller;
 using PSC.UseFul;
 
 namespace QUADARIO.Security.Rest.v1
@@ -91,6 +87,7 @@ namespace QUADARIO.Security.Rest.v1
         public void RefreshDataSearch()
         {
             var nguoiDungs = NDContext.NguoiDungs.All();
+            GoLucene.AddUpdateLuceneIndex(nguoiDungs);
         }
 
         // POST api/QuanLyNhanViens
@@ -140,7 +137,7 @@ namespace QUADARIO.Security.Rest.v1
                 nguoiDung.KhongChoDangNhap = apiQuanLyNhanVien.KhongChoDangNhap;
                 ApiQuanLyNhanVien olanhomquyen = Mapper.Map<NguoiDung, ApiQuanLyNhanVien>(nguoiDung);
                 string nhomquyensString = NDContext.NguoiDungThuocNhomQuyens.All("NguoiDungId = @0", null, 0, nguoiDung.Id).CommaSeparate(x => x.NhomQuyenId);
-                olanhomquyen.ApiNhomQuyens = Mapper.Map<List<NhomQuyen>, List<ApiNhomQuyen>>(NDContext.NhomQuyens.All(nhomquyensString).ToList());
+                olanhomquyen.ApiNhomQuyens = Mapper.Map<List<NhomQuyen>, List<ApiNhomQuyen>>(NDContext.NhomQuyens.All("Id In (" + nhomquyensString + ")").ToList());
                 SetLog(IdNguoiDangNhap, olanhomquyen, apiQuanLyNhanVien);
                 nguoiDung.Update();
                 IEnumerable<NguoiDungThuocNhomQuyen> nguoiDungThuocNhomQuyens = NDContext.NguoiDungThuocNhomQuyens.All("NguoiDungId=@0", null, 0, id);

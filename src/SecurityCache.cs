@@ -20,6 +20,8 @@ namespace QUADARIO.Security.Rest.v1
         public static readonly String PhanQuyenKey = "PhanQuyenKey";
         public static readonly String PhongBanTheoNguoiDungKey = "PhongBanTheoNguoiDungKey";
         public static readonly String NhanVienKey = "NhanVienKey"; 
+        public static readonly String DonViHanhChinhKey = "DonViHanhChinhKey";
+        public static readonly String PhongBanTreeKey = "PhongBanTreeKey";
 
         public static void Clear()
         {
@@ -41,11 +43,11 @@ namespace QUADARIO.Security.Rest.v1
 
         }
 
-        public static Dictionary<int?, PhongBan> PhongBans
+        public static List<PhongBan> PhongBans
         {
             get
             {
-                var result = NDContext.PhongBans.All(orderBy: "Ten").ToDictionary(a => a.Id);
+                var result = NDContext.PhongBans.All(orderBy: "Ten").ToList();
                 return result;
             }
         }
@@ -67,11 +69,11 @@ namespace QUADARIO.Security.Rest.v1
             }
         }
 
-        public static Dictionary<int?, NhomLamViec> NhomLamViecs
+        public static List<NhomLamViec> NhomLamViecs
         {
             get
             {
-                var result = NDContext.NhomLamViecs.All(orderBy: "Ten").ToDictionary(a => a.Id);
+                var result = NDContext.NhomLamViecs.All(orderBy: "Ten").ToList();
                 return result;
             }
         }
@@ -99,6 +101,33 @@ namespace QUADARIO.Security.Rest.v1
             }
         }
 
+        public static IEnumerable<ChucVu> ChucVus
+        {
+            get
+            {
+                var result = NDContext.ChucVus.All(orderBy: "Ten");
+                return result;
+            }
+        }
+
+        public static IEnumerable<NhomQuyen> NhomQuyens
+        {
+            get
+            {
+                var result = NDContext.NhomQuyens.All(orderBy: "Ten");
+                return result;
+            }
+        }
+
+        public static IEnumerable<DonViHanhChinh> DonViHanhChinhs
+        {
+            get
+            {
+                var result = NDContext.DonViHanhChinhs.All(orderBy: "[ChaId], [ThuTu]");
+                return result;
+            }
+        }
+
         public static IEnumerable<PhanQuyen> PhanQuyens
         {
             get
@@ -110,7 +139,7 @@ namespace QUADARIO.Security.Rest.v1
                     lock (locker)
                     {
                         list = NDContext.PhanQuyens.All();
-                        Add(PhongBanKey, list, DateTime.Now.AddHours(24));
+                        Add(PhanQuyenKey, list, DateTime.Now.AddHours(24));
                     }
                 }
 
@@ -233,6 +262,78 @@ namespace QUADARIO.Security.Rest.v1
 
                 return tree;
             }
+        }
+
+        public static TreeNode<DonViHanhChinh> DonViHanhChinhTree
+        {
+            get
+            {
+                var tree = cache[DonViHanhChinhKey] as TreeNode<DonViHanhChinh>;
+
+                lock (locker)
+                {
+                    var donViHanhChinhs = DonViHanhChinhs.ToList();
+                    //gốc là dòng "Root" (ChaId rỗng); nếu chưa có thì tạo gốc tạm
+                    var root = donViHanhChinhs.FirstOrDefault(x => !x.ChaId.HasValue && x.Ten == "Root") ?? new DonViHanhChinh() { Ten = "Root" };
+                    tree = TaoCay(root, donViHanhChinhs.Where(x => x != root).ToList(), x => x.Id, x => x.ChaId);
+
+                    Add(DonViHanhChinhKey, tree, DateTime.Now.AddHours(24));
+                }
+
+                return tree;
+            }
+        }
+
+        public static string DonViHanhChinhTreeRendered(int? donviId)
+        {
+            var node = DonViHanhChinhTree.FindNode(t => t.Data.Id == donviId);
+            if (node == null) return "";
+            var html = node.Render(t => t.Id, t => t.Ten);
+            //gốc "Root" tự trả về <ol>; đơn vị khác là một <li> nên bọc trong <ol>
+            if (node.Data.Ten != "Root") html = "<ol class='dd-list'>" + html + "</ol>";
+            return html;
+        }
+
+        public static string DanhSachDonViHanhChinhTreeRenderByParent(int? donviId)
+        {
+            var tree = new TreeNode<DonViHanhChinh>(new DonViHanhChinh() { Ten = "Root" });
+            foreach (var donViHanhChinh in DonViHanhChinhs.Where(t => t.ChaId == donviId).OrderBy(t => t.ThuTu))
+                tree.AddChild(donViHanhChinh);
+            return tree.Render(t => t.Id, t => t.Ten);
+        }
+
+        public static TreeNode<PhongBan> PhongBanTree_V1
+        {
+            get
+            {
+                var tree = cache[PhongBanTreeKey] as TreeNode<PhongBan>;
+
+                lock (locker)
+                {
+                    tree = TaoCay(new PhongBan() { Ten = "Root" }, PhongBans, x => x.Id, x => x.PhongBanParentId);
+
+                    Add(PhongBanTreeKey, tree, DateTime.Now.AddHours(24));
+                }
+
+                return tree;
+            }
+        }
+
+        //Tạo cây từ danh sách: các dòng không có cha (hoặc cha không nằm trong danh sách) là con của gốc
+        private static TreeNode<T> TaoCay<T>(T root, List<T> items, Func<T, int?> getId, Func<T, int?> getChaId)
+        {
+            var tree = new TreeNode<T>(root);
+            var ids = items.Select(getId).ToList();
+            foreach (var item in items.Where(x => !getChaId(x).HasValue || !ids.Contains(getChaId(x))))
+                ThemNode(tree, item, items, getId, getChaId);
+            return tree;
+        }
+
+        private static void ThemNode<T>(TreeNode<T> parent, T item, List<T> items, Func<T, int?> getId, Func<T, int?> getChaId)
+        {
+            var node = parent.AddChild(item);
+            foreach (var child in items.Where(x => getChaId(x) == getId(item) && getId(x) != getId(item)))
+                ThemNode(node, child, items, getId, getChaId);
         }
 
         private static readonly string InternationalizationKey = "InternationalizationKey";

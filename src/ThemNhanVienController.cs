@@ -1,6 +1,6 @@
 using AutoMapper;
 using log4net;
-using VALRIVIA.UseFul;
+using PSC.UseFul;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,5 @@
 using AutoMapper;
-using VALRIVIA.UseFul;
+using PSC.UseFul;
 using System;
 using System.Linq;
 using System.Net.Http;

@@ -110,5 +110,30 @@ namespace QUADARIO.Security.Rest.v1
             }
             return apiPhanMem;
         }
+
+        public List<T> GetList(Func<T, int?> getId, Func<T, string> getName)
+        {
+            var list = new List<T>();
+            if (getId(Data).HasValue && getName(Data) != "Root")
+                list.Add(Data);
+            if (!IsLeaf)
+            {
+                foreach (var child in Children)
+                    list.AddRange(child.GetList(getId, getName));
+            }
+            return list;
+        }
+
+        public DonViHanhChinh RenderDonViHanhChinhList(Func<T, DonViHanhChinh> map)
+        {
+            var donViHanhChinh = map(Data);
+            donViHanhChinh.DanhSachDonViHanhChinh = new List<DonViHanhChinh>();
+            if (!IsLeaf)
+            {
+                foreach (var child in Children)
+                    donViHanhChinh.DanhSachDonViHanhChinh.Add(child.RenderDonViHanhChinhList(map));
+            }
+            return donViHanhChinh;
+        }
     }
 }

@@ -18,7 +18,7 @@ namespace QUADARIO.Security.Rest.v1
             int page = 1,
             int? pageSize = null)
         {
-            var results = NDContext.PhanQuyens.All(filter: filter, sort: sort);
+            var results = NDContext.PhanQuyens.All(where: filter, orderBy: sort);
             return results;
         }
 
