@@ -1,0 +1,24 @@
+using QUADARIO.Security;
+using System.Net;
+using Xunit;
+using static Security.Tests.TestHost;
+
+namespace Security.Tests
+{
+    public class TokensTests
+    {
+        [Fact]
+        public void AccessCodeIsStoredAndTokenIsChecked()
+        {
+            string code = Get("api/v1/Tokens/GetAccessCode", null).ToString();
+            Assert.Matches("^[0-9a-f]{32}$", code);
+            Assert.NotNull(NDContext.RefreshTokens.Single("KeyId = @0", code));
+
+            Assert.Equal(HttpStatusCode.Unauthorized, Send("GET", "api/v1/Tokens/Validate", null, null).Status);
+            Assert.Equal(HttpStatusCode.Unauthorized, Send("GET", "api/v1/Tokens/Validate", null, "not-a-token").Status);
+            var valid = Get("api/v1/Tokens/Validate");
+            Assert.Equal(Admin, (string)valid["userLogin"]);
+            Assert.Equal("1", (string)valid["userId"]);
+        }
+    }
+}
