@@ -40,7 +40,11 @@ namespace Security.Tests
                 File.Copy(file, Path.Combine(Site, "bin", Path.GetFileName(file)));
             File.Copy(typeof(TestHost).Assembly.Location, Path.Combine(Site, "bin", "Security.Tests.dll"));
             File.Copy(Path.Combine(src, "Global.asax"), Path.Combine(Site, "Global.asax"));
-            File.WriteAllText(Path.Combine(Site, "Web.config"), File.ReadAllText(Path.Combine(src, "Web.config")).Replace("127.0.0.1:58382", "127.0.0.1:58392"));
+            var free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            File.WriteAllText(Path.Combine(Site, "Web.config"), File.ReadAllText(Path.Combine(src, "Web.config")).Replace("127.0.0.1:58382", "127.0.0.1:" + port));
             string data = Path.Combine(Site, "App_Data");
             Directory.CreateDirectory(data);
             Sqlite(Path.Combine(data, "Security.db"), Path.Combine(src, "App_Data", "Security.sql"));
@@ -51,7 +55,7 @@ namespace Security.Tests
             Directory.CreateDirectory(zones);
             File.Copy("/usr/share/zoneinfo/Asia/Bangkok", Path.Combine(zones, "SE Asia Standard Time"));
             Environment.SetEnvironmentVariable("TZDIR", zones);
-            esign = new ESignServer.ESignServer("http://127.0.0.1:58392/", ESignKey);
+            esign = new ESignServer.ESignServer("http://127.0.0.1:" + port + "/", ESignKey);
             esign.Start();
             host = (SiteHost)ApplicationHost.CreateApplicationHost(typeof(SiteHost), "/", Site);
         }
