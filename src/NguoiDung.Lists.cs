@@ -81,11 +81,8 @@ namespace QUADARIO.Security
         /// </summary>
         public static IEnumerable<object> LayDanhSachKhachHang(string keywork, string type)
         {
-            if (string.IsNullOrWhiteSpace(keywork))
-                return Enumerable.Empty<object>();
-
             var args = new List<object>();
-            var where = "Loai = 'khachhang' AND (DaXoa is null OR DaXoa = 0)" + DieuKienTimKiem(keywork, type, args);
+            var where = "Loai = 'khachhang'" + DieuKienTimKiem(keywork, type, args);
             return NDContext.NguoiDungs.All(where, "Ten, HoVaTenDem", 0, args.ToArray()).Select(t => (object)new
             {
                 t.Id,
