@@ -85,15 +85,15 @@ namespace Security.Tests
 
         /// <summary>
         /// Sends a request to the site. token "admin": the administrator's; null: no header.
-        /// A string body is sent as a JSON string, any other object as JSON.
+        /// A string body is sent as a JSON string, any other object as JSON; with a contentType, the string body as it is.
         /// </summary>
-        public static Response Send(string method, string url, object body = null, string token = "admin")
+        public static Response Send(string method, string url, object body = null, string token = "admin", string contentType = null)
         {
             var headers = new List<string>();
             if (token != null)
                 headers.Add("Authorization: Bearer " + (token == "admin" ? Token() : token));
-            string json = body == null ? null : Newtonsoft.Json.JsonConvert.SerializeObject(body);
-            var r = host.Process(method, url, headers.ToArray(), json);
+            string json = body == null ? null : contentType != null ? (string)body : Newtonsoft.Json.JsonConvert.SerializeObject(body);
+            var r = host.Process(method, url, headers.ToArray(), json, contentType);
             return new Response { Status = (HttpStatusCode)(int)r[0], Text = (string)r[1] };
         }
 
@@ -124,9 +124,9 @@ namespace Security.Tests
     /// <summary>Runs in the site's AppDomain: hands one request to ASP.NET and waits for the answer.</summary>
     public class SiteHost : MarshalByRefObject
     {
-        public object[] Process(string method, string url, string[] headers, string body)
+        public object[] Process(string method, string url, string[] headers, string body, string contentType = null)
         {
-            var request = new Request(method, url, headers, body == null ? new byte[0] : Encoding.UTF8.GetBytes(body));
+            var request = new Request(method, url, headers, body == null ? new byte[0] : Encoding.UTF8.GetBytes(body), contentType);
             HttpRuntime.ProcessRequest(request);
             request.Done.WaitOne();
             return new object[] { request.Status, Encoding.UTF8.GetString(request.Output.ToArray()) };
@@ -136,20 +136,21 @@ namespace Security.Tests
 
         private class Request : SimpleWorkerRequest
         {
-            private readonly string method, path;
+            private readonly string method, path, contentType;
             private readonly string[] headers;
             private readonly byte[] body;
             public readonly ManualResetEvent Done = new ManualResetEvent(false);
             public readonly MemoryStream Output = new MemoryStream();
             public int Status = 200;
 
-            public Request(string method, string url, string[] headers, byte[] body)
+            public Request(string method, string url, string[] headers, byte[] body, string contentType)
                 : base(url.Split('?')[0], url.Contains("?") ? url.Substring(url.IndexOf('?') + 1) : "", TextWriter.Null)
             {
                 this.method = method;
                 this.path = "/" + url.Split('?')[0];
                 this.headers = headers;
                 this.body = body;
+                this.contentType = contentType ?? "application/json; charset=utf-8";
             }
 
             public override string GetHttpVerbName() { return method; }
@@ -165,7 +166,7 @@ namespace Security.Tests
 
             public override string GetKnownRequestHeader(int index)
             {
-                if (index == HeaderContentType && body.Length > 0) return "application/json; charset=utf-8";
+                if (index == HeaderContentType && body.Length > 0) return contentType;
                 if (index == HeaderContentLength) return body.Length.ToString();
                 if (index == HeaderAuthorization)
                     return headers.Where(h => h.StartsWith("Authorization: ")).Select(h => h.Substring(15)).FirstOrDefault();
