@@ -293,9 +293,10 @@ CREATE TABLE Error (
     CreatedOn DATETIME DEFAULT CURRENT_TIMESTAMP
 );
 
--- Seed rows: the root menu (SecurityCache names Id 60), the function 1 that menus check,
+-- Seed rows: the root menu (SecurityCache names Id 60), the root administrative unit (named "Root"), the function 1 that menus check,
 -- the group Administrators, one unit and its administrator (password Admin@123, stored as MD5 hex).
 INSERT INTO Menu (Id, Ten, An, ThuTu) VALUES (60, 'Root', 0, 0);
+INSERT INTO DonViHanhChinh (Id, Ten, ThuTu) VALUES (1, 'Root', 0);
 INSERT INTO ChucNang (Id, Ten) VALUES (1, 'Quản trị hệ thống');
 INSERT INTO NhomQuyen (Id, Ten, MoTa, IsSystem) VALUES (1, 'Administrators', 'Quản trị hệ thống', 1);
 INSERT INTO PhongBan (Id, Ten, MaPhongBan, Loai, ThuTu) VALUES (1, 'Đơn vị quản trị', 'QT', 'donvi', 1);

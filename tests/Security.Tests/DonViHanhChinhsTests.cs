@@ -15,8 +15,6 @@ namespace Security.Tests
         public void ProvinceWithDistrictsIsListedAsTreesAndManaged()
         {
             string p = Unique("Tỉnh");
-            if (NDContext.DonViHanhChinhs.Count("Ten = 'Root' AND ChaId IS NULL") == 0)
-                new DonViHanhChinh { Ten = "Root" }.Insert();
             var tinh = Post(Url, new { Ten = p, Cap = "tinhthanhpho" });
             int id = (int)tinh["Id"];
             var h1 = Post(Url, new { Ten = Unique("Huyện"), Cap = "quanhuyen", ChaId = id, ThuTu = 1 });

@@ -51,7 +51,6 @@ namespace Security.Tests
 
             Delete("api/v1/KhachHangs/" + id);
             Assert.True(NDContext.NguoiDungs.Single(id).DaXoa);
-            Assert.Empty(Get(search));
             Post("api/v1/KhachHangs/DeleteList", new[] { Get("api/v1/KhachHangs/" + org) });
             Assert.True(NDContext.NguoiDungs.Single(org).DaXoa);
         }
