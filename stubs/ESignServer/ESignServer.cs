@@ -9,7 +9,6 @@ using System.Globalization;
 using System.Net;
 using System.Text;
 using System.Threading;
-using System.Web;
 
 namespace ESignServer
 {
@@ -97,7 +96,7 @@ namespace ESignServer
                 TraLoi(context.Response, 405, "{\"error\":\"Method not allowed\"}");
                 return;
             }
-            NameValueCollection query = HttpUtility.ParseQueryString(context.Request.Url.Query, Encoding.UTF8);
+            NameValueCollection query = ParseQuery(context.Request.Url.Query);
             if (string.IsNullOrEmpty(_apiKey) || query["code"] != _apiKey)
             {
                 TraLoi(context.Response, 401, "{\"error\":\"Invalid API key\"}");
@@ -134,6 +133,21 @@ namespace ESignServer
                 + ",\"notAfter\":" + Json(now.AddYears(1).ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture))
                 + "}";
             TraLoi(context.Response, 200, body);
+        }
+
+        // Not System.Web's HttpUtility: in a process that reads its own App.config (the tests host this server),
+        // touching System.Web under Mono swaps in the web configuration and the App.config settings vanish.
+        private static NameValueCollection ParseQuery(string query)
+        {
+            var result = new NameValueCollection();
+            foreach (string part in query.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int i = part.IndexOf('=');
+                string name = i < 0 ? part : part.Substring(0, i);
+                string value = i < 0 ? "" : part.Substring(i + 1);
+                result.Add(Uri.UnescapeDataString(name.Replace('+', ' ')), Uri.UnescapeDataString(value.Replace('+', ' ')));
+            }
+            return result;
         }
 
         private static void ThemPhan(ref string subject, string ten, string giaTri)
