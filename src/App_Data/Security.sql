@@ -1,9 +1,10 @@
 -- Security database schema (SQLite, standing in for the SQL Server database).
 -- One table per entity, no foreign keys. GUID columns are text (BinaryGUID=False).
+-- Ids are AUTOINCREMENT: like an IDENTITY column, a deleted row's Id is never given to a new row.
 -- Create the database with: sqlite3 src/App_Data/Security.db < src/App_Data/Security.sql
 
 CREATE TABLE NguoiDung (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     DonViId INT,
     TenDangNhap NVARCHAR(255),
     TenDayDu NVARCHAR(255),
@@ -64,7 +65,7 @@ CREATE TABLE NguoiDung (
 );
 
 CREATE TABLE PhongBan (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     Ten NVARCHAR(255),
     MaPhongBan NVARCHAR(50),
     ThuTu INT,
@@ -94,7 +95,7 @@ CREATE TABLE PhongBan (
 );
 
 CREATE TABLE NhanVien (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     NguoiDungId INT,
     PhongBanId INT,
     ChucVuId INT,
@@ -111,7 +112,7 @@ CREATE TABLE NhanVien (
 );
 
 CREATE TABLE ChucVu (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     Ten NVARCHAR(255),
     ThuocDonViId INT,
     HRMOid NVARCHAR(36),
@@ -119,7 +120,7 @@ CREATE TABLE ChucVu (
 );
 
 CREATE TABLE NhomQuyen (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     Ten NVARCHAR(255),
     MoTa NVARCHAR(1000),
     IsSystem BIT NOT NULL DEFAULT 0,
@@ -129,7 +130,7 @@ CREATE TABLE NhomQuyen (
 );
 
 CREATE TABLE NhomLamViec (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     Ten NVARCHAR(255),
     ThuocDonViId INT,
     AppId INT,
@@ -138,21 +139,21 @@ CREATE TABLE NhomLamViec (
 );
 
 CREATE TABLE NguoiDungThuocNhomQuyen (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     NguoiDungId INT,
     NhomQuyenId INT,
     CreatedOn DATETIME DEFAULT CURRENT_TIMESTAMP
 );
 
 CREATE TABLE NguoiDungThamGiaNhom (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     NguoiDungId INT,
     NhomLamViecId INT,
     CreatedOn DATETIME DEFAULT CURRENT_TIMESTAMP
 );
 
 CREATE TABLE PhanMem (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     Ten NVARCHAR(255),
     ControllerName NVARCHAR(255),
     ActionName NVARCHAR(255),
@@ -164,7 +165,7 @@ CREATE TABLE PhanMem (
 );
 
 CREATE TABLE PhanQuyen (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     DoiTuongSuDungId INT,
     TenDoiTuongSuDung NVARCHAR(255),
     LoaiDoiTuongSuDung NVARCHAR(50),
@@ -178,7 +179,7 @@ CREATE TABLE PhanQuyen (
 );
 
 CREATE TABLE ChucNang (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     Ten NVARCHAR(255),
     ControllerName NVARCHAR(255),
     ActionName NVARCHAR(255),
@@ -187,14 +188,14 @@ CREATE TABLE ChucNang (
 );
 
 CREATE TABLE DoiTuongDuocPhanQuyen (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     Ten NVARCHAR(255),
     MoTa NVARCHAR(1000),
     IdTuCap NVARCHAR(255)
 );
 
 CREATE TABLE Menu (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     Ten NVARCHAR(255),
     DuongDan NVARCHAR(500),
     An BIT DEFAULT 0,
@@ -204,7 +205,7 @@ CREATE TABLE Menu (
 );
 
 CREATE TABLE DonViHanhChinh (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     Ten NVARCHAR(255),
     ThuTu INT,
     ChaId INT,
@@ -214,13 +215,13 @@ CREATE TABLE DonViHanhChinh (
 );
 
 CREATE TABLE DonViPhanMem (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     DonViId INT,
     AppId INT
 );
 
 CREATE TABLE ConfigRouteLink (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     AppName NVARCHAR(255),
     AppLink NVARCHAR(500),
     AppApiLink NVARCHAR(500),
@@ -228,7 +229,7 @@ CREATE TABLE ConfigRouteLink (
 );
 
 CREATE TABLE CauHinhChung (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     Loai NVARCHAR(255),
     DonViId INT,
     GiaTri NVARCHAR(4000),
@@ -237,7 +238,7 @@ CREATE TABLE CauHinhChung (
 );
 
 CREATE TABLE DanhSachNgayNghi (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     TenKyNghi NVARCHAR(255),
     ThoiGianBatDau DATETIME,
     ThoiGianKetThuc DATETIME,
@@ -246,7 +247,7 @@ CREATE TABLE DanhSachNgayNghi (
 );
 
 CREATE TABLE BanDich (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     TuKhoa NVARCHAR(500),
     Dich NVARCHAR(4000),
     MoTa NVARCHAR(1000),
@@ -255,7 +256,7 @@ CREATE TABLE BanDich (
 );
 
 CREATE TABLE NgonNgu (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     Ten NVARCHAR(255),
     KyHieu NVARCHAR(50),
     KichHoat BIT NOT NULL DEFAULT 0,
@@ -263,7 +264,7 @@ CREATE TABLE NgonNgu (
 );
 
 CREATE TABLE RefreshToken (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     KeyId NVARCHAR(255),
     Subject NVARCHAR(255),
     ClientId NVARCHAR(255),
@@ -274,14 +275,14 @@ CREATE TABLE RefreshToken (
 );
 
 CREATE TABLE LichSuNguoiDung (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     NguoiDungId INT,
     ThucHien NVARCHAR(1000),
     ThoiGian DATETIME DEFAULT CURRENT_TIMESTAMP
 );
 
 CREATE TABLE Error (
-    Id INTEGER PRIMARY KEY,
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
     UserId NVARCHAR(255),
     Exception NVARCHAR(4000),
     Message NVARCHAR(4000),

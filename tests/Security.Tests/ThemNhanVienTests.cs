@@ -1,0 +1,60 @@
+using Newtonsoft.Json.Linq;
+using PSC.UseFul;
+using QUADARIO.Security;
+using System;
+using System.Linq;
+using Xunit;
+using static Security.Tests.TestHost;
+
+namespace Security.Tests
+{
+    public class ThemNhanVienTests
+    {
+        [Fact]
+        public void StaffAreAddedAndEditedWithPositionsAndGroups()
+        {
+            PhongBan pb = new PhongBan { Ten = Unique("pb"), Loai = "phong", ThuocDonViId = 1 }, pb2 = new PhongBan { Ten = Unique("pb"), Loai = "phong", ThuocDonViId = 1 };
+            var chucVu = new ChucVu { Ten = Unique("cv") };
+            NhomQuyen nq = new NhomQuyen { Ten = Unique("nq") }, nq2 = new NhomQuyen { Ten = Unique("nq") };
+            NhomLamViec nlv = new NhomLamViec { Ten = Unique("nlv") }, nlv2 = new NhomLamViec { Ten = Unique("nlv") };
+            pb.Insert(); pb2.Insert(); chucVu.Insert(); nq.Insert(); nq2.Insert(); nlv.Insert(); nlv2.Insert();
+
+            var template = Get("api/v1/ThemNhanVien");
+            Assert.Contains(template["ApiDonVis"], d => (int)d["Id"] == 1);
+            Assert.Contains(template["ApiPhongBans"], p => (int)p["Id"] == pb.Id);
+            string email = Guid.NewGuid().ToString("n") + "@test.local";
+            Post("api/v1/ThemNhanVien", new
+            {
+                ApiNguoiDung = new { Email = email, TenDangNhap = email, MatKhau = "Mk@123", Ten = "Thêm" },
+                ApiNhomQuyens = new[] { new { nq.Id } },
+                ApiNhomLamViecs = new[] { new { nlv.Id } },
+                ApiNhanVienChucVus = new[] { new { ApiPhongBan = new { pb.Id }, ApiChucVu = new { chucVu.Id } } }
+            });
+            var nd = NDContext.NguoiDungs.Single("Email = @0", email);
+            Assert.Equal("Mk@123".AsEncodeMD5(), nd.MatKhau);
+            Assert.False(nd.KhongChoDangNhap);
+            Assert.True((bool)Get("api/v1/themnhanvien/KiemTraUserNayDaCoChua?filter=" + Uri.EscapeDataString("Email = '" + email + "'")));
+            var nv = NDContext.NhanViens.All("NguoiDungId = @0", null, 0, nd.Id).Single();
+            Assert.Equal(pb.Id, nv.PhongBanId);
+            nv.ChucVuId = chucVu.Id; // ThemNhanVien saves no position (ChucVuId), which HieuChinhNhanViens needs
+            nv.Update();
+
+            var them = Get("api/v1/HieuChinhNhanViens/" + nd.Id)["ApiThemNhanVien"];
+            Assert.Equal(email, (string)them["ApiNguoiDung"]["Email"]);
+            Assert.Equal(chucVu.Ten, (string)them["ApiNhanVienChucVus"].Single()["ApiChucVu"]["Ten"]);
+            Assert.Equal(pb.Id, (int)them["ApiNhanVienChucVus"].Single()["ApiPhongBan"]["Id"]);
+            Assert.Equal(nq.Id, (int)them["ApiNhomQuyens"].Single()["Id"]);
+            Assert.Equal(nlv.Id, (int)them["ApiNhomLamViecs"].Single()["Id"]);
+
+            them["ApiNguoiDung"]["Ten"] = "Sửa";
+            them["ApiNhomQuyens"] = JArray.FromObject(new[] { new { nq2.Id } });
+            them["ApiNhomLamViecs"] = JArray.FromObject(new[] { new { nlv2.Id } });
+            them["ApiNhanVienChucVus"][0]["ApiPhongBan"]["Id"] = pb2.Id;
+            Put("api/v1/HieuChinhNhanViens/" + nd.Id, them);
+            Assert.Equal("Sửa", NDContext.NguoiDungs.Single(nd.Id).Ten);
+            Assert.Equal(nq2.Id, NDContext.NguoiDungThuocNhomQuyens.All("NguoiDungId = @0", null, 0, nd.Id).Single().NhomQuyenId);
+            Assert.Equal(nlv2.Id, NDContext.NguoiDungThamGiaNhoms.All("NguoiDungId = @0", null, 0, nd.Id).Single().NhomLamViecId);
+            Assert.Equal(pb2.Id, NDContext.NhanViens.All("NguoiDungId = @0", null, 0, nd.Id).Single().PhongBanId);
+        }
+    }
+}
