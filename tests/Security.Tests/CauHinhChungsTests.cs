@@ -12,10 +12,10 @@ namespace Security.Tests
         [Fact]
         public void UnitSettingReplacesTheOldOneAndFallsBackToTheDefault()
         {
+            string tenDonVi = Unique("Đơn vị");
             if (NDContext.CauHinhChungs.Single("DonViId IS NULL") == null)
                 new CauHinhChung { Loai = "ThoiGianLamViec", GiaTri = "mặc định" }.Insert();
             int macDinh = NDContext.CauHinhChungs.Single("DonViId IS NULL").Id.Value;
-            string tenDonVi = Unique("Đơn vị");
             int donVi = new PhongBan { Ten = tenDonVi, Loai = "donvi" }.Insert();
             Post("api/v1/CauHinhChungs", new { Loai = "ThoiGianLamViec", DonViId = donVi, GiaTri = "a" });
             Post("api/v1/CauHinhChungs", new { Loai = "ThoiGianLamViec", DonViId = donVi, GiaTri = "b" });
