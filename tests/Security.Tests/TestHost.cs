@@ -87,11 +87,13 @@ namespace Security.Tests
         /// Sends a request to the site. token "admin": the administrator's; null: no header.
         /// A string body is sent as a JSON string, any other object as JSON; with a contentType, the string body as it is.
         /// </summary>
-        public static Response Send(string method, string url, object body = null, string token = "admin", string contentType = null)
+        public static Response Send(string method, string url, object body = null, string token = "admin", string contentType = null, string cookie = null)
         {
             var headers = new List<string>();
             if (token != null)
                 headers.Add("Authorization: Bearer " + (token == "admin" ? Token() : token));
+            if (cookie != null)
+                headers.Add("Cookie: " + cookie);
             string json = body == null ? null : contentType != null ? (string)body : Newtonsoft.Json.JsonConvert.SerializeObject(body);
             var r = host.Process(method, url, headers.ToArray(), json, contentType);
             return new Response { Status = (HttpStatusCode)(int)r[0], Text = (string)r[1] };
@@ -173,9 +175,8 @@ namespace Security.Tests
             {
                 if (index == HeaderContentType && body.Length > 0) return contentType;
                 if (index == HeaderContentLength) return body.Length.ToString();
-                if (index == HeaderAuthorization)
-                    return headers.Where(h => h.StartsWith("Authorization: ")).Select(h => h.Substring(15)).FirstOrDefault();
-                return null;
+                string name = GetKnownRequestHeaderName(index) + ": ";
+                return headers.Where(h => h.StartsWith(name)).Select(h => h.Substring(name.Length)).FirstOrDefault();
             }
 
             public override void SendStatus(int statusCode, string statusDescription) { Status = statusCode; }

@@ -8,7 +8,7 @@ namespace Security.Tests
     public class TokensTests
     {
         [Fact]
-        public void AccessCodeIsStoredAndTokenIsChecked()
+        public void AccessCodeIsStoredTokenIsCheckedAndLogoutEndsTheSession()
         {
             string code = Get("api/v1/Tokens/GetAccessCode", null).ToString();
             Assert.Matches("^[0-9a-f]{32}$", code);
@@ -19,6 +19,13 @@ namespace Security.Tests
             var valid = Get("api/v1/Tokens/Validate");
             Assert.Equal(Admin, (string)valid["userLogin"]);
             Assert.Equal("1", (string)valid["userId"]);
+
+            string session = Unique("s"), other = Unique("s");
+            foreach (var s in new[] { session, session, other })
+                NDContext.RefreshTokens.Insert(new RefreshToken { KeyId = Unique("k"), SessionId = s });
+            Assert.True((bool)Send("GET", "api/Tokens/Logout", null, null, null, "SessionId=" + session).Json());
+            Assert.Equal(0, NDContext.RefreshTokens.Count("SessionId = @0", session));
+            Assert.Equal(1, NDContext.RefreshTokens.Count("SessionId = @0", other));
         }
     }
 }
