@@ -129,6 +129,7 @@ namespace QUADARIO.Security.Rest.v1
                         NhanVien nhanVien = new NhanVien();
                         nhanVien.NguoiDungId = nguoiDung.Id;
                         nhanVien.PhongBanId = item.ApiPhongBan.Id;
+                        nhanVien.ChucVuId = item.ApiChucVu.Id;
                         unitOfWork.Insert(nhanVien);
                     }
                     unitOfWork.Complete();

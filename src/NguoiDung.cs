@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
+using PSC.UseFul;
 
 namespace QUADARIO.Security
 {
@@ -80,12 +81,13 @@ namespace QUADARIO.Security
 
         /// <summary>
         /// A user from an imported list: ho is the family and middle name, hocHamHocVi the
-        /// academic title; the e-mail is also the sign-in name.
+        /// academic title; the e-mail is also the sign-in name, or without one the initials of ho
+        /// and ten without accents, the name the import looks the user up by.
         /// </summary>
         public NguoiDung(string email, string ten, string ho, string soDT, string hocHamHocVi, string matKhau)
         {
             Email = email;
-            TenDangNhap = email;
+            TenDangNhap = string.IsNullOrEmpty(email) ? (string.Join("", ho.Trim().Split(' ').Select(s => s.Substring(0, 1))) + " " + ten).AsNonUnicode() : email;
             Ten = ten;
             HoVaTenDem = ho;
             TenDayDu = ((ho ?? "").Trim() + " " + (ten ?? "").Trim()).Trim();

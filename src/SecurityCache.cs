@@ -139,7 +139,7 @@ namespace QUADARIO.Security.Rest.v1
                     lock (locker)
                     {
                         list = NDContext.PhanQuyens.All();
-                        Add(PhanQuyenKey, list, DateTime.Now.AddHours(24));
+                        Add(PhongBanKey, list, DateTime.Now.AddHours(24));
                     }
                 }
 

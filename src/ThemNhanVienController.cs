@@ -106,6 +106,7 @@ namespace QUADARIO.Security.Rest.v1
                         var nguoidungtphongban = new NhanVien();
                         nguoidungtphongban.NguoiDungId = idNguoiDung;
                         nguoidungtphongban.PhongBanId = item.ApiPhongBan.Id;
+                        nguoidungtphongban.ChucVuId = item.ApiChucVu.Id;
 
                         unitOfWork.Insert(nguoidungtphongban);
                     }

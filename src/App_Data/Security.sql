@@ -58,8 +58,8 @@ CREATE TABLE NguoiDung (
     IsSignedPublic BIT,
     NgayDangKyNoiBo DATETIME,
     HRMOid NVARCHAR(36),
-    DisplayName NVARCHAR(255),
-    TenTruyCap NVARCHAR(255),
+    DisplayName NVARCHAR(255) GENERATED ALWAYS AS (trim(ifnull(HoVaTenDem, '') || ' ' || ifnull(Ten, ''))),
+    TenTruyCap NVARCHAR(255) GENERATED ALWAYS AS (TenDangNhap),
     CreatedOn DATETIME DEFAULT CURRENT_TIMESTAMP,
     UpdatedOn DATETIME
 );
@@ -295,13 +295,18 @@ CREATE TABLE Error (
 );
 
 -- Seed rows: the root menu (SecurityCache names Id 60), the root administrative unit (named "Root"), the function 1 that menus check,
--- the group Administrators, one unit and its administrator (password Admin@123, stored as MD5 hex).
+-- the group Administrators, one unit and its administrator (password Admin@123, stored as MD5 hex),
+-- and the unit 3707 and the groups 52, 80, 58 that the Excel import puts users under.
 INSERT INTO Menu (Id, Ten, An, ThuTu) VALUES (60, 'Root', 0, 0);
 INSERT INTO DonViHanhChinh (Id, Ten, ThuTu) VALUES (1, 'Root', 0);
 INSERT INTO ChucNang (Id, Ten) VALUES (1, 'Quản trị hệ thống');
 INSERT INTO NhomQuyen (Id, Ten, MoTa, IsSystem) VALUES (1, 'Administrators', 'Quản trị hệ thống', 1);
 INSERT INTO PhongBan (Id, Ten, MaPhongBan, Loai, ThuTu) VALUES (1, 'Đơn vị quản trị', 'QT', 'donvi', 1);
-INSERT INTO NguoiDung (Id, DonViId, TenDangNhap, TenDayDu, MatKhau, HoVaTenDem, Ten, Email, KhongChoDangNhap, DaXoa, DisplayName, TenTruyCap)
-    VALUES (1, 1, 'admin', 'Quản trị viên', '0e7517141fb53f21ee439b355b5a1d0a', 'Quản trị', 'viên', 'admin@security.local', 0, 0, 'Quản trị viên', 'admin');
+INSERT INTO PhongBan (Id, Ten, Loai, ThuTu) VALUES (3707, 'Đơn vị phần mềm', 'donvi', 2);
+INSERT INTO NhomQuyen (Id, Ten) VALUES (52, 'Nhóm Quản trị đơn vị phần mềm');
+INSERT INTO NhomQuyen (Id, Ten) VALUES (80, 'Nhóm Thụ lý có nhiều người ủy quyền');
+INSERT INTO NhomQuyen (Id, Ten) VALUES (58, 'Nhóm Trưởng phòng');
+INSERT INTO NguoiDung (Id, DonViId, TenDangNhap, TenDayDu, MatKhau, HoVaTenDem, Ten, Email, KhongChoDangNhap, DaXoa)
+    VALUES (1, 1, 'admin', 'Quản trị viên', '0e7517141fb53f21ee439b355b5a1d0a', 'Quản trị', 'viên', 'admin@security.local', 0, 0);
 INSERT INTO NguoiDungThuocNhomQuyen (NguoiDungId, NhomQuyenId) VALUES (1, 1);
 INSERT INTO NhanVien (NguoiDungId, PhongBanId, ThuocDonViId, NguoiDaiDienPB, ThuTu) VALUES (1, 1, 1, 0, 1);

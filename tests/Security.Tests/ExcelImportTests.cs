@@ -18,7 +18,8 @@ namespace Security.Tests
             string u = Unique("xl").Replace(" ", ""), pb = Unique("Phòng"), tp = Unique("Trưởng phòng"), cv1 = Unique("Chuyên viên"), cv2 = Unique("Thư ký");
             Xlsx(u, new[] { "Email", "Ten", "Ho", "SoDT", "HocHam", "ChucVu", "PhongBan" },
                 new[] { u + "a@x.vn", "An", "Nguyễn Văn", "0901", "ThS", tp, pb },
-                new[] { u + "b@x.vn", "Bình", "Trần", null, null, cv1 + "; " + cv2, pb });
+                new[] { u + "b@x.vn", "Bình", "Trần", null, null, cv1 + "; " + cv2, pb },
+                new[] { null, "Cường" + u, "Lê Văn", null, null, cv1, pb });
             Post("api/v1/CauHinhToanUngDung", "~/App_Data/" + u + ".xlsx");
             Post("api/v1/CauHinhToanUngDung", "~/App_Data/" + u + ".xlsx");
 
@@ -36,6 +37,14 @@ namespace Security.Tests
             Assert.Equal(new[] { cv1, cv2 }, NDContext.NhanViens.All("NguoiDungId = @0", "Id", 0, b.Id).Select(t => t.ChucVuText));
             Assert.Equal(new int?[] { 52, 80 }, NDContext.NguoiDungThuocNhomQuyens.All("NguoiDungId = @0", "NhomQuyenId", 0, b.Id).Select(t => t.NhomQuyenId));
             Assert.Equal(1, NDContext.ChucVus.Count("Ten = @0", cv2));
+            var c = NDContext.NguoiDungs.All("HoVaTenDem = @0 AND Ten = @1", args: new object[] { "Lê Văn", "Cường" + u }).Single();
+            Assert.Equal("LV Cuong" + u, c.TenDangNhap);
+
+            // The department and the groups are the rows the schema seeds: unit 3707, groups 52, 80, 58.
+            var rows = Get("api/v1/NguoiDungs?phongBanId=3707&filter=1=1&pageSize=100")["ApiNhanViens"];
+            var rowA = rows.Single(r => (int)r["Id"] == a.Id);
+            Assert.Equal(pb, ((string)rowA["TenPhongBan"]).Trim());
+            Assert.Equal(new[] { "Nhóm Quản trị đơn vị phần mềm", "Nhóm Thụ lý có nhiều người ủy quyền", "Nhóm Trưởng phòng" }, ((string)rowA["NhomQuyens"]).Split(',').Select(t => t.Trim()).OrderBy(t => t));
 
             Assert.Equal(HttpStatusCode.InternalServerError, Send("POST", "api/v1/CauHinhToanUngDung", "~/App_Data/none.xlsx").Status);
             Assert.True(NDContext.Scalar("SELECT COUNT(*) FROM Error WHERE Message = @0", "Không tìm thấy file excel") > 0);

@@ -28,6 +28,11 @@ namespace Security.Tests
             Assert.Contains(list["ApiNhanViens"], u => (int)u["Id"] == a.Id);
             Assert.Contains(list["ApiDonVis"], d => (int)d["Id"] == 1);
             Assert.Equal(new[] { 1 }, Get("api/v1/QuanLyNhanViens?search=admin")["ApiNhanViens"].Select(u => (int)u["Id"]));
+            string tenDangNhap = Unique("tdn").Replace(" ", ""), ho = Unique("Hồ");
+            Post("api/v1/ThemNhanVien", new { ApiNguoiDung = new { TenDangNhap = tenDangNhap, MatKhau = "x", HoVaTenDem = ho, Ten = "Thêm" }, ApiNhomQuyens = new object[0], ApiNhomLamViecs = new object[0], ApiNhanVienChucVus = new object[0] });
+            int moi = NDContext.NguoiDungs.Single("TenDangNhap = @0", tenDangNhap).Id.Value;
+            foreach (var search in new[] { ho.Substring(4) + " Thêm", tenDangNhap })
+                Assert.Equal(new[] { moi }, Get("api/v1/QuanLyNhanViens?search=" + Uri.EscapeDataString(search))["ApiNhanViens"].Select(u => (int)u["Id"]));
             var donVi = new PhongBan { Ten = Unique("dv"), Loai = "donvi" };
             donVi.Insert();
             var staff = new NguoiDung { Email = Guid.NewGuid().ToString("n") + "@test.local", DonViId = donVi.Id };

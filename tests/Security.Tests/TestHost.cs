@@ -116,9 +116,6 @@ namespace Security.Tests
         public static JToken Put(string url, object body, string token = "admin") { return Send("PUT", url, body, token).Json(); }
         public static JToken Delete(string url, string token = "admin") { return Send("DELETE", url, null, token).Json(); }
 
-        /// <summary>Runs a static method in the site's AppDomain (e.g. SecurityCache.Clear, as a restart would).</summary>
-        public static void InSite(CrossAppDomainDelegate action) { host.Run(action); }
-
         /// <summary>A unique text for names, so tests don't see each other's rows.</summary>
         public static string Unique(string prefix)
         {
@@ -136,8 +133,6 @@ namespace Security.Tests
             request.Done.WaitOne();
             return new object[] { request.Status, Encoding.UTF8.GetString(request.Output.ToArray()) };
         }
-
-        public void Run(CrossAppDomainDelegate action) { action(); }
 
         public override object InitializeLifetimeService() { return null; }
 

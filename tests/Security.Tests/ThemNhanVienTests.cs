@@ -36,8 +36,6 @@ namespace Security.Tests
             Assert.True((bool)Get("api/v1/themnhanvien/KiemTraUserNayDaCoChua?filter=" + Uri.EscapeDataString("Email = '" + email + "'")));
             var nv = NDContext.NhanViens.All("NguoiDungId = @0", null, 0, nd.Id).Single();
             Assert.Equal(pb.Id, nv.PhongBanId);
-            nv.ChucVuId = chucVu.Id; // ThemNhanVien saves no position (ChucVuId), which HieuChinhNhanViens needs
-            nv.Update();
 
             var them = Get("api/v1/HieuChinhNhanViens/" + nd.Id)["ApiThemNhanVien"];
             Assert.Equal(email, (string)them["ApiNguoiDung"]["Email"]);
@@ -55,6 +53,7 @@ namespace Security.Tests
             Assert.Equal(nq2.Id, NDContext.NguoiDungThuocNhomQuyens.All("NguoiDungId = @0", null, 0, nd.Id).Single().NhomQuyenId);
             Assert.Equal(nlv2.Id, NDContext.NguoiDungThamGiaNhoms.All("NguoiDungId = @0", null, 0, nd.Id).Single().NhomLamViecId);
             Assert.Equal(pb2.Id, NDContext.NhanViens.All("NguoiDungId = @0", null, 0, nd.Id).Single().PhongBanId);
+            Assert.Equal(chucVu.Ten, (string)Get("api/v1/HieuChinhNhanViens/" + nd.Id)["ApiThemNhanVien"]["ApiNhanVienChucVus"].Single()["ApiChucVu"]["Ten"]);
         }
     }
 }

@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using QUADARIO.Security;
-using QUADARIO.Security.Rest.v1;
 using System;
 using System.Linq;
 using Xunit;
@@ -94,15 +93,14 @@ namespace Security.Tests
             new NguoiDungThuocNhomQuyen { NguoiDungId = nguoiDung.Id, NhomQuyenId = nhom.Id }.Insert();
             var menus = Enumerable.Range(0, 3).Select(i => new Menu { Ten = Unique("m"), MenuChaId = 60, An = false, ThuTu = i }).ToList();
             menus.ForEach(m => m.Insert());
+            Assert.Equal(60, (int)Get("api/v1/Menus", Token(email))["Id"]);
             object user = Subject(nguoiDung.Id, "NguoiDung", email, true), group = Subject(nhom.Id, "NhomQuyen", nhom.Ten, true);
             Save("Menu_" + menus[0].Id, "Menus", user);
             Save("Menu_" + menus[1].Id, "Menus", group);
             Save("Menu_" + menus[2].Id, "Menus", Subject(nguoiDung.Id, "NguoiDung", email, false), Subject(nhom.Id, "NhomQuyen", nhom.Ten, false));
-            InSite(SecurityCache.Clear);
 
-            // SecurityCache.MenuTreePermission: An = the right || An.
+            // SecurityCache.MenuTreePermission: An = the right || An, read after the rights are saved.
             var root = Get("api/v1/Menus", Token(email));
-            Assert.Equal(60, (int)root["Id"]);
             var flags = menus.Select(m => (bool)root["DanhSachMenuCons"].Single(c => (int)c["Id"] == m.Id)["An"]);
             Assert.Equal(new[] { true, true, false }, flags);
         }
