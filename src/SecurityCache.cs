@@ -20,8 +20,6 @@ namespace QUADARIO.Security.Rest.v1
         public static readonly String PhanQuyenKey = "PhanQuyenKey";
         public static readonly String PhongBanTheoNguoiDungKey = "PhongBanTheoNguoiDungKey";
         public static readonly String NhanVienKey = "NhanVienKey"; 
-        public static readonly String DonViHanhChinhKey = "DonViHanhChinhKey";
-        public static readonly String PhongBanTreeKey = "PhongBanTreeKey";
 
         public static void Clear()
         {
@@ -268,19 +266,10 @@ namespace QUADARIO.Security.Rest.v1
         {
             get
             {
-                var tree = cache[DonViHanhChinhKey] as TreeNode<DonViHanhChinh>;
-
-                lock (locker)
-                {
-                    var donViHanhChinhs = DonViHanhChinhs.ToList();
-                    //gốc là dòng "Root" (ChaId rỗng); nếu chưa có thì tạo gốc tạm
-                    var root = donViHanhChinhs.FirstOrDefault(x => !x.ChaId.HasValue && x.Ten == "Root") ?? new DonViHanhChinh() { Ten = "Root" };
-                    tree = TaoCay(root, donViHanhChinhs.Where(x => x != root).ToList(), x => x.Id, x => x.ChaId);
-
-                    Add(DonViHanhChinhKey, tree, DateTime.Now.AddHours(24));
-                }
-
-                return tree;
+                var donViHanhChinhs = DonViHanhChinhs.ToList();
+                //gốc là dòng "Root" (ChaId rỗng); nếu chưa có thì tạo gốc tạm
+                var root = donViHanhChinhs.FirstOrDefault(x => !x.ChaId.HasValue && x.Ten == "Root") ?? new DonViHanhChinh() { Ten = "Root" };
+                return TaoCay(root, donViHanhChinhs.Where(x => x != root).ToList(), x => x.Id, x => x.ChaId);
             }
         }
 
@@ -306,16 +295,7 @@ namespace QUADARIO.Security.Rest.v1
         {
             get
             {
-                var tree = cache[PhongBanTreeKey] as TreeNode<PhongBan>;
-
-                lock (locker)
-                {
-                    tree = TaoCay(new PhongBan() { Ten = "Root" }, PhongBans, x => x.Id, x => x.PhongBanParentId);
-
-                    Add(PhongBanTreeKey, tree, DateTime.Now.AddHours(24));
-                }
-
-                return tree;
+                return TaoCay(new PhongBan() { Ten = "Root" }, PhongBans, x => x.Id, x => x.PhongBanParentId);
             }
         }
 
