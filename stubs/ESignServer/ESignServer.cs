@@ -2,6 +2,7 @@
 // POST api/CreateCertificate?code=&subjectCommonName=&certName=&subjectCountry=&subjectState=&subjectLocality=&subjectOrganizationalUnit=
 // answers 401 when code is not the API key, 400 when certName or subjectCommonName is empty,
 // else 200 with a JSON body naming the certificate issued. Other paths give 404, other methods 405.
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -72,7 +73,7 @@ namespace ESignServer
                 {
                     try
                     {
-                        TraLoi(context.Response, 500, "{\"error\":" + Json(ex.Message) + "}");
+                        TraLoi(context.Response, 500, JsonConvert.SerializeObject(new { error = ex.Message }));
                     }
                     catch (Exception)
                     {
@@ -125,14 +126,15 @@ namespace ESignServer
                 }
             }
             DateTime now = DateTime.UtcNow;
-            string body = "{\"certName\":" + Json(certName)
-                + ",\"subject\":" + Json(subject)
-                + ",\"issuer\":" + Json("CN=ESignServer stand-in CA")
-                + ",\"serialNumber\":" + Json(serial)
-                + ",\"notBefore\":" + Json(now.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture))
-                + ",\"notAfter\":" + Json(now.AddYears(1).ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture))
-                + "}";
-            TraLoi(context.Response, 200, body);
+            TraLoi(context.Response, 200, JsonConvert.SerializeObject(new
+            {
+                certName,
+                subject,
+                issuer = "CN=ESignServer stand-in CA",
+                serialNumber = serial,
+                notBefore = now.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
+                notAfter = now.AddYears(1).ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture)
+            }));
         }
 
         // Not System.Web's HttpUtility: in a process that reads its own App.config (the tests host this server),
@@ -166,27 +168,6 @@ namespace ESignServer
             response.ContentLength64 = bytes.Length;
             response.OutputStream.Write(bytes, 0, bytes.Length);
             response.OutputStream.Close();
-        }
-
-        private static string Json(string text)
-        {
-            StringBuilder sb = new StringBuilder("\"");
-            foreach (char c in text)
-            {
-                if (c == '"' || c == '\\')
-                {
-                    sb.Append('\\').Append(c);
-                }
-                else if (c < ' ')
-                {
-                    sb.AppendFormat(CultureInfo.InvariantCulture, "\\u{0:x4}", (int)c);
-                }
-                else
-                {
-                    sb.Append(c);
-                }
-            }
-            return sb.Append('"').ToString();
         }
     }
 }
