@@ -82,6 +82,8 @@ namespace QUADARIO.Security.Rest.v1
                 NhanVien nhanVien = new NhanVien();
                 nhanVien.Id = apiNguoiDungThuocPhongBan.NhanVienId;
                 nhanVien.ChucVuId = item.Id;
+                nhanVien.NguoiDungId = apiNguoiDungThuocPhongBan.ApiNguoiDung.Id;
+                nhanVien.PhongBanId = nhanviens.Select(t => t.PhongBanId).FirstOrDefault();
                 nhanVien.Insert();
             }
             IEnumerable<NguoiDungThuocNhomQuyen> nguoiDungThuocNhomQuyens = NDContext.NguoiDungThuocNhomQuyens.All("NguoiDungId=@0",null, 0, apiNguoiDungThuocPhongBan.ApiNguoiDung.Id);

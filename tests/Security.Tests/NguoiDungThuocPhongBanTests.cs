@@ -12,10 +12,10 @@ namespace Security.Tests
         public void UsersOfADepartmentComeWithTheirPositionsAndGroups()
         {
             var phongBan = new PhongBan { Ten = Unique("pb"), Loai = "phong", PhongBanParentId = 1 };
-            var chucVu = new ChucVu { Ten = Unique("cv") };
+            ChucVu chucVu = new ChucVu { Ten = Unique("cv") }, chucVu2 = new ChucVu { Ten = Unique("cv") };
             NhomQuyen nhom = new NhomQuyen { Ten = Unique("nq") }, nhom2 = new NhomQuyen { Ten = Unique("nq") };
             NguoiDung nd = new NguoiDung { Ten = Unique("nd") }, nd2 = new NguoiDung { Ten = Unique("nd") };
-            phongBan.Insert(); chucVu.Insert(); nhom.Insert(); nhom2.Insert(); nd.Insert(); nd2.Insert();
+            phongBan.Insert(); chucVu.Insert(); chucVu2.Insert(); nhom.Insert(); nhom2.Insert(); nd.Insert(); nd2.Insert();
             NhanVien nv = new NhanVien { NguoiDungId = nd.Id, PhongBanId = phongBan.Id, ChucVuId = chucVu.Id }, nv2 = new NhanVien { NguoiDungId = nd2.Id, PhongBanId = phongBan.Id };
             nv.Insert(); nv2.Insert();
             new NguoiDungThuocNhomQuyen { NguoiDungId = nd.Id, NhomQuyenId = nhom.Id }.Insert();
@@ -30,11 +30,14 @@ namespace Security.Tests
             Delete("api/v1/NguoiDungThuocPhongBan/" + nv2.Id);
             Assert.Null(NDContext.NhanViens.Single(nv2.Id));
 
-            row["ApiChucVus"] = new JArray();
+            row["ApiChucVus"] = JArray.FromObject(new[] { new { chucVu2.Id } });
             row["ApiNhomQuyens"] = JArray.FromObject(new[] { new { nhom2.Id } });
             Put("api/v1/NguoiDungThuocPhongBan", row);
             Assert.Null(NDContext.NhanViens.Single(nv.Id));
             Assert.Equal(nhom2.Id, NDContext.NguoiDungThuocNhomQuyens.All("NguoiDungId = @0", null, 0, nd.Id).Single().NhomQuyenId);
+            row = Get("api/v1/NguoiDungThuocPhongBan?filter=" + phongBan.Id)["apiNguoiDungThuocPhongBan"].Single(r => (int)r["ApiNguoiDung"]["Id"] == nd.Id);
+            Assert.Equal(chucVu2.Ten, (string)row["ApiChucVus"].Single()["Ten"]);
+            Assert.Equal(nhom2.Ten, (string)row["ApiNhomQuyens"].Single()["Ten"]);
         }
     }
 }
