@@ -12,7 +12,7 @@ namespace QUADARIO.Security.Rest.v1
         {
             var result = new Dictionary<string, object>();
             var totalRow = 0;
-            var banDichs = NDContext.BanDichs.Paged(out totalRow, filter, sort, page, pageSize);
+            var banDichs = NDContext.BanDichs.Paged(out totalRow, NDFilter.Where(filter, out var args), NDFilter.OrderBy(sort), page, pageSize, args);
             var apibanDichs = AutoMapper.Mapper.Map<IEnumerable<BanDich>,IEnumerable<ApiBanDich>>(banDichs).ToList();
             result["apiBanDichs"] = apibanDichs;
             result["TotalRow"] = totalRow;

@@ -26,7 +26,7 @@ namespace QUADARIO.Security.Rest.v1
                 var result = new Dictionary<string, object>();
                 var totalRow = 0;
                 IEnumerable<ApiCauHinhChung> ApiCauHinhChungs = new List<ApiCauHinhChung>();
-                var data = NDContext.CauHinhChungs.Paged(out totalRow, filter, sort, page, pageSize.Value);
+                var data = NDContext.CauHinhChungs.Paged(out totalRow, NDFilter.Where(filter, out var args), NDFilter.OrderBy(sort), page, pageSize ?? 0, args);
                 ApiCauHinhChungs = Mapper.Map<IEnumerable<CauHinhChung>, IEnumerable<ApiCauHinhChung>>(data);
                 //xu ly ten don vi
 

@@ -31,7 +31,7 @@ namespace QUADARIO.Security.Rest.v1
                 var totalRow = 0;
                 IEnumerable<ChucVu> chucVus;
                 if (pageSize.HasValue)
-                    chucVus = NDContext.ChucVus.Paged(out totalRow, filter, sort, page, pageSize.Value);
+                    chucVus = NDContext.ChucVus.Paged(out totalRow, NDFilter.Where(filter, out var args), NDFilter.OrderBy(sort), page, pageSize.Value, args);
                 else chucVus = SecurityCache.ChucVus.ToList();
 
                 apiChucVus = Mapper.Map<IEnumerable<ChucVu>, IEnumerable<ApiChucVu>>(chucVus).ToList();
@@ -218,7 +218,7 @@ namespace QUADARIO.Security.Rest.v1
         [HttpGet]
         public bool KiemTraChucVuNayDaCoChua(string filter = "")
         {
-            return NDContext.ChucVus.Count(filter) != 0;
+            return NDContext.ChucVus.Count(NDFilter.Where(filter, out var args), args) != 0;
         }
 
     }

@@ -31,7 +31,7 @@ namespace QUADARIO.Security.Rest.v1
 
                 var totalRow = 0;
                 IEnumerable<ApiDanhSachNgayNghi> apidanhsachngaynghis = new List<ApiDanhSachNgayNghi>();
-                IEnumerable<DanhSachNgayNghi> danhsachngaynghis = NDContext.DanhSachNgayNghis.Paged(out totalRow, filter, sort, page, pageSize.Value);
+                IEnumerable<DanhSachNgayNghi> danhsachngaynghis = NDContext.DanhSachNgayNghis.Paged(out totalRow, NDFilter.Where(filter, out var args), NDFilter.OrderBy(sort), page, pageSize ?? 0, args);
                 apidanhsachngaynghis = Mapper.Map<IEnumerable<DanhSachNgayNghi>, IEnumerable<ApiDanhSachNgayNghi>>(danhsachngaynghis);
 
                 result["ToTalRow"] = totalRow;

@@ -25,10 +25,10 @@ namespace QUADARIO.Security.Rest.v1
                 Dictionary<string, object> response = new Dictionary<string, object>();
                 int totalRow = 0;
                 IEnumerable<ApiDonViHanhChinh> apidonvihanhchinhs = new List<ApiDonViHanhChinh>();
-                if (filter == null) filter = "";
+                filter = NDFilter.Where(filter, out var args) ?? "";
                 filter += (string.IsNullOrWhiteSpace(filter) ? "" : " and") + " cap='tinhthanhpho'";
                 IEnumerable<DonViHanhChinh> paged = NDContext.DonViHanhChinhs
-                    .Paged(out totalRow, filter, sort, page, pageSize);
+                    .Paged(out totalRow, filter, NDFilter.OrderBy(sort), page, pageSize, args);
                 apidonvihanhchinhs = AutoMapper.Mapper.Map<IEnumerable<DonViHanhChinh>, IEnumerable<ApiDonViHanhChinh>>(paged);
                 response["ToTalRow"] = totalRow;
                 response["ApiDonViHanhChinhs"] = apidonvihanhchinhs;

@@ -22,10 +22,10 @@ namespace QUADARIO.Security.Rest.v1
             try
             {
                 var totalRow = 0;
-                if (filter==null)filter = "";
+                filter = NDFilter.Where(filter, out var args) ?? "";
                 filter += (string.IsNullOrWhiteSpace(filter) ? "" : " and") + " loai='khachhang'";
 
-                var data = NDContext.NguoiDungs.Paged(out totalRow, filter, sort, page, pageSize);
+                var data = NDContext.NguoiDungs.Paged(out totalRow, filter, NDFilter.OrderBy(sort), page, pageSize, args);
                 IEnumerable<ApiNguoiDung> apingkhachhang = Mapper.Map<IEnumerable<NguoiDung>, IEnumerable<ApiNguoiDung>>(data);
                 result["ApiKhachHangs"] = apingkhachhang;
                 result["ToTalRow"] = totalRow;

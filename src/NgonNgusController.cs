@@ -24,7 +24,7 @@ namespace QUADARIO.Security.Rest.v1
         {
             var result = new Dictionary<string, object>();
             var totalRow = 0;
-            var ngonngus = NDContext.NgonNgus.Paged(out totalRow, filter, sort, page, pageSize);
+            var ngonngus = NDContext.NgonNgus.Paged(out totalRow, NDFilter.Where(filter, out var args), NDFilter.OrderBy(sort), page, pageSize, args);
             var listApiNgonNgu = Mapper.Map<IEnumerable<NgonNgu>, IEnumerable<ApiNgonNgu>>(ngonngus).ToList();
             result["apiNgonNgus"] = listApiNgonNgu;
             result["TotalRow"] = totalRow;

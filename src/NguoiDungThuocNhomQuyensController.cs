@@ -24,7 +24,7 @@ namespace QUADARIO.Security.Rest.v1
 
             if (filter == null)
                 return NDContext.NguoiDungThuocNhomQuyens.All().Map<IEnumerable<NguoiDungThuocNhomQuyen>, IEnumerable<ApiNguoiDungThuocNhomQuyen>>();
-            var rs = NDContext.NguoiDungThuocNhomQuyens.All(filter, sort);
+            var rs = NDContext.NguoiDungThuocNhomQuyens.All(NDFilter.Where(filter, out var args), NDFilter.OrderBy(sort), 0, args);
             return rs.Map<IEnumerable<NguoiDungThuocNhomQuyen>, IEnumerable<ApiNguoiDungThuocNhomQuyen>>();
         }
 
@@ -37,7 +37,7 @@ namespace QUADARIO.Security.Rest.v1
             var apinhomquyen = nhomquyen.Map<NhomQuyen, ApiNhomQuyen>();
             api.NhomQuyen = apinhomquyen;
 
-            var nguoidungthuocnhomquyens = NDContext.NguoiDungThuocNhomQuyens.All("NhomQuyenId=@0", sort, 0, id);
+            var nguoidungthuocnhomquyens = NDContext.NguoiDungThuocNhomQuyens.All("NhomQuyenId=@0", NDFilter.OrderBy(sort), 0, id);
             string filter2 = nguoidungthuocnhomquyens.CommaSeparate(t => t.NguoiDungId);
             int totalLen;
             var nguoidungs = NDContext.NguoiDungs.Paged(out totalLen, $"Id In({filter2})", null, page, pageSize);

@@ -42,7 +42,7 @@ namespace QUADARIO.Security.Rest.v1
             var apiNhomQuyens = Mapper.Map<IEnumerable<NhomQuyen>, IEnumerable<ApiNhomQuyen>>(nhomQuyens);
 
 
-            IEnumerable<NhanVien> nhanViens = NDContext.NhanViens.Paged(out totalRow, filter, sort, page, pageSize, filterValues);
+            IEnumerable<NhanVien> nhanViens = NDContext.NhanViens.Paged(out totalRow, filter, NDFilter.OrderBy(sort), page, pageSize, filterValues);
             List<ApiNguoiDungThuocPhongBan> apiNguoiDungThuocPhongBans = new List<ApiNguoiDungThuocPhongBan>();
             foreach (var item in nhanViens)
             {

@@ -71,6 +71,8 @@ namespace QUADARIO.Security.Rest.v1
             try
             {
                 int ToTalRow = 0;
+                filter = NDFilter.Where(filter, out var args, page, pageSize);
+                sort = NDFilter.OrderBy(sort);
                 if (returnStr != "")
                 {
                     string sql = $@"
@@ -123,8 +125,8 @@ namespace QUADARIO.Security.Rest.v1
                         ON x.Id = e.Id
                         ORDER BY e.{sort}";
                     string sqlCount = $@"Select Count(distinct Id) from ( select distinct  ROW_NUMBER() OVER(ORDER BY nd.CreatedOn DESC) AS Row1, nd.Id  from NguoiDung nd join NhanVien nv on nd.Id=nv.NguoiDungId where nv.PhongBanId in ({returnStr}) AND {filter} ) as New ";
-                    ToTalRow = NDContext.Scalar(sqlCount);
-                    var data = NDContext.Query(sql, page, pageSize);
+                    ToTalRow = NDContext.Scalar(sqlCount, args);
+                    var data = NDContext.Query(sql, args);
 
                     dataReturn["ApiNhanViens"] = data;
                     dataReturn["ToTalRow"] = ToTalRow;
@@ -175,6 +177,9 @@ namespace QUADARIO.Security.Rest.v1
             try
             {
                 int ToTalRow = 0;
+                filter = NDFilter.Where(filter, out var args, page, pageSize);
+                filterByTieuChi = NDFilter.Where(filterByTieuChi, out args, args);
+                sort = NDFilter.OrderBy(sort);
                 if (returnStr != "")
                 {
                     string sql = $@"
@@ -272,8 +277,8 @@ namespace QUADARIO.Security.Rest.v1
 							left join NhomLamViec nlv on nlv.Id = ndtgn.NhomLamViecId
 	                        WHERE nv.PhongBanId in ({returnStr}) AND {filter}{filterByTieuChi}) as New ";
 
-                    ToTalRow = NDContext.Scalar(sqlCount);
-                    var data = NDContext.Query(sql, page, pageSize);
+                    ToTalRow = NDContext.Scalar(sqlCount, args);
+                    var data = NDContext.Query(sql, args);
 
                     dataReturn["ApiNhanViens"] = data;
                     dataReturn["ToTalRow"] = ToTalRow;
@@ -329,6 +334,8 @@ namespace QUADARIO.Security.Rest.v1
             try
             {
                 int ToTalRow = 0;
+                filter = NDFilter.Where(filter, out var args, page, pageSize);
+                sort = NDFilter.OrderBy(sort);
                 if (returnStr != "")
                 {
                     string sql = $@"
@@ -343,7 +350,7 @@ namespace QUADARIO.Security.Rest.v1
 	                        join NhanVien nv on nv.NguoiDungId=nd.Id
 	                        join PhongBan pb on pb.Id=nv.PhongBanId
                             right join NguoiDungThamGiaNhom ndtgn on nd.Id = ndtgn.NguoiDungId
-	                        WHERE {filter} AND ndtgn.NhomLamViecId = {nhomId}
+	                        WHERE nv.PhongBanId in ({returnStr}) AND {filter} AND ndtgn.NhomLamViecId = {nhomId}
                             ORDER BY Id DESC
                             OFFSET  @PageSize * (@Index - 1) ROWS
                             FETCH NEXT @PageSize ROWS ONLY
@@ -384,8 +391,8 @@ namespace QUADARIO.Security.Rest.v1
 
                     string sqlCount = $@"Select Count(distinct Id) from ( select distinct  ROW_NUMBER() OVER(ORDER BY nd.CreatedOn DESC) AS Row1, nd.Id  from NguoiDung nd join NhanVien nv on nd.Id=nv.NguoiDungId right join NguoiDungThamGiaNhom ndtgn on nd.Id = ndtgn.NguoiDungId where nv.PhongBanId in ({returnStr}) AND {filter} AND ndtgn.NhomLamViecId = {nhomId} ) as New ";
 
-                    ToTalRow = NDContext.Scalar(sqlCount);
-                    var data = NDContext.Query(sql, page, pageSize);
+                    ToTalRow = NDContext.Scalar(sqlCount, args);
+                    var data = NDContext.Query(sql, args);
 
                     dataReturn["ApiNhanViens"] = data;
                     dataReturn["ToTalRow"] = ToTalRow;
@@ -443,9 +450,11 @@ namespace QUADARIO.Security.Rest.v1
                 int ToTalRow = 0;
 
                 //ghép tiêu chí search thêm
+                var args = new object[] { page, pageSize };
                 if (filter != null)
-                    filter = " AND " + filter;
+                    filter = " AND " + NDFilter.Where(filter, out args, page, pageSize);
                 else filter = "";
+                sort = NDFilter.OrderBy(sort);
 
                 if (returnStr != "")
                 {
@@ -502,8 +511,8 @@ namespace QUADARIO.Security.Rest.v1
 
                     string sqlCount = $@"Select Count(distinct Id) from ( select distinct  ROW_NUMBER() OVER(ORDER BY nd.CreatedOn DESC) AS Row1, nd.Id  from NguoiDung nd join NhanVien nv on nd.Id=nv.NguoiDungId right join NguoiDungThuocNhomQuyen ndtnq on nd.Id = ndtnq.NguoiDungId where nv.PhongBanId in ({returnStr}) {filter} AND ndtnq.NhomQuyenId = {nhomQuyenId} ) as New ";
 
-                    ToTalRow = NDContext.Scalar(sqlCount);
-                    var data = NDContext.Query(sql, page, pageSize);
+                    ToTalRow = NDContext.Scalar(sqlCount, args);
+                    var data = NDContext.Query(sql, args);
 
                     dataReturn["ApiNhanViens"] = data;
                     dataReturn["ToTalRow"] = ToTalRow;
@@ -602,7 +611,7 @@ namespace QUADARIO.Security.Rest.v1
             try
             {
                 var lstReturn = new List<NguoiDung>();
-                lstReturn = NDContext.NguoiDungs.All(filter, sort, limit: 0).ToList();
+                lstReturn = NDContext.NguoiDungs.All(NDFilter.Where(filter, out var args), NDFilter.OrderBy(sort), 0, args).ToList();
                 return lstReturn;
             }
             catch (BusinessLayerException ex)

@@ -21,7 +21,7 @@ namespace QUADARIO.Security.Rest.v1
             var nhomQuyens = NDContext.NhomQuyens.All();
             var apiNhomQuyens = Mapper.Map<IEnumerable<NhomQuyen>, IEnumerable<ApiNhomQuyen>>(nhomQuyens);
 
-            var nguoiDungs = NDContext.NguoiDungs.Paged(out totalRow, filter, sort, page, pageSize);
+            var nguoiDungs = NDContext.NguoiDungs.Paged(out totalRow, NDFilter.Where(filter, out var args), NDFilter.OrderBy(sort), page, pageSize, args);
             var apinhanviens = Mapper.Map<IEnumerable<NguoiDung>, IEnumerable<ApiNguoiDung>>(nguoiDungs);
 
             dictionary["NhomQuyens"] = apiNhomQuyens;
@@ -35,7 +35,7 @@ namespace QUADARIO.Security.Rest.v1
         [Route("api/v1/NhanViens/GetDSNhanVien")]
         public IEnumerable<NhanVien> GetDSNhanVien(string expand = "", string filter = null, string sort = "CreatedOn DESC")
         {
-            IEnumerable<NhanVien> nhanviens = NDContext.NhanViens.All(filter, sort, 0);
+            IEnumerable<NhanVien> nhanviens = NDContext.NhanViens.All(NDFilter.Where(filter, out var args), NDFilter.OrderBy(sort), 0, args);
             return nhanviens;
         }
 

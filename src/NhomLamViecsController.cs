@@ -36,7 +36,7 @@ namespace QUADARIO.Security.Rest.v1
                 IEnumerable<NhomLamViec> nhomlamviecs;
 
                 if (pageSize.HasValue)
-                    nhomlamviecs = NDContext.NhomLamViecs.Paged(out totalLength, filter, sort, page, pageSize.Value);
+                    nhomlamviecs = NDContext.NhomLamViecs.Paged(out totalLength, NDFilter.Where(filter, out var args), NDFilter.OrderBy(sort), page, pageSize.Value, args);
                 else
                 {
                     nhomlamviecs = SecurityCache.NhomLamViecs.ToList();
@@ -248,7 +248,7 @@ namespace QUADARIO.Security.Rest.v1
         [System.Web.Http.HttpGet]
         public bool KiemTraKhoiNhomNayDaCoChua(string filter = "")
         {
-            var nhomlvs = NDContext.NhomLamViecs.Count(filter);
+            var nhomlvs = NDContext.NhomLamViecs.Count(NDFilter.Where(filter, out var args), args);
             return nhomlvs != 0;
         }
     }

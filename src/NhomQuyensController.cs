@@ -36,6 +36,7 @@ namespace QUADARIO.Security.Rest.v1
 
                 IEnumerable<ApiNhomQuyen> apinhomquyens = new List<ApiNhomQuyen>();
 
+                filter = NDFilter.Where(filter, out var args);
                 if (!string.IsNullOrEmpty(filter))
                 {
                     if (onlyEoffice)
@@ -53,20 +54,20 @@ namespace QUADARIO.Security.Rest.v1
 
                 if(!NguoiDungHienTaiIsAdministrator)
                 {
-                    filter += " and Ten<>'Administrators'";
+                    filter += (string.IsNullOrWhiteSpace(filter) ? "" : " and") + " Ten<>'Administrators'";
 
                 }
                 
                 IEnumerable<NhomQuyen> nhomquyens;
                 if (pageSize.HasValue)
-                    nhomquyens = NDContext.NhomQuyens.Paged(out totalLength, filter, sort, page, pageSize.Value);
+                    nhomquyens = NDContext.NhomQuyens.Paged(out totalLength, filter, NDFilter.OrderBy(sort), page, pageSize.Value, args);
                 else
-                    nhomquyens = NDContext.NhomQuyens.All(string.IsNullOrWhiteSpace(filter) ? "" : filter);
+                    nhomquyens = NDContext.NhomQuyens.All(string.IsNullOrWhiteSpace(filter) ? "" : filter, null, 0, args);
 
                 if (string.IsNullOrEmpty(expand))
                     apinhomquyens = nhomquyens.Map<IEnumerable<NhomQuyen>, IEnumerable<ApiNhomQuyen>>();
                 else
-                    apinhomquyens = NDContext.NhomQuyens.All(expand).Map<IEnumerable<NhomQuyen>, IEnumerable<ApiNhomQuyen>>();
+                    apinhomquyens = NDContext.NhomQuyens.Paged(out totalLength, NDFilter.Where(expand, out var dieuKien, args) + (string.IsNullOrWhiteSpace(filter) ? "" : " and " + filter), NDFilter.OrderBy(sort), page, pageSize ?? 0, dieuKien).Map<IEnumerable<NhomQuyen>, IEnumerable<ApiNhomQuyen>>();
 
                 rs["ToTalRow"] = totalLength;
                 rs["ApiNhomQuyens"] = apinhomquyens;
@@ -267,7 +268,7 @@ namespace QUADARIO.Security.Rest.v1
         [System.Web.Http.HttpGet]
         public bool KiemTraNhomQuyenNayDaCoChua(string filter = "")
         {
-            var nhomquyen = NDContext.NhomQuyens.Count(filter);
+            var nhomquyen = NDContext.NhomQuyens.Count(NDFilter.Where(filter, out var args), args);
             return nhomquyen != 0;
         }
 

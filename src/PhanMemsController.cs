@@ -32,6 +32,7 @@ namespace QUADARIO.Security.Rest.v1
             try
             {
                 var totalRow = 0;
+                filter = NDFilter.Where(filter, out var args);
                 if (!string.IsNullOrEmpty(filter))
                 {
                     if (onlyEoffice == true)
@@ -52,11 +53,11 @@ namespace QUADARIO.Security.Rest.v1
                 }
                 IEnumerable<PhanMem> phanmems;
                 if (pageSize.HasValue)
-                    phanmems = NDContext.PhanMems.Paged(out totalRow, filter, sort, page, pageSize.Value);
+                    phanmems = NDContext.PhanMems.Paged(out totalRow, filter, NDFilter.OrderBy(sort), page, pageSize.Value, args);
                 else
                 {
                     filter = filter + " and Loai='app'";
-                    phanmems = NDContext.PhanMems.All(filter);
+                    phanmems = NDContext.PhanMems.All(filter, null, 0, args);
                 }
 
                 IEnumerable<ApiPhanMem> apiphanmems;

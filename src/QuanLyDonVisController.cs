@@ -25,7 +25,7 @@ namespace QUADARIO.Security.Rest.v1
                 int totalRow = 0;
                 IEnumerable<ApiPhongBan> apiPhongBans = new List<ApiPhongBan>();
                 {
-                    IEnumerable<PhongBan> phongBans = NDContext.PhongBans.Paged(out totalRow, filter, sort, page, pageSize);
+                    IEnumerable<PhongBan> phongBans = NDContext.PhongBans.Paged(out totalRow, NDFilter.Where(filter, out var args), NDFilter.OrderBy(sort), page, pageSize, args);
                     apiPhongBans = Mapper.Map<IEnumerable<PhongBan>, IEnumerable<ApiPhongBan>>(phongBans);
                 }
 
@@ -104,7 +104,7 @@ namespace QUADARIO.Security.Rest.v1
         [Route("api/v1/phongbans/KiemTraPhongBanNayDaCoChua")]
         public bool KiemTraPhongBanNayDaCoChua(string filter = "")
         {
-            return NDContext.PhongBans.Count(filter) != 0;
+            return NDContext.PhongBans.Count(NDFilter.Where(filter, out var args), args) != 0;
         }
     }
 }

@@ -32,7 +32,7 @@ namespace QUADARIO.Security.Rest.v1
             var nhomlamviec = NDContext.NhomLamViecs.Single(id);
             var apinhomlamviec = Mapper.Map<NhomLamViec, ApiNhomLamViec>(nhomlamviec);
             apinguoidungthuocphongban.ApiNhomLamViec = apinhomlamviec;
-            var nguoiDungThamGiaNhoms = NDContext.NguoiDungThamGiaNhoms.All("NhomLamViecId=@0", sort, args: id); 
+            var nguoiDungThamGiaNhoms = NDContext.NguoiDungThamGiaNhoms.All("NhomLamViecId=@0", NDFilter.OrderBy(sort), args: id); 
             var nguoidungthamgianhom = nguoiDungThamGiaNhoms.CommaSeparate(t => t.NguoiDungId);
             int totalRow = 0;
             IEnumerable<NguoiDung> nguoiDungs = NDContext.NguoiDungs.Paged(out totalRow, "Id In(" + nguoidungthamgianhom + ")", null, page, pageSize);

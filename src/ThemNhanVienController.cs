@@ -138,7 +138,7 @@ namespace QUADARIO.Security.Rest.v1
         public bool KiemTraUserNayDaCoChua(string filter = "")
         {
 
-            return NDContext.NguoiDungs.Count(filter) > 0;
+            return NDContext.NguoiDungs.Count(NDFilter.Where(filter, out var args), args) > 0;
         }
 
         #region log4net

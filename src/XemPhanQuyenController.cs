@@ -18,7 +18,7 @@ namespace QUADARIO.Security.Rest.v1
             int page = 1,
             int? pageSize = null)
         {
-            var results = NDContext.PhanQuyens.All(where: filter, orderBy: sort);
+            var results = NDContext.PhanQuyens.All(where: NDFilter.Where(filter, out var args), orderBy: NDFilter.OrderBy(sort), args: args);
             return results;
         }
 
