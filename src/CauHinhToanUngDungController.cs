@@ -10,6 +10,7 @@ using System.Web;
 using System.Web.Http;
 namespace QUADARIO.Security.Rest.v1
 {
+    [Authorize]
     public class CauHinhToanUngDungController : BaseApiController
     {
         private static string PwDefault = ConfigurationSettings.AppSettings["PwDefault"];         
@@ -232,7 +233,6 @@ namespace QUADARIO.Security.Rest.v1
         }
 
         [HttpPost]
-        [AllowAnonymous]
         [Route("api/v1/CauHinhToanUngDungController/UploadFiles")]
         public string UploadFiles(string path)
         {
@@ -367,7 +367,6 @@ namespace QUADARIO.Security.Rest.v1
         //api nhập người dùng từ HRM
 
         [HttpGet]
-        [AllowAnonymous]
         [Route("api/v1/CauHinhToanUngDung/ImportNguoiDungTuHRM")]
         public void ImportNguoiDungTuHRM(Guid? idDonVi, int? nhomQuyenMacDinh = null)
         {

@@ -10,12 +10,13 @@ using System.Web.Http;
 
 namespace QUADARIO.Security.Rest.v1
 {
-    [AllowAnonymous]
+    [Authorize]
     public class DonViHanhChinhsController : BaseApiController
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(DonViHanhChinhsController));
 
         // GET api/DonViHanhChinhs
+        [AllowAnonymous]
         [HttpGet]
         public Dictionary<string, object> Get(string expand = "", string filter = null, string search = null, string sort = "CreatedOn DESC",
             int page = 1, int pageSize = 10)
@@ -43,6 +44,7 @@ namespace QUADARIO.Security.Rest.v1
                 throw ex;
             }
         }
+        [AllowAnonymous]
         [HttpGet]
         [Route("api/v1/DonViHanhChinhs/GetTree")]
         public ApiDonViHanhChinh Get(int? donviId = null, bool? capTinhThanhPho = null, string expand = "", string filter = null, string sort = "CreatedOn DESC")
@@ -61,6 +63,7 @@ namespace QUADARIO.Security.Rest.v1
                 throw ex;
             }
         }
+        [AllowAnonymous]
         [HttpGet]
         [Route("api/v1/DonViHanhChinhs/QuanLyDonViHanhChinhTree")]
         public HttpResponseMessage GetTree(int? donviId = 1, string expand = "", string filter = null, string sort = "CreatedOn DESC", int page = 1, int pageSize = 10)
@@ -81,6 +84,7 @@ namespace QUADARIO.Security.Rest.v1
                 throw ex;
             }
         }
+        [AllowAnonymous]
         [HttpGet]
         [Route("api/v1/DonViHanhChinhs/DanhSachDonViTreeByParentHoSo")]
         public HttpResponseMessage DanhSachDonViTreeByParentHoSo(int? donviId = 1, string expand = "", string filter = null, string sort = "CreatedOn DESC", int page = 1, int pageSize = 10)
@@ -103,6 +107,7 @@ namespace QUADARIO.Security.Rest.v1
         }
 
         // GET api/DonViHanhChinhs/5
+        [AllowAnonymous]
         [HttpGet]
         public ApiDonViHanhChinh Get(int? id, string expand = "")
         {
@@ -255,6 +260,7 @@ namespace QUADARIO.Security.Rest.v1
                 throw ex;
             }
         }
+        [AllowAnonymous]
         [HttpPost]
         [Route("api/v1/DonViHanhChinhs/GetDanhSachDonViHanhChinhTheoCap")]
         public List<ApiDonViHanhChinh> GetDanhSachDonViHanhChinhTheoCap(TimTheoCap Data)

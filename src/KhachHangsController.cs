@@ -10,11 +10,10 @@ using System.Web.Http;
 
 namespace QUADARIO.Security.Rest.v1
 {
-    [AllowAnonymous]
+    [Authorize]
     public class KhachHangsController : BaseApiController
     {
 
-        [AllowAnonymous]
         [HttpGet]
         public Dictionary<string, object> Get(string expand = "", string filter = null, string search = null, string sort = "CreatedOn DESC", int page = 1, int pageSize = 10)
         {
@@ -181,6 +180,9 @@ namespace QUADARIO.Security.Rest.v1
         {
             try
             {
+                apikhachhang.Id = id;
+                if (NDContext.NguoiDungs.Count("Id=@0 and Loai='khachhang'", id) == 0)
+                    throw new BusinessLayerException(500, "Không tìm được khách hàng", null);
                 if (apikhachhang.IsToChuc == true)
                 {
                     if (string.IsNullOrEmpty(apikhachhang.Ten)) throw new BusinessLayerException(500, "Vui lÃ²ng nháº­p tÃªn tá»• chá»©c", null);
@@ -243,8 +245,9 @@ namespace QUADARIO.Security.Rest.v1
                 }
                 if (string.IsNullOrEmpty(apikhachhang.MatKhau)) throw new BusinessLayerException(500, "Vui lÃ²ng nháº­p máº­t kháº©u", null);
 
+                apikhachhang.Loai = "khachhang";
                 var data = Mapper.Map<ApiNguoiDung, NguoiDung>(apikhachhang);
-
+                data.Id = id;
                 data.Update();
                 return apikhachhang;
             }
@@ -262,7 +265,9 @@ namespace QUADARIO.Security.Rest.v1
         {
             try
             {
-                var entity = NDContext.NguoiDungs.Single(id);
+                var entity = NDContext.NguoiDungs.Single("Id=@0 and Loai='khachhang'", id);
+                if (entity == null)
+                    throw new BusinessLayerException(500, "Không tìm được khách hàng", null);
                 entity.DaXoa = true;
                 entity.Update();
                 return Mapper.Map<NguoiDung, ApiNguoiDung>(entity);
@@ -283,6 +288,8 @@ namespace QUADARIO.Security.Rest.v1
             try
             {
                 var data = Mapper.Map<IEnumerable<ApiNguoiDung>, IEnumerable<NguoiDung>>(apikhachhangs);
+                if (data.Any(t => NDContext.NguoiDungs.Count("Id=@0 and Loai='khachhang'", t.Id) == 0))
+                    throw new BusinessLayerException(500, "Không tìm được khách hàng", null);
                 foreach (var item in data)
                 {
                     item.DaXoa = true;

@@ -823,7 +823,7 @@ namespace QUADARIO.Security.Rest.v1
         /// <param name="apinguoidung">Thong tin Nguoi dung</param>
         /// <returns>Nguoi dung</returns>
         [HttpPut]
-        [AllowAnonymous]
+        [Authorize]
         public async Task<ApiNguoiDung> Put(int? id, [FromBody] ApiNguoiDung apinguoidung)
         {
             bool resetESign = false;

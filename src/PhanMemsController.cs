@@ -11,7 +11,7 @@ using System.Web.Http.Description;
 
 namespace QUADARIO.Security.Rest.v1
 {
-    [AllowAnonymous]
+    [Authorize]
     public class PhanMemsController : BaseApiController
     {
         static readonly ILog Log = LogManager.GetLogger(typeof(PhanMemsController));
@@ -19,6 +19,7 @@ namespace QUADARIO.Security.Rest.v1
         private static bool onlyEoffice = bool.Parse(ConfigurationManager.AppSettings["onlyEoffice"]);
 
         // GET api/v1/<controller>
+        [AllowAnonymous]
         [HttpGet]
         public Dictionary<string, object> Get(
             string expand = "",
@@ -78,6 +79,7 @@ namespace QUADARIO.Security.Rest.v1
         }
 
         // GET api/v1/<controller>/5
+        [AllowAnonymous]
         [HttpGet]
         public ApiPhanMem Get(int? id, string expand = "")
         {
@@ -246,6 +248,7 @@ namespace QUADARIO.Security.Rest.v1
         }
 
 
+        [AllowAnonymous]
         [HttpGet]
         [Route("api/v1/PhanMems/GetTreePhanMem")]
         public DataQuanLyPhanMem GetTreePhanMem(int? id)

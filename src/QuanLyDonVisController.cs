@@ -11,10 +11,11 @@ using System.Web.Http;
 using QUADARIO.Base.Rest.v1;
 namespace QUADARIO.Security.Rest.v1
 {
-    [AllowAnonymous]
+    [Authorize]
     public class QuanLyDonVisController : BaseApiController
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(QuanLyDonVisController));
+        [AllowAnonymous]
         [HttpGet]
         public Dictionary<string, object> Get(string expand = "", string filter = null, string search = null, string sort = "CreatedOn DESC", int page = 1, int pageSize = 10)
         {
@@ -44,12 +45,14 @@ namespace QUADARIO.Security.Rest.v1
             return result;
         }
 
+        [AllowAnonymous]
         [HttpGet]
         public ApiPhongBan Get(int? id, string expand = "")
         {
             return new ApiPhongBan();
         }
 
+        [AllowAnonymous]
         [HttpGet]
         [Route("api/v1/quanlydonvis/GetDonViTiepNhan")]
         public List<ApiPhongBan> GetDonViTiepNhan(int? donViTiepNhanId)

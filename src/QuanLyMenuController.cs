@@ -7,7 +7,7 @@ using HRM.Domain;
 using QUADARIO.Base.Rest.v1;
 namespace QUADARIO.Security.Rest.v1
 {
-    [AllowAnonymous]
+    [Authorize]
     public class QuanLyMenuController : BaseApiController
     {
 

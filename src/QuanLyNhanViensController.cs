@@ -103,7 +103,6 @@ namespace QUADARIO.Security.Rest.v1
         /// </summary>
         /// <returns></returns>
         [HttpPost]
-        [AllowAnonymous]
         [Route("api/v1/QuanLyNhanViens/SearchNhanVien")]
         public object SearchNhanVien(ObjSearch objSearch)
         {

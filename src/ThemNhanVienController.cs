@@ -60,7 +60,6 @@ namespace QUADARIO.Security.Rest.v1
         #endregion
 
         #region POST
-        [AllowAnonymous]
         [HttpPost]
         public ApiThemNhanVien Post([FromBody] ApiThemNhanVien apiThemNhanVien)
         {
@@ -132,7 +131,6 @@ namespace QUADARIO.Security.Rest.v1
         }
         #endregion
 
-        [AllowAnonymous]
         [Route("api/v1/themnhanvien/KiemTraUserNayDaCoChua")]
         [HttpGet]
         public bool KiemTraUserNayDaCoChua(string filter = "")

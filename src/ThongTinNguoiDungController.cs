@@ -9,11 +9,12 @@ using NDTool = QUADARIO.Base.Rest.v1;
 
 namespace QUADARIO.Security.Rest.v1
 {
-    [AllowAnonymous]
+    [Authorize]
     public class ThongTinNguoiDungController : BaseApiController
     {
 
         #region Get
+        [AllowAnonymous]
         [HttpGet]
         [Route("api/v1/profile/info")]
         public ApiNguoiDung Info()
@@ -41,6 +42,8 @@ namespace QUADARIO.Security.Rest.v1
             try
             {
                 var item = Mapper.Map<ApiNguoiDung, NguoiDung>(apiNguoiDung);
+                if (item.Id != IdNguoiDangNhap)
+                    throw new HttpResponseException(System.Net.HttpStatusCode.Forbidden);
                 if (idupdate == 1)
                 {
                     item.MatKhau = item.MatKhau.AsEncodeMD5();
@@ -49,6 +52,7 @@ namespace QUADARIO.Security.Rest.v1
             }
             catch (Exception)
             {
+                throw;
             }
 
 

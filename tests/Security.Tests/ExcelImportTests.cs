@@ -55,12 +55,13 @@ namespace Security.Tests
         {
             string b = "b0undary", body = "--" + b + "\r\nContent-Disposition: form-data; name=\"f\"; filename=\"a.txt\"\r\nContent-Type: text/plain\r\n\r\nxin chào\r\n--" + b + "--\r\n";
             string url = "api/v1/CauHinhToanUngDungController/UploadFiles?path=";
-            string saved = (string)Send("POST", url + "/Uploads/t", body, null, "multipart/form-data; boundary=" + b).Json();
+            Assert.Equal(HttpStatusCode.Unauthorized, Send("POST", url + "/Uploads/t", body, null, "multipart/form-data; boundary=" + b).Status);
+            string saved = (string)Send("POST", url + "/Uploads/t", body, "admin", "multipart/form-data; boundary=" + b).Json();
             Assert.Matches("^/Uploads/t/a[0-9]+\\.txt$", saved);
             Assert.Equal("xin chào", File.ReadAllText(Site + saved));
 
             string outside = "/../" + Path.GetFileName(Site) + "-out";
-            Assert.Equal(HttpStatusCode.InternalServerError, Send("POST", url + outside, body, null, "multipart/form-data; boundary=" + b).Status);
+            Assert.Equal(HttpStatusCode.InternalServerError, Send("POST", url + outside, body, "admin", "multipart/form-data; boundary=" + b).Status);
             Assert.False(Directory.Exists(Site + "-out"));
         }
 

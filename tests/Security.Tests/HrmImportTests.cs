@@ -1,6 +1,7 @@
 using QUADARIO.Security;
 using System;
 using System.Linq;
+using System.Net;
 using Xunit;
 using static Security.Tests.TestHost;
 
@@ -27,6 +28,8 @@ namespace Security.Tests
             var found = Get("api/v1/CauHinhToanUngDung/GetDSTuHRM?keyword=" + Uri.EscapeDataString(n + " Khoa"));
             Assert.Equal(new[] { d1 + " " + n + " Khoa A", d2 + " " + n + " Khoa B" }, found.Select(t => t["id"] + " " + t["text"]));
 
+            Assert.Equal(HttpStatusCode.Unauthorized, Send("GET", "api/v1/CauHinhToanUngDung/ImportNguoiDungTuHRM?idDonVi=" + unit + "&nhomQuyenMacDinh=1", null, null).Status);
+            Assert.Equal(0, NDContext.PhongBans.Count("HRMOid = @0", unit.ToString()));
             Get("api/v1/CauHinhToanUngDung/ImportNguoiDungTuHRM?idDonVi=" + unit);
             Hrm("UPDATE BoPhan SET TenBoPhan = '" + n + " Khoa C' WHERE Oid = '" + d2 + "'", "UPDATE HoSo SET Ten = 'Mới' WHERE Oid = '" + staff[1] + "'");
             Get("api/v1/CauHinhToanUngDung/ImportNguoiDungTuHRM?idDonVi=" + unit);

@@ -34,8 +34,12 @@ namespace Security.Tests
             int org = (int)Post("api/v1/KhachHangs", Organisation(mst), null)["Id"];
             Assert.Equal("khachhang", NDContext.NguoiDungs.Single(org).Loai);
 
-            var list = Get("api/v1/KhachHangs?filter=" + Uri.EscapeDataString("SoCMND = '" + cmnd + "'"), null);
+            string byCMND = "api/v1/KhachHangs?filter=" + Uri.EscapeDataString("SoCMND = '" + cmnd + "'");
+            Assert.Equal(HttpStatusCode.Unauthorized, Send("GET", byCMND, null, null).Status);
+            var list = Get(byCMND);
             Assert.Equal(1, (int)list["ToTalRow"]);
+            Assert.Equal(id, (int)list["ApiKhachHangs"].Single()["Id"]);
+            list = Get("api/v1/KhachHangs?filter=" + Uri.EscapeDataString("SoCMND = '" + cmnd + "' OR TenDangNhap = 'admin'"));
             Assert.Equal(id, (int)list["ApiKhachHangs"].Single()["Id"]);
             string search = "api/v1/KhachHangs/GetThongTinKhachHang?type=SoCMND&keywork=" + cmnd;
             Assert.Equal(id, (int)Get(search).Single()["Id"]);
@@ -43,12 +47,17 @@ namespace Security.Tests
 
             var row = (JObject)Get("api/v1/KhachHangs/" + id);
             row["DiaChi"] = "Đà Nẵng";
+            row["Loai"] = null;
             Put("api/v1/KhachHangs/" + id, row);
             Assert.Equal("Đà Nẵng", NDContext.NguoiDungs.Single(id).DiaChi);
+            Assert.Equal("khachhang", NDContext.NguoiDungs.Single(id).Loai);
 
-            Assert.True((bool)Post("api/v1/KhachHangs/CheckPassword", new { Id = 1, MatKhauCu = "Admin@123" }, null));
-            Assert.False((bool)Post("api/v1/KhachHangs/CheckPassword", new { Id = 1, MatKhauCu = "admin@123" }, null));
+            Assert.True((bool)Post("api/v1/KhachHangs/CheckPassword", new { Id = 1, MatKhauCu = "Admin@123" }));
+            Assert.False((bool)Post("api/v1/KhachHangs/CheckPassword", new { Id = 1, MatKhauCu = "admin@123" }));
 
+            int staff = new NguoiDung { Email = Unique("nv").Replace(" ", "") + "@x.local", DonViId = 1 }.Insert();
+            Assert.Equal(HttpStatusCode.InternalServerError, Send("DELETE", "api/v1/KhachHangs/" + staff).Status);
+            Assert.NotEqual(true, NDContext.NguoiDungs.Single(staff).DaXoa);
             Delete("api/v1/KhachHangs/" + id);
             Assert.True(NDContext.NguoiDungs.Single(id).DaXoa);
             Post("api/v1/KhachHangs/DeleteList", new[] { Get("api/v1/KhachHangs/" + org) });

@@ -1,6 +1,7 @@
 using Newtonsoft.Json.Linq;
 using QUADARIO.Security;
 using System.Linq;
+using System.Net;
 using Xunit;
 using static Security.Tests.TestHost;
 
@@ -54,6 +55,8 @@ namespace Security.Tests
         public void MenuAdminReordersAndDeleteMovesChildrenToRoot()
         {
             var parent = AddMenu(Unique("Parent"), 60, 50);
+            Assert.Equal(HttpStatusCode.Unauthorized, Send("POST", "api/v1/QuanLyMenu", new { Ten = parent.Ten, MenuChaId = 60 }, null).Status);
+            Assert.Equal(HttpStatusCode.Unauthorized, Send("DELETE", "api/v1/QuanLyMenu/" + parent.Id, null, null).Status);
             var a = AddMenu(Unique("A"), parent.Id, 1);
             var b = AddMenu(Unique("B"), parent.Id, 2);
             Assert.False(a.An);

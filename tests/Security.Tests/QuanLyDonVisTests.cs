@@ -2,6 +2,7 @@ using Newtonsoft.Json.Linq;
 using QUADARIO.Security;
 using System;
 using System.Linq;
+using System.Net;
 using Xunit;
 using static Security.Tests.TestHost;
 
@@ -21,6 +22,8 @@ namespace Security.Tests
             int id = (int)pb["Id"];
             Assert.Equal("/temp/phongban.jpg", (string)pb["Photo"]);
             Assert.Equal(1, (int)pb["PhongBanParentId"]);
+            Assert.Equal(HttpStatusCode.Unauthorized, Send("POST", "api/v1/QuanLyDonVis", new { Ten = ten, Loai = "phong" }, null).Status);
+            Assert.Equal(HttpStatusCode.Unauthorized, Send("DELETE", "api/v1/QuanLyDonVis/" + id, null, null).Status);
 
             pb["Ten"] = ten + " mới";
             Put("api/v1/QuanLyDonVis/" + id, pb);

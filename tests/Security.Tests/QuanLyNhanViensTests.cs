@@ -1,6 +1,7 @@
 using QUADARIO.Security;
 using System;
 using System.Linq;
+using System.Net;
 using Xunit;
 using static Security.Tests.TestHost;
 
@@ -59,10 +60,11 @@ namespace Security.Tests
             var nq = new NhomQuyen { Ten = Unique("nq") };
             nq.Insert();
             NguoiDung tran = User("Trần" + suffix + " Văn", nq), tran2 = User("Trân" + suffix + " Thị", nq), other = User("Lê" + suffix, nq);
-            Func<string, int?[]> search = s => Post("api/v1/QuanLyNhanViens/SearchNhanVien", new { StringSearch = s }, null)["ListApiNhanViens"]
+            Func<string, int?[]> search = s => Post("api/v1/QuanLyNhanViens/SearchNhanVien", new { StringSearch = s })["ListApiNhanViens"]
                 .Select(u => { Assert.Equal(nq.Ten, (string)u["ApiNhomQuyens"].Single()["Ten"]); return (int?)u["Id"]; }).OrderBy(i => i).ToArray();
 
             Assert.Equal(new[] { tran.Id }, search("Trần" + suffix));
+            Assert.Equal(HttpStatusCode.Unauthorized, Send("POST", "api/v1/QuanLyNhanViens/SearchNhanVien", new { StringSearch = "Trần" + suffix }, null).Status);
             Assert.Equal(new[] { tran.Id, tran2.Id }, search("tran" + suffix));
             Assert.Equal(new[] { tran2.Id }, search("tran" + suffix + " thi"));
             var tran3 = User("Trần" + suffix, nq);

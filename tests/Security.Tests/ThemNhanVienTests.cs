@@ -3,6 +3,7 @@ using PSC.UseFul;
 using QUADARIO.Security;
 using System;
 using System.Linq;
+using System.Net;
 using Xunit;
 using static Security.Tests.TestHost;
 
@@ -33,7 +34,9 @@ namespace Security.Tests
             var nd = NDContext.NguoiDungs.Single("Email = @0", email);
             Assert.Equal("Mk@123".AsEncodeMD5(), nd.MatKhau);
             Assert.False(nd.KhongChoDangNhap);
-            Assert.True((bool)Get("api/v1/themnhanvien/KiemTraUserNayDaCoChua?filter=" + Uri.EscapeDataString("Email = '" + email + "'")));
+            string exists = "api/v1/themnhanvien/KiemTraUserNayDaCoChua?filter=" + Uri.EscapeDataString("Email = '" + email + "'");
+            Assert.True((bool)Get(exists));
+            Assert.Equal(HttpStatusCode.Unauthorized, Send("GET", exists, null, null).Status);
             var nv = NDContext.NhanViens.All("NguoiDungId = @0", null, 0, nd.Id).Single();
             Assert.Equal(pb.Id, nv.PhongBanId);
 

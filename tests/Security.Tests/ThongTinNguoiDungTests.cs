@@ -1,6 +1,7 @@
 using Newtonsoft.Json.Linq;
 using PSC.UseFul;
 using QUADARIO.Security;
+using System.Net;
 using Xunit;
 using static Security.Tests.TestHost;
 
@@ -22,6 +23,10 @@ namespace Security.Tests
             var nd = NDContext.NguoiDungs.Single(id);
             Assert.Equal("Hồ sơ mới", nd.Ten);
             Assert.Equal("moi".AsEncodeMD5(), nd.MatKhau);
+
+            me["MatKhau"] = null;
+            Assert.Equal(HttpStatusCode.InternalServerError, Send("POST", "api/v1/profile/update/1", me, Token(email)).Status);
+            Assert.Equal("moi".AsEncodeMD5(), NDContext.NguoiDungs.Single(id).MatKhau);
         }
 
         [Fact]
@@ -37,6 +42,12 @@ namespace Security.Tests
             Assert.Equal("cu".AsEncodeMD5(), nd.MatKhau);
 
             Assert.Null((string)Get("api/v1/profile/info", null)["Email"]);
+            me["Ten"] = "Người khác";
+            Assert.Equal(HttpStatusCode.Unauthorized, Send("POST", "api/v1/profile/update/0", me, null).Status);
+            string other = NguoiDungsListTests.Mail();
+            new NguoiDung { Email = other, DonViId = 1 }.Insert();
+            Assert.Equal(HttpStatusCode.Forbidden, Send("POST", "api/v1/profile/update/0", me, Token(other)).Status);
+            Assert.Equal("Hồ sơ", NDContext.NguoiDungs.Single(id).Ten);
         }
     }
 }
