@@ -237,6 +237,8 @@ namespace QUADARIO.Security.Rest.v1
         public string UploadFiles(string path)
         {
             var file = HttpContext.Current.Request.Files[0];
+            if (FileHelper.IsServerFile(file.FileName))
+                throw new ArgumentException("Không được tải lên loại tệp này", "file");
             string model = path;
             var rootPath = System.IO.Path.GetFullPath(HttpContext.Current.Server.MapPath("~"));
             var realPath = System.IO.Path.GetFullPath(rootPath + model);

@@ -45,12 +45,15 @@ namespace QUADARIO.Security.Rest.v1
         public string SaveImageurl(UploadBase64 upload)
         {
             WebClient client = new WebClient();
+            var link = new Uri(upload.photo);
+            if (link.Scheme != Uri.UriSchemeHttp && link.Scheme != Uri.UriSchemeHttps)
+                throw new UnauthorizedAccessException();
             string path = EnsureInsideRoot(HttpContext.Current.Server.MapPath("~") + upload.thumuc);
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);
             }
-            byte[] data = client.DownloadData(upload.photo);
+            byte[] data = client.DownloadData(link);
             string stringFile = "/" + upload.thumuc;
             var pathFile = UpLoadbytesImage(data, path, stringFile);
             return pathFile;
@@ -188,6 +191,8 @@ namespace QUADARIO.Security.Rest.v1
             {
                 item.path = EnsureInsideRoot(HttpContext.Current.Server.MapPath("~") + item.path);
                 string filePath = EnsureInsideRoot(item.path + "/" + item.filename);
+                if (FileHelper.IsServerFile(item.filename))
+                    throw new UnauthorizedAccessException();
                 if (!Directory.Exists(item.path))
                 {
                     Directory.CreateDirectory(item.path);
@@ -225,6 +230,8 @@ namespace QUADARIO.Security.Rest.v1
             try
             {
                 item.path = EnsureInsideRoot(HttpContext.Current.Server.MapPath("~") + item.path + "/" + item.filename);
+                if (FileHelper.IsServerFile(item.filename))
+                    throw new UnauthorizedAccessException();
                 StreamWriter sw = new StreamWriter(item.path);
                 sw.WriteLine(item.content);
                 sw.Close();
@@ -243,7 +250,7 @@ namespace QUADARIO.Security.Rest.v1
             {
 
                 var path2 = dir.Substring(pathdata.Length).Replace(@"\", "/");
-                folderList += "<li> <span  data-value='" + path2 + "'>" + dir.Remove(0, path.Length).Replace(@"\", "") + "</span>";
+                folderList += "<li> <span  data-value='" + HttpUtility.HtmlEncode(path2) + "'>" + HttpUtility.HtmlEncode(dir.Remove(0, path.Length).Replace(@"\", "")) + "</span>";
                 string[] ldir = Directory.GetDirectories(path + dir.Remove(0, path.Length));
                 if ((from f in ldir
                      select f).ToList().Count() > 0)
@@ -280,6 +287,8 @@ namespace QUADARIO.Security.Rest.v1
             try
             {
                 var pathFolder = EnsureInsideRoot(HttpContext.Current.Server.MapPath("~/") + url);
+                if (Path.GetFullPath(pathFolder).TrimEnd(Path.DirectorySeparatorChar) == Path.GetFullPath(HttpContext.Current.Server.MapPath("~/")).TrimEnd(Path.DirectorySeparatorChar))
+                    return false;
                 Directory.Delete(pathFolder, true);
                 bool fff = Directory.Exists(pathFolder);
             }
@@ -312,6 +321,18 @@ namespace QUADARIO.Security.Rest.v1
     }
     public static class FileHelper
     {
+        /// <summary>
+        /// Đuôi của các tệp mà máy chủ web chạy, nạp hoặc đọc làm cấu hình khi chúng nằm trong thư mục của trang
+        /// (trang, dịch vụ, mã nguồn, thư viện, web.config): không được ghi các tệp này vào đó.
+        /// </summary>
+        private static readonly string[] DuoiTepMayChu = { ".aspx", ".ascx", ".ashx", ".asmx", ".asax", ".axd", ".master", ".svc", ".cshtml", ".vbhtml",
+            ".soap", ".rem", ".config", ".cs", ".vb", ".dll", ".exe", ".asp", ".asa", ".cer", ".cdx", ".shtml", ".shtm", ".stm" };
+
+        public static bool IsServerFile(string fileName)
+        {
+            return DuoiTepMayChu.Contains(Path.GetExtension((fileName ?? "").TrimEnd('.', ' ')).ToLowerInvariant());
+        }
+
 
         public static DateTime DateTimeNow
         {

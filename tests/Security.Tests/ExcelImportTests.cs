@@ -59,6 +59,8 @@ namespace Security.Tests
             string saved = (string)Send("POST", url + "/Uploads/t", body, "admin", "multipart/form-data; boundary=" + b).Json();
             Assert.Matches("^/Uploads/t/a[0-9]+\\.txt$", saved);
             Assert.Equal("xin chào", File.ReadAllText(Site + saved));
+            Assert.Equal(HttpStatusCode.InternalServerError, Send("POST", url + "/Uploads/t", body.Replace("a.txt", "a.aspx"), "admin", "multipart/form-data; boundary=" + b).Status);
+            Assert.Empty(Directory.GetFiles(Site + "/Uploads/t", "*.aspx"));
 
             string outside = "/../" + Path.GetFileName(Site) + "-out";
             Assert.Equal(HttpStatusCode.InternalServerError, Send("POST", url + outside, body, "admin", "multipart/form-data; boundary=" + b).Status);

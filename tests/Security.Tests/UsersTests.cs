@@ -39,9 +39,12 @@ namespace Security.Tests
             serve.Wait();
             listener.Close();
             Assert.Equal(File.ReadAllBytes(Site + saved), File.ReadAllBytes(Site + fromUrl));
+            Assert.Equal(HttpStatusCode.InternalServerError, Send("POST", "api/v1/users/saveimageurl", new { photo = new Uri(Site + saved).AbsoluteUri, thumuc = dir }).Status);
 
             Assert.Equal(saved, (string)Get("api/v1/users/getImage?thumuc=" + dir).Single()["key"]);
+            Get("api/v1/users/getFolder?thumuc=" + dir + "/it's");
             Assert.Contains("data-value='/sub'", (string)Get("api/v1/users/getFolder?thumuc=" + dir));
+            Assert.Contains("data-value='/it&#39;s'>", (string)Get("api/v1/users/getFolder?thumuc=" + dir));
             Assert.True((bool)Post("api/v1/users/deletefile", new[] { saved }));
             Assert.False(File.Exists(Site + saved));
             Assert.True((bool)Post("api/v1/users/deletefolder?path=" + dir, null));
@@ -52,6 +55,8 @@ namespace Security.Tests
             Assert.True(File.Exists(Path.Combine(Site, dir, "sig.txt")));
             Assert.True((bool)Post("api/v1/users/readfile", signature));
             Assert.Equal("chữ ký", (string)Post("api/v1/users/signature", signature));
+            Assert.False((bool)Post("api/v1/users/readfile", new { path = dir, filename = "trang.aspx", content = "chữ ký" }));
+            Assert.False(File.Exists(Path.Combine(Site, dir, "trang.aspx")));
         }
 
         [Fact]
@@ -62,6 +67,8 @@ namespace Security.Tests
             Assert.False((bool)Post("api/v1/users/readfile", new { path = "../" + name, filename = "f.txt", content = "x" }));
             Assert.False((bool)Post("api/v1/users/deletefolder?path=../" + name, null));
             Assert.Equal(HttpStatusCode.InternalServerError, Send("POST", "api/v1/users/uploadimagesbase64", new { photo = Png, thumuc = "../" + name }).Status);
+            Assert.False((bool)Post("api/v1/users/deletefolder?path=", null));
+            Assert.True(File.Exists(Path.Combine(Site, "Web.config")));
             Assert.Empty(Directory.GetFileSystemEntries(outside));
             Directory.Delete(outside);
         }
