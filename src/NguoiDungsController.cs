@@ -682,10 +682,13 @@ namespace QUADARIO.Security.Rest.v1
         {
             var lstData = NDContext.NguoiDungs.All(@" FREETEXT((Ten,Email),  @0 ) ", null, 0, s);
             var reVal = "<div>";
+            //chữ tìm được in đậm; cả tên và email đều mã hóa HTML
+            Func<string, string> toDam = t => string.Concat(Regex.Split(t ?? "", "(" + Regex.Escape(s) + ")", RegexOptions.IgnoreCase)
+                .Select((phan, i) => i % 2 == 1 ? "<b>" + System.Web.HttpUtility.HtmlEncode(phan) + "</b>" : System.Web.HttpUtility.HtmlEncode(phan)));
             foreach (var kq in lstData)
             {
-                var ketQuaTen = Regex.Replace(kq.Ten, s, "<b>$0</b>", RegexOptions.IgnoreCase);
-                var ketQuaEmail = Regex.Replace(kq.Email, s, "<b>$0</b>", RegexOptions.IgnoreCase);
+                var ketQuaTen = toDam(kq.Ten);
+                var ketQuaEmail = toDam(kq.Email);
                 reVal += "<p>";
                 reVal += "<span> " + ketQuaTen + "</span>";
                 reVal += "<span> " + ketQuaEmail + "</span>";

@@ -121,6 +121,9 @@ namespace Security.Tests
             Assert.EndsWith("</p></div>", html);
             Assert.Contains("<p><span> <b>" + o.Tok + "</b> A</span><span> " + o.EmailA + "</span></p>", html);
             Assert.Contains("<b>" + o.Tok + "</b> E", html);
+            new NguoiDung { Ten = o.Tok + " <Bư> (An)", Email = Mail(), DonViId = 1 }.Insert();
+            html = (string)Post("api/v1/NguoiDungs/SearchEngine", o.Tok + " <Bư> (An)");
+            Assert.Contains("<span> <b>" + o.Tok + " &lt;Bư&gt; (An)</b></span>", html);
         }
 
         [Fact]
