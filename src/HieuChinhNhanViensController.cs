@@ -86,8 +86,8 @@ namespace QUADARIO.Security.Rest.v1
                     var nhanViens = NDContext.NhanViens.All("NguoiDungId = @0", null, 0, nguoiDung.Id).ToList();
                     var apiThemNhanViens = new ApiThemNhanVien();
                     apiThemNhanViens.ApiNguoiDung = Mapper.Map<NguoiDung, ApiNguoiDung>(NDContext.NguoiDungs.Single(nguoiDung.Id));
-                    apiThemNhanViens.ApiNhomQuyens = Mapper.Map<List<NhomQuyen>, List<ApiNhomQuyen>>(NDContext.NhomQuyens.All("Id In (" + nguoiDungThuocNhomQuyen.CommaSeparate(x => x.NhomQuyenId) + ")").ToList());
-                    apiThemNhanViens.ApiNhomLamViecs = Mapper.Map<List<NhomLamViec>, List<ApiNhomLamViec>>(NDContext.NhomLamViecs.All("Id In (" + nguoiDungThamGiaNhom.CommaSeparate(x => x.NhomLamViecId) + ")").ToList());
+                    apiThemNhanViens.ApiNhomQuyens = Mapper.Map<List<NhomQuyen>, List<ApiNhomQuyen>>(NDContext.NhomQuyens.All(nguoiDungThuocNhomQuyen.Any(x => x.NhomQuyenId != null) ? "Id In (" + nguoiDungThuocNhomQuyen.CommaSeparate(x => x.NhomQuyenId) + ")" : "1=0").ToList());
+                    apiThemNhanViens.ApiNhomLamViecs = Mapper.Map<List<NhomLamViec>, List<ApiNhomLamViec>>(NDContext.NhomLamViecs.All(nguoiDungThamGiaNhom.Any(x => x.NhomLamViecId != null) ? "Id In (" + nguoiDungThamGiaNhom.CommaSeparate(x => x.NhomLamViecId) + ")" : "1=0").ToList());
                     apiThemNhanViens.ApiNhanVienChucVus = new List<ApiNhanVienPhongBanChucVu>();
                     foreach (var nhanVien in nhanViens)
                     {

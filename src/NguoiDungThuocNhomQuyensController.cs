@@ -40,7 +40,7 @@ namespace QUADARIO.Security.Rest.v1
             var nguoidungthuocnhomquyens = NDContext.NguoiDungThuocNhomQuyens.All("NhomQuyenId=@0", NDFilter.OrderBy(sort), 0, id);
             string filter2 = nguoidungthuocnhomquyens.CommaSeparate(t => t.NguoiDungId);
             int totalLen;
-            var nguoidungs = NDContext.NguoiDungs.Paged(out totalLen, $"Id In({filter2})", null, page, pageSize);
+            var nguoidungs = NDContext.NguoiDungs.Paged(out totalLen, filter2 == "" ? "1=0" : $"Id In({filter2})", null, page, pageSize);
             var apinguoidungs = nguoidungs.Map<IEnumerable<NguoiDung>, IEnumerable<ApiNguoiDung>>();
             foreach (var nguoidung in apinguoidungs)
             {
@@ -53,7 +53,7 @@ namespace QUADARIO.Security.Rest.v1
             rs["apiNguoiDungThuocNhomQuyen"] = api;
             rs["totalLength"] = totalLen;
 
-            var nguoidungnotins = NDContext.NguoiDungs.All($"Id Not In({filter2})", null);
+            var nguoidungnotins = NDContext.NguoiDungs.All(filter2 == "" ? null : $"Id Not In({filter2})", null);
             var apinguoidungnotins = nguoidungnotins.Map<IEnumerable<NguoiDung>, IEnumerable<ApiNguoiDung>>();
             rs["apiNguoiDungKhongThuocNhomQuyens"] = apinguoidungnotins;
 

@@ -53,12 +53,12 @@ namespace QUADARIO.Security.Rest.v1
 
                 IEnumerable<NhanVien> nhanviendemo = NDContext.NhanViens.All("Id=@0", null, 0, item.Id);
                 var chucvuid = nhanviendemo.CommaSeparate(t=>t.ChucVuId);
-                IEnumerable<ChucVu> chucVus2 = NDContext.ChucVus.All(" Id In (" + chucvuid + ")");
+                IEnumerable<ChucVu> chucVus2 = NDContext.ChucVus.All(chucvuid == "" ? "1=0" : " Id In (" + chucvuid + ")");
                 apiNguoiDungThuocPhongBan.ApiChucVus.AddRange(Mapper.Map<IEnumerable<ChucVu>, IEnumerable<ApiChucVu>>(chucVus2));
 
                 IEnumerable<NguoiDungThuocNhomQuyen> nguoiDungThuocNhomQuyens = NDContext.NguoiDungThuocNhomQuyens.All("NguoiDungId=@0", null, 0, item.NguoiDungId);
                 var nhomquyenid = nguoiDungThuocNhomQuyens.CommaSeparate(t => t.NhomQuyenId);
-                apiNguoiDungThuocPhongBan.ApiNhomQuyens = Mapper.Map<IEnumerable<NhomQuyen>, IEnumerable<ApiNhomQuyen>>(NDContext.NhomQuyens.All("Id In (" + nhomquyenid + ")")).ToList();
+                apiNguoiDungThuocPhongBan.ApiNhomQuyens = Mapper.Map<IEnumerable<NhomQuyen>, IEnumerable<ApiNhomQuyen>>(NDContext.NhomQuyens.All(nhomquyenid == "" ? "1=0" : "Id In (" + nhomquyenid + ")")).ToList();
                 apiNguoiDungThuocPhongBans.Add(apiNguoiDungThuocPhongBan);
             }
             returnValue["PhongBans"] = phongBans;

@@ -777,7 +777,7 @@ namespace QUADARIO.Security.Rest.v1
         {
             foreach (ApiNhanVien nv in apinguoidung.DanhSachThongTinNhanVienCuaNguoiDung)
             {
-                if (nv.PhongBan != null)
+                if (nv.PhongBan != null && nv.NguoiDaiDienPB == true)
                 {
                     var nguoiDungDaiDienPhongBan = NDContext.NhanViens.Single("NguoiDaiDienPB = @0 and PhongBanId =@1 ", 1, nv.PhongBan.Id);
                     if (nguoiDungDaiDienPhongBan != null)
@@ -850,7 +850,7 @@ namespace QUADARIO.Security.Rest.v1
                 nguoidung.Id = id;
                 var nguoiDungLog = NDContext.NguoiDungs.Single(nguoidung.Id);
 
-                if (!string.IsNullOrEmpty(nguoiDungLog.SoCCCD) && nguoiDungLog.SoCCCD.ToLower() != nguoidung.SoCCCD.ToLower())
+                if (!string.IsNullOrEmpty(nguoiDungLog.SoCCCD) && nguoiDungLog.SoCCCD.ToLower() != nguoidung.SoCCCD?.ToLower())
                     resetESign = true;
 
                 if (apinguoidung.TenDangNhap != null)
@@ -1062,7 +1062,7 @@ namespace QUADARIO.Security.Rest.v1
 
                 returnStr = arr.CommaSeparate(t => t.NguoiDungId);
 
-                var data = NDContext.NguoiDungs.All("Id in (" + returnStr + ")");
+                var data = NDContext.NguoiDungs.All(returnStr == "" ? "1=0" : "Id in (" + returnStr + ")");
                 return data;
             }
             catch (BusinessLayerException ex)

@@ -35,7 +35,7 @@ namespace QUADARIO.Security.Rest.v1
             var nguoiDungThamGiaNhoms = NDContext.NguoiDungThamGiaNhoms.All("NhomLamViecId=@0", NDFilter.OrderBy(sort), args: id); 
             var nguoidungthamgianhom = nguoiDungThamGiaNhoms.CommaSeparate(t => t.NguoiDungId);
             int totalRow = 0;
-            IEnumerable<NguoiDung> nguoiDungs = NDContext.NguoiDungs.Paged(out totalRow, "Id In(" + nguoidungthamgianhom + ")", null, page, pageSize);
+            IEnumerable<NguoiDung> nguoiDungs = NDContext.NguoiDungs.Paged(out totalRow, nguoidungthamgianhom == "" ? "1=0" : "Id In(" + nguoidungthamgianhom + ")", null, page, pageSize);
             var apiNguoiDungs = Mapper.Map<IEnumerable<NguoiDung>, IEnumerable<ApiNguoiDung>>(nguoiDungs);
                 
             foreach (var item in apiNguoiDungs)
@@ -48,7 +48,7 @@ namespace QUADARIO.Security.Rest.v1
             }
             returnValue["apiNguoiDungThuocKhoiNhom"] = apinguoidungthuocphongban;
             returnValue["totalLength"] = totalRow;
-            var nguoidungs = NDContext.NguoiDungs.All("Id Not In(" + nguoidungthamgianhom + ")");
+            var nguoidungs = NDContext.NguoiDungs.All(nguoidungthamgianhom == "" ? null : "Id Not In(" + nguoidungthamgianhom + ")");
             var apiNguoiDungs2 = Mapper.Map<IEnumerable<NguoiDung>, IEnumerable<ApiNguoiDung>>(nguoidungs);
             returnValue["apiNguoiDungKhongThuocNhomLamViecs"] = apiNguoiDungs2;
             var phongbans2 = NDContext.PhongBans.All();

@@ -114,7 +114,7 @@ namespace QUADARIO.Security.Rest.v1
                 {
                     IEnumerable<NguoiDungThuocNhomQuyen> nguoiDungThuocNhomQuyen = NDContext.NguoiDungThuocNhomQuyens.All("NguoiDungId=@0", null, 0, nguoiDung.Id);
                     string nhomquyen = nguoiDungThuocNhomQuyen.CommaSeparate(t => t.NhomQuyenId);
-                    nguoiDung.ApiNhomQuyens = Mapper.Map<IEnumerable<NhomQuyen>, IEnumerable<ApiNhomQuyen>>(NDContext.NhomQuyens.All("Id In (" + nhomquyen + ")")).ToList();
+                    nguoiDung.ApiNhomQuyens = Mapper.Map<IEnumerable<NhomQuyen>, IEnumerable<ApiNhomQuyen>>(NDContext.NhomQuyens.All(nhomquyen == "" ? "1=0" : "Id In (" + nhomquyen + ")")).ToList();
                 }
                 apiQuanLyKhoiNhom.ListApiNhanViens = apiNhanViens;
                 return apiQuanLyKhoiNhom;
@@ -136,7 +136,7 @@ namespace QUADARIO.Security.Rest.v1
                 nguoiDung.KhongChoDangNhap = apiQuanLyNhanVien.KhongChoDangNhap;
                 ApiQuanLyNhanVien olanhomquyen = Mapper.Map<NguoiDung, ApiQuanLyNhanVien>(nguoiDung);
                 string nhomquyensString = NDContext.NguoiDungThuocNhomQuyens.All("NguoiDungId = @0", null, 0, nguoiDung.Id).CommaSeparate(x => x.NhomQuyenId);
-                olanhomquyen.ApiNhomQuyens = Mapper.Map<List<NhomQuyen>, List<ApiNhomQuyen>>(NDContext.NhomQuyens.All("Id In (" + nhomquyensString + ")").ToList());
+                olanhomquyen.ApiNhomQuyens = Mapper.Map<List<NhomQuyen>, List<ApiNhomQuyen>>(NDContext.NhomQuyens.All(nhomquyensString == "" ? "1=0" : "Id In (" + nhomquyensString + ")").ToList());
                 SetLog(IdNguoiDangNhap, olanhomquyen, apiQuanLyNhanVien);
                 nguoiDung.Update();
                 IEnumerable<NguoiDungThuocNhomQuyen> nguoiDungThuocNhomQuyens = NDContext.NguoiDungThuocNhomQuyens.All("NguoiDungId=@0", null, 0, id);

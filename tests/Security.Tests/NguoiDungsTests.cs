@@ -53,6 +53,15 @@ namespace Security.Tests
             body["TenDangNhap"] = null;
             body["DonViId"] = null;
             AssertError(Send("POST", "api/v1/NguoiDungs", body), "Vui lòng chọn đơn vị trực thuộc");
+
+            // D1 already has its representative (A): another member may join, another representative may not
+            var o = new NguoiDungsListTests.Org();
+            var nhanVien = new JObject { ["PhongBan"] = new JObject { ["Id"] = o.D1 }, ["NguoiDaiDienPB"] = false };
+            body = new JObject { ["Email"] = NguoiDungsListTests.Mail(), ["Ten"] = "Thành viên", ["DonViId"] = o.U, ["DanhSachThongTinNhanVienCuaNguoiDung"] = new JArray(nhanVien) };
+            Assert.NotNull((int?)Post("api/v1/NguoiDungs", body)["Id"]);
+            body["Email"] = NguoiDungsListTests.Mail();
+            nhanVien["NguoiDaiDienPB"] = true;
+            AssertError(Send("POST", "api/v1/NguoiDungs", body), "đã là người đại diện cho phòng này rồi");
         }
 
         [Fact]
@@ -75,6 +84,13 @@ namespace Security.Tests
             nd = NDContext.NguoiDungs.Single(o.A);
             Assert.Equal("moi".AsEncodeMD5(), nd.MatKhau);
             Assert.Equal("Đổi", nd.Ten);
+
+            a["UpdatePasss"] = false;
+            a["SoCCCD"] = "046090001234";
+            Put("api/v1/NguoiDungs/" + o.A, a);
+            a["SoCCCD"] = null;
+            Put("api/v1/NguoiDungs/" + o.A, a);
+            Assert.Null(NDContext.NguoiDungs.Single(o.A).SoCCCD);
 
             a["UpdatePasss"] = false;
             a["Email"] = o.EmailB;
