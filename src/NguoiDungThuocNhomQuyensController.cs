@@ -97,7 +97,7 @@ namespace QUADARIO.Security.Rest.v1
         }
 
         [System.Web.Http.Route("NguoiDungThuocNhomQuyen/AddNguoiDung")]
-        [System.Web.Http.HttpGet()]
+        [System.Web.Http.HttpPost()]
         public void AddNguoiDung(int? idNhomQuyen, int? idNguoiDung)
         {
             if (idNhomQuyen != null && idNguoiDung != null && idNguoiDung != -1)

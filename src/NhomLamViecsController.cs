@@ -126,6 +126,7 @@ namespace QUADARIO.Security.Rest.v1
         {
             try
             {
+                CheckRule_NhomLamViec(apinhomlamviec);
                 var nhomlamviec = apinhomlamviec.Map<ApiNhomLamViec, NhomLamViec>();
                 SetLog(IdNguoiDangNhap, oldobj: null, newobj: nhomlamviec);
                 nhomlamviec.Id = nhomlamviec.Insert();
@@ -156,6 +157,7 @@ namespace QUADARIO.Security.Rest.v1
         {
             try
             {
+                CheckRule_NhomLamViec(apinhomlamviec);
                 var nhomlamviec = apinhomlamviec.Map<ApiNhomLamViec, NhomLamViec>();
                 SetLog(IdNguoiDangNhap, oldobj: NDContext.NhomLamViecs.Single(id), newobj: nhomlamviec);
                 nhomlamviec.Update();

@@ -115,14 +115,14 @@ namespace QUADARIO.Security.Rest.v1
             }
         }
 
-        private void CheckNhomQuyenHeThong(ApiNhomQuyen apinhomquyen)
+        private void CheckNhomQuyenHeThong(ApiNhomQuyen apinhomquyen, bool xoa = false)
         {
             var hethong = SecurityCache.NhomQuyens.SingleOrDefault(t => t.Id == apinhomquyen.Id);
             if (hethong != null && hethong.Id != null)
             {
                 if(hethong.IsSystem==true)
                 {
-                    if (hethong.Ten != apinhomquyen.Ten)
+                    if (xoa || hethong.Ten != apinhomquyen.Ten)
                         throw new BusinessLayerException((int)System.Net.HttpStatusCode.InternalServerError, $"Nhóm quyền {apinhomquyen.Ten} không thể cập nhật hoặc xóa vì thuộc nhóm quyền hệ thống");
                 }
             }
@@ -234,7 +234,7 @@ namespace QUADARIO.Security.Rest.v1
             {
                 var phongban = NDContext.NhomQuyens.Single(id);
                 var apinhomquyen = phongban.Map<NhomQuyen, ApiNhomQuyen>();
-                CheckNhomQuyenHeThong(apinhomquyen);
+                CheckNhomQuyenHeThong(apinhomquyen, xoa: true);
 
                 if (!NguoiDungHienTaiIsSuperAdmin)
                 {
@@ -288,7 +288,7 @@ namespace QUADARIO.Security.Rest.v1
                 foreach (var item in nhomquyens)
                 {
                     var apinhomquyen = item.Map<NhomQuyen, ApiNhomQuyen>();
-                    CheckNhomQuyenHeThong(apinhomquyen);
+                    CheckNhomQuyenHeThong(apinhomquyen, xoa: true);
                     item.Delete();
                 }
                 Log.InfoFormat($"Xóa danh sách nhóm quyền");

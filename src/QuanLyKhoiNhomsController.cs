@@ -84,7 +84,7 @@ namespace QUADARIO.Security.Rest.v1
             nhomquyen.Update();
         }
 
-        [HttpGet]
+        [HttpPost]
         [Route("NguoiDungThuocKhoiNhom/AddNguoiDung")]
         public void AddNguoiDung(int? idKhoiNhom, int? idNguoiDung)
         {

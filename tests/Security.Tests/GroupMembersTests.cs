@@ -1,6 +1,7 @@
 using Newtonsoft.Json.Linq;
 using QUADARIO.Security;
 using System.Linq;
+using System.Net;
 using Xunit;
 using static Security.Tests.TestHost;
 
@@ -36,8 +37,10 @@ namespace Security.Tests
             string ten = Unique("Group");
             int nhom = new NhomQuyen { Ten = ten }.Insert();
             int user = NewUser(out string phongBan);
-            Get("NguoiDungThuocNhomQuyen/AddNguoiDung?idNhomQuyen=" + nhom + "&idNguoiDung=" + user);
-            Get("NguoiDungThuocNhomQuyen/AddNguoiDung?idNhomQuyen=" + nhom + "&idNguoiDung=-1");
+            Assert.Equal(HttpStatusCode.MethodNotAllowed, Send("GET", "NguoiDungThuocNhomQuyen/AddNguoiDung?idNhomQuyen=" + nhom + "&idNguoiDung=" + user).Status);
+            Assert.Equal(0, NDContext.NguoiDungThuocNhomQuyens.Count("NhomQuyenId = @0", nhom));
+            Post("NguoiDungThuocNhomQuyen/AddNguoiDung?idNhomQuyen=" + nhom + "&idNguoiDung=" + user, null);
+            Post("NguoiDungThuocNhomQuyen/AddNguoiDung?idNhomQuyen=" + nhom + "&idNguoiDung=-1", null);
 
             var rs = Get("api/v1/NguoiDungThuocNhomQuyens/" + nhom);
             Assert.Equal(ten, (string)rs["apiNguoiDungThuocNhomQuyen"]["NhomQuyen"]["Ten"]);
@@ -54,8 +57,8 @@ namespace Security.Tests
             string ten = Unique("Team");
             int nhom = new NhomLamViec { Ten = ten }.Insert();
             int user = NewUser(out string phongBan);
-            Get("NguoiDungThuocKhoiNhom/AddNguoiDung?idKhoiNhom=" + nhom + "&idNguoiDung=" + user);
-            Get("NguoiDungThuocKhoiNhom/AddNguoiDung?idKhoiNhom=" + nhom + "&idNguoiDung=-1");
+            Post("NguoiDungThuocKhoiNhom/AddNguoiDung?idKhoiNhom=" + nhom + "&idNguoiDung=" + user, null);
+            Post("NguoiDungThuocKhoiNhom/AddNguoiDung?idKhoiNhom=" + nhom + "&idNguoiDung=-1", null);
 
             var rs = Get("api/v1/QuanLyKhoiNhoms/" + nhom);
             Assert.Equal(ten, (string)rs["apiNguoiDungThuocKhoiNhom"]["ApiNhomLamViec"]["Ten"]);

@@ -14,6 +14,8 @@ namespace Security.Tests
             string ten = Unique("Team");
             Post("api/v1/NhomLamViecs", new { Ten = ten, ThuocDonViId = 1, AppId = 1 });
             var id = NDContext.NhomLamViecs.Single("Ten = @0", ten).Id;
+            Assert.Contains("Vui lòng nhập tên", Send("POST", "api/v1/NhomLamViecs", new { Ten = " ", ThuocDonViId = 1, AppId = 1 }).Text);
+            Assert.Contains("Vui lòng chọn phần mềm", Send("POST", "api/v1/NhomLamViecs", new { Ten = ten, ThuocDonViId = 1 }).Text);
             Assert.True((bool)Get("api/v1/nhomlamviecs/KiemTraKhoiNhomNayDaCoChua?filter=Ten='" + ten + "'", null));
 
             var list = Get("api/v1/NhomLamViecs?pageSize=1&filter=Id=" + id);
@@ -22,6 +24,8 @@ namespace Security.Tests
             var group = list["ApiNhomLamViecs"].Single();
             Assert.Equal(ten, (string)Get("api/v1/NhomLamViecs/" + id)["Ten"]);
 
+            group["Ten"] = "";
+            Assert.Contains("Vui lòng nhập tên", Send("PUT", "api/v1/NhomLamViecs/" + id, group).Text);
             group["Ten"] = ten + " renamed";
             Put("api/v1/NhomLamViecs/" + id, group);
             Assert.Equal(ten + " renamed", NDContext.NhomLamViecs.Single(id).Ten);
@@ -32,9 +36,14 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void SystemWorkGroupCannotBeDeleted()
+        public void SystemWorkGroupCannotBeChangedOrDeleted()
         {
-            int id = new NhomLamViec { Ten = Unique("System"), IsSystem = true }.Insert();
+            string ten = Unique("System");
+            int id = new NhomLamViec { Ten = ten, IsSystem = true, AppId = 1 }.Insert();
+            var changed = Get("api/v1/NhomLamViecs/" + id);
+            changed["Ten"] = ten + " renamed";
+            Assert.Contains("nhóm quyền hệ thống", Send("PUT", "api/v1/NhomLamViecs/" + id, changed).Text);
+            Assert.Equal(ten, NDContext.NhomLamViecs.Single(id).Ten);
             var plain = new NhomLamViec { Ten = Unique("Plain") };
             plain.Insert();
 

@@ -58,6 +58,9 @@ namespace Security.Tests
             Assert.Equal(HttpStatusCode.InternalServerError, renamed.Status);
             Assert.Contains("nhóm quyền hệ thống", renamed.Text);
             Assert.Equal(ten, NDContext.NhomQuyens.Single(id).Ten);
+            Assert.Contains("nhóm quyền hệ thống", Send("DELETE", "api/v1/NhomQuyens/" + id).Text);
+            Assert.Contains("nhóm quyền hệ thống", Send("POST", "api/v1/nhomquyens/XoaDanhSach", new[] { Get("api/v1/NhomQuyens/" + id) }).Text);
+            Assert.NotNull(NDContext.NhomQuyens.Single(id));
 
             Assert.Contains("Vui lòng nhập tên", Send("POST", "api/v1/NhomQuyens", new { Ten = " ", ThuocDonViId = 1, AppId = 1 }).Text);
             Assert.Contains("Vui lòng chọn đơn vị", Send("POST", "api/v1/NhomQuyens", new { Ten = "x", AppId = 1 }).Text);
