@@ -136,7 +136,7 @@ namespace QUADARIO.Security.Rest.v1
         {
             try
             {
-                CauHinhChung ExistConfig = NDContext.CauHinhChungs.Single(" DonViId =@0", apiCauHinhChung.DonViId);
+                CauHinhChung ExistConfig = apiCauHinhChung.DonViId == null ? NDContext.CauHinhChungs.Single(" DonViId is NULL") : NDContext.CauHinhChungs.Single(" DonViId =@0", apiCauHinhChung.DonViId);
                 if (ExistConfig != null)
                     ExistConfig.Delete();
                 CauHinhChung cauHinhChung = Mapper.Map<ApiCauHinhChung, CauHinhChung>(apiCauHinhChung);
@@ -176,6 +176,8 @@ namespace QUADARIO.Security.Rest.v1
             try
             {
                 CauHinhChung data = NDContext.CauHinhChungs.Single(id);
+                if (data == null)
+                    throw new BusinessLayerException(500, "Không tìm được cấu hình");
                 Log.Info(string.Format("Người thao tác {0}, cấu hình được xóa {1} - Loại : {2} - đơn vị {3} ", IdNguoiDangNhap, data.GiaTri, data.Loai, data.Id));
                 data.Delete();
             }

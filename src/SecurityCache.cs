@@ -193,7 +193,9 @@ namespace QUADARIO.Security.Rest.v1
 
         public static TreeNode<Menu> MenuTreePermission(string emailNguoiDangNhap, List<NhomQuyen> nhomQuyenCuaNguoiDangNhap)
         {
-            var tree = cache[MenusKey] as TreeNode<Menu>;
+            //cây đã lọc theo quyền của một người dùng: mỗi người một khóa, không dùng chung cây của MenuTree
+            var menusKeyNguoiDung = MenusKey + "_" + emailNguoiDangNhap;
+            var tree = cache[menusKeyNguoiDung] as TreeNode<Menu>;
             if (tree == null)
             {
                 lock (locker)
@@ -223,7 +225,7 @@ namespace QUADARIO.Security.Rest.v1
 
                     tree = nodes.Find(x => x.Data.Id == 60);
 
-                    Add(MenusKey, tree, DateTime.Now.AddHours(24));
+                    Add(menusKeyNguoiDung, tree, DateTime.Now.AddHours(24));
                 }
             }
             return tree;
@@ -362,6 +364,8 @@ namespace QUADARIO.Security.Rest.v1
         public static void ClearMenus()
         {
             Clear(MenusKey);
+            foreach (var item in cache.Where(t => t.Key.StartsWith(MenusKey + "_")).ToList())
+                cache.Remove(item.Key);
         }
         public static void ClearPhongBanTheoNguoiDung()
         {

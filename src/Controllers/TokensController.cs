@@ -76,13 +76,15 @@ namespace QUADARIO.Security.Rest.v1.Controllers
             try
             {
                 string strSessionID = string.Empty;
-                // Without a cookie the id stays empty, and tokens whose SessionId is empty are
-                // then deleted.
+                // Without a cookie there is no session to end: the tokens whose SessionId is
+                // empty (access codes not used yet) are left as they are.
                 CookieHeaderValue cookie = Request.Headers.GetCookies("SessionId").FirstOrDefault();
                 if (cookie != null)
                 {
                     strSessionID = cookie["SessionId"].Value;
                 }
+                if (string.IsNullOrEmpty(strSessionID))
+                    return true;
                 // Removes every refresh token tied to the session, so every sign-in that shares it
                 // ends.
                 var refeshTokens = NDContext.RefreshTokens.All("SessionId = @0", null, 0, strSessionID);

@@ -22,6 +22,7 @@ namespace Security.Tests
             var list = Get("api/v1/DanhSachNgayNghis?pageSize=10&filter=" + Uri.EscapeDataString("DonViId = " + donVi));
             Assert.Equal(1, (int)list["ToTalRow"]);
             int id = (int)list["ApiDanhSachNgayNghis"].Single()["Id"];
+            Assert.Contains(Get("api/v1/DanhSachNgayNghis")["ApiDanhSachNgayNghis"], t => (int)t["Id"] == id);
             var row = (JObject)Get("api/v1/DanhSachNgayNghis/" + id);
             Assert.Equal(new DateTime(2024, 9, 3), (DateTime)row["ThoiGianKetThuc"]);
             row["TenKyNghi"] = ten + " mới";

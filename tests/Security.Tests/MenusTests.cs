@@ -45,6 +45,7 @@ namespace Security.Tests
             AddMenu(inFolder, folder.Id, 1);
             AddMenu(inPage, page.Id, 1);
 
+            Get("api/v1/QuanLyMenu");
             var tree = Get("api/v1/Menus");
             Assert.Equal(folder.Id, (int?)Node(tree, inFolder)?["MenuChaId"]);
             Assert.Null(Node(tree, inPage));

@@ -13,6 +13,8 @@ namespace Security.Tests
             string code = Get("api/v1/Tokens/GetAccessCode", null).ToString();
             Assert.Matches("^[0-9a-f]{32}$", code);
             Assert.NotNull(NDContext.RefreshTokens.Single("KeyId = @0", code));
+            Assert.True((bool)Get("api/Tokens/Logout", null));
+            Assert.NotNull(NDContext.RefreshTokens.Single("KeyId = @0", code));
 
             Assert.Equal(HttpStatusCode.Unauthorized, Send("GET", "api/v1/Tokens/Validate", null, null).Status);
             Assert.Equal(HttpStatusCode.Unauthorized, Send("GET", "api/v1/Tokens/Validate", null, "not-a-token").Status);
