@@ -18,7 +18,8 @@ namespace QUADARIO.Security.Rest.v1
             int page = 1,
             int? pageSize = null)
         {
-            var results = NDContext.PhanQuyens.All(where: NDFilter.Where(filter, out var args), orderBy: NDFilter.OrderBy(sort), args: args);
+            var where = NDFilter.Where(filter, out var args);
+            var results = pageSize.HasValue ? NDContext.PhanQuyens.Paged(out int totalRow, where, NDFilter.OrderBy(sort), page, pageSize.Value, args) : NDContext.PhanQuyens.All(where: where, orderBy: NDFilter.OrderBy(sort), args: args);
             return results;
         }
 
@@ -255,7 +256,7 @@ namespace QUADARIO.Security.Rest.v1
                     apiDoiTuongSuDungs.Add(apiDoiTuongSuDung);
                 }
 
-                foreach (var nhomQuyen in nhomQuyens)
+                foreach (var nhomQuyen in nhomQuyens.Where(t => t.ThuocDonViId == donViId || t.IsSystem))
                 {
                     var apiDoiTuongSuDung = new ApiDoiTuongSuDung
                     {
@@ -294,75 +295,80 @@ namespace QUADARIO.Security.Rest.v1
         [HttpPost]
         public ApiPhanQuyen Post([FromBody] ApiPhanQuyen apiphanquyen)
         {
-            var phanQuyens = NDContext.PhanQuyens.All("DoiTuongDuocPhanQuyenId = @0", args: apiphanquyen.DoiTuongDuocPhanQuyenId);
-            foreach (var phanQuyen in phanQuyens)
+            //xóa quyền cũ và ghi quyền mới trong cùng một giao dịch: lỗi giữa chừng thì quyền cũ vẫn còn
+            using (var unitOfWork = new NDUnitOfWork())
             {
-                phanQuyen.Delete();
-            }
-
-            PhanMem phanMem = null;
-            if(apiphanquyen.TenDoiTuongPhanQuyen == "PhanMem")
-                phanMem = NDContext.PhanMems.Single(int.Parse(apiphanquyen.DoiTuongDuocPhanQuyenId));
-
-            if(apiphanquyen.TenDoiTuongPhanQuyen != "PhanMem" || (apiphanquyen.TenDoiTuongPhanQuyen == "PhanMem" && phanMem.Loai == "module"))
-            {
-                foreach (var doiTuongSuDung in apiphanquyen.ApiDoiTuongSuDungs)
+                var phanQuyens = NDContext.PhanQuyens.All("DoiTuongDuocPhanQuyenId = @0", args: apiphanquyen.DoiTuongDuocPhanQuyenId);
+                foreach (var phanQuyen in phanQuyens)
                 {
-
-                    foreach (var doiTuongSuDungVaChucNang in doiTuongSuDung.ApiDoiTuongSuDungVaChucNangs)
-                    {
-
-                        var phanQuyen = new PhanQuyen
-                        {
-                            DoiTuongSuDungId = doiTuongSuDung.Id,
-                            TenDoiTuongSuDung = doiTuongSuDung.MaDoiTuongSuDung,
-                            LoaiDoiTuongSuDung = doiTuongSuDung.LoaiDoiTuongSuDung,
-                            DoiTuongDuocPhanQuyenId = apiphanquyen.DoiTuongDuocPhanQuyenId,
-                            ChucNangId = doiTuongSuDungVaChucNang.ApiChucNang.Id,
-                            TenChucNang = doiTuongSuDungVaChucNang.ApiChucNang.Ten,
-                            ControllerName = doiTuongSuDungVaChucNang.ApiChucNang.ControllerName,
-                            ActionName = doiTuongSuDungVaChucNang.ApiChucNang.ActionName,          
-                            ChoPhep = doiTuongSuDungVaChucNang.ChoPhep
-                        };
-                        phanQuyen.Insert();
-
-                    }
+                    unitOfWork.Delete(phanQuyen);
                 }
-            } else
-            {
-                foreach (var doiTuongSuDung in apiphanquyen.ApiDoiTuongSuDungs)
+
+                PhanMem phanMem = null;
+                if(apiphanquyen.TenDoiTuongPhanQuyen == "PhanMem")
+                    phanMem = NDContext.PhanMems.Single(int.Parse(apiphanquyen.DoiTuongDuocPhanQuyenId));
+
+                if(apiphanquyen.TenDoiTuongPhanQuyen != "PhanMem" || (apiphanquyen.TenDoiTuongPhanQuyen == "PhanMem" && phanMem.Loai == "module"))
                 {
-
-                    foreach (var doiTuongSuDungVaChucNang in doiTuongSuDung.ApiDoiTuongSuDungVaChucNangs)
+                    foreach (var doiTuongSuDung in apiphanquyen.ApiDoiTuongSuDungs)
                     {
-                        var chucNang = NDContext.ChucNangs.Single("Ten = @0 AND DoiTuongDuocPhanQuyenId = @1 ", args: new object[]{ doiTuongSuDungVaChucNang.ApiPhanMem.Ten, apiphanquyen.DoiTuongDuocPhanQuyenId });
-                        var phanQuyen = new PhanQuyen
-                        {
-                            DoiTuongSuDungId = doiTuongSuDung.Id,
-                            TenDoiTuongSuDung = doiTuongSuDung.MaDoiTuongSuDung,
-                            LoaiDoiTuongSuDung = doiTuongSuDung.LoaiDoiTuongSuDung,
-                            DoiTuongDuocPhanQuyenId = apiphanquyen.DoiTuongDuocPhanQuyenId,
-                            ChucNangId = doiTuongSuDungVaChucNang.ApiPhanMem.Id,
-                            TenChucNang = doiTuongSuDungVaChucNang.ApiPhanMem.Ten,
-                            
-                            ChoPhep = doiTuongSuDungVaChucNang.ChoPhep                          
-                        };
 
-                        if(chucNang!=null)
+                        foreach (var doiTuongSuDungVaChucNang in doiTuongSuDung.ApiDoiTuongSuDungVaChucNangs)
                         {
-                            phanQuyen.ControllerName = chucNang.ControllerName;
-                            phanQuyen.ActionName = chucNang.ActionName;
-                        } else
-                        {
-                            phanQuyen.ControllerName = "PhanMem";
-                            phanQuyen.ActionName = "";
+
+                            var phanQuyen = new PhanQuyen
+                            {
+                                DoiTuongSuDungId = doiTuongSuDung.Id,
+                                TenDoiTuongSuDung = doiTuongSuDung.MaDoiTuongSuDung,
+                                LoaiDoiTuongSuDung = doiTuongSuDung.LoaiDoiTuongSuDung,
+                                DoiTuongDuocPhanQuyenId = apiphanquyen.DoiTuongDuocPhanQuyenId,
+                                ChucNangId = doiTuongSuDungVaChucNang.ApiChucNang.Id,
+                                TenChucNang = doiTuongSuDungVaChucNang.ApiChucNang.Ten,
+                                ControllerName = doiTuongSuDungVaChucNang.ApiChucNang.ControllerName,
+                                ActionName = doiTuongSuDungVaChucNang.ApiChucNang.ActionName,          
+                                ChoPhep = doiTuongSuDungVaChucNang.ChoPhep
+                            };
+                            unitOfWork.Insert(phanQuyen);
+
                         }
+                    }
+                } else
+                {
+                    foreach (var doiTuongSuDung in apiphanquyen.ApiDoiTuongSuDungs)
+                    {
+
+                        foreach (var doiTuongSuDungVaChucNang in doiTuongSuDung.ApiDoiTuongSuDungVaChucNangs)
+                        {
+                            var chucNang = NDContext.ChucNangs.Single("Ten = @0 AND DoiTuongDuocPhanQuyenId = @1 ", args: new object[]{ doiTuongSuDungVaChucNang.ApiPhanMem.Ten, apiphanquyen.DoiTuongDuocPhanQuyenId });
+                            var phanQuyen = new PhanQuyen
+                            {
+                                DoiTuongSuDungId = doiTuongSuDung.Id,
+                                TenDoiTuongSuDung = doiTuongSuDung.MaDoiTuongSuDung,
+                                LoaiDoiTuongSuDung = doiTuongSuDung.LoaiDoiTuongSuDung,
+                                DoiTuongDuocPhanQuyenId = apiphanquyen.DoiTuongDuocPhanQuyenId,
+                                ChucNangId = doiTuongSuDungVaChucNang.ApiPhanMem.Id,
+                                TenChucNang = doiTuongSuDungVaChucNang.ApiPhanMem.Ten,
+                            
+                                ChoPhep = doiTuongSuDungVaChucNang.ChoPhep                          
+                            };
+
+                            if(chucNang!=null)
+                            {
+                                phanQuyen.ControllerName = chucNang.ControllerName;
+                                phanQuyen.ActionName = chucNang.ActionName;
+                            } else
+                            {
+                                phanQuyen.ControllerName = "PhanMem";
+                                phanQuyen.ActionName = "";
+                            }
 
 
-                        phanQuyen.Insert();
+                            unitOfWork.Insert(phanQuyen);
 
+                        }
                     }
                 }
+                unitOfWork.Complete();
             }
 
             return apiphanquyen;

@@ -2,6 +2,7 @@ using Newtonsoft.Json.Linq;
 using QUADARIO.Security;
 using System;
 using System.Linq;
+using System.Net;
 using Xunit;
 using static Security.Tests.TestHost;
 
@@ -52,6 +53,11 @@ namespace Security.Tests
             var saved = matrix["ApiDoiTuongSuDungs"].ToDictionary(s => (string)s["LoaiDoiTuongSuDung"], choPhep);
             Assert.Equal(true, saved["NguoiDung"]);
             Assert.Equal(false, saved["NhomQuyen"]);
+            // an entry without its function fails the save, and the rights saved before stay
+            var broken = new { nhom.Id, LoaiDoiTuongSuDung = "NhomQuyen", MaDoiTuongSuDung = nhom.Ten, ApiDoiTuongSuDungVaChucNangs = new[] { new { ChoPhep = true } } };
+            var failed = Send("POST", "api/v1/XemPhanQuyen", new { DoiTuongDuocPhanQuyenId = obj, TenDoiTuongPhanQuyen = "Quyen", ApiDoiTuongSuDungs = new object[] { admin, broken } });
+            Assert.Equal(HttpStatusCode.InternalServerError, failed.Status);
+            Assert.Equal(2, NDContext.PhanQuyens.Count("DoiTuongDuocPhanQuyenId = @0", obj));
 
             Delete("api/v1/XemPhanQuyen/" + nhom.Id + "?DoiTuongDuocPhanQuyenId=" + obj);
             matrix = Get("api/v1/XemPhanQuyen/" + obj + "?controllerName=Quyen");
@@ -67,6 +73,13 @@ namespace Security.Tests
             var function = new PhanMem { Ten = Unique("fn"), Loai = "function", ParentId = form.Id };
             function.Insert();
             string obj = form.Id.ToString();
+            NhomQuyen nhom = new NhomQuyen { Ten = Unique("nq"), ThuocDonViId = 1 }, other = new NhomQuyen { Ten = Unique("nq"), ThuocDonViId = 999 };
+            nhom.Insert();
+            other.Insert();
+            var groups = Get("api/v1/XemPhanQuyen/GetDoiTuongSuDung?controllerName=PhanMem&donViId=1&doiTuongDuocPhanQuyenId=" + obj)
+                .Where(s => (string)s["LoaiDoiTuongSuDung"] == "NhomQuyen").Select(s => (int)s["Id"]).ToList();
+            Assert.Contains(nhom.Id.Value, groups);
+            Assert.DoesNotContain(other.Id.Value, groups);
             var admin = Get("api/v1/XemPhanQuyen/GetDoiTuongSuDung?controllerName=PhanMem&doiTuongDuocPhanQuyenId=" + obj)
                 .Single(s => (string)s["LoaiDoiTuongSuDung"] == "NguoiDung" && (int)s["Id"] == 1);
             var entry = admin["ApiDoiTuongSuDungVaChucNangs"].Single();
