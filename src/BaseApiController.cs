@@ -139,13 +139,14 @@ namespace QUADARIO.Security.Rest.v1
         /// </summary>
         public string GetHash(string input)
         {
-            HashAlgorithm hashAlgorithm = new SHA256CryptoServiceProvider();
+            using (HashAlgorithm hashAlgorithm = new SHA256CryptoServiceProvider())
+            {
+                byte[] byteValue = System.Text.Encoding.UTF8.GetBytes(input);
 
-            byte[] byteValue = System.Text.Encoding.UTF8.GetBytes(input);
+                byte[] byteHash = hashAlgorithm.ComputeHash(byteValue);
 
-            byte[] byteHash = hashAlgorithm.ComputeHash(byteValue);
-
-            return Convert.ToBase64String(byteHash);
+                return Convert.ToBase64String(byteHash);
+            }
         }
 
         /// <summary>
@@ -294,17 +295,18 @@ namespace QUADARIO.Security.Rest.v1
         }
 
         /// <summary>
-        /// Writes to log4net GlobalContext, which all threads share, so concurrent requests can
-        /// overwrite each other's values before the log entry is written. Call this right before
-        /// logging. HttpContext.Current must exist, or the Path line throws.
+        /// Writes to log4net LogicalThreadContext, which belongs to the request's own call, so a
+        /// request running at the same time cannot overwrite the values before this request's
+        /// log entry is written. Call this right before logging. HttpContext.Current must exist,
+        /// or the Path line throws.
         /// </summary>
         public static void SetLog(int? userId = null, object oldobj = null, object newobj = null)
         {
-            log4net.GlobalContext.Properties["UserId"] = userId;
-            log4net.GlobalContext.Properties["Path"] = HttpContext.Current.Request.Url == null ? "" : HttpContext.Current.Request.Url.PathAndQuery;
+            log4net.LogicalThreadContext.Properties["UserId"] = userId;
+            log4net.LogicalThreadContext.Properties["Path"] = HttpContext.Current.Request.Url == null ? "" : HttpContext.Current.Request.Url.PathAndQuery;
             // A null object serialises to the string "null", not to an empty value.
-            log4net.GlobalContext.Properties["Old"] = Newtonsoft.Json.JsonConvert.SerializeObject(oldobj);
-            log4net.GlobalContext.Properties["New"] = Newtonsoft.Json.JsonConvert.SerializeObject(newobj);
+            log4net.LogicalThreadContext.Properties["Old"] = Newtonsoft.Json.JsonConvert.SerializeObject(oldobj);
+            log4net.LogicalThreadContext.Properties["New"] = Newtonsoft.Json.JsonConvert.SerializeObject(newobj);
         }
     }
 }
