@@ -39,11 +39,11 @@ namespace QUADARIO.Security.Rest.v1
                 IEnumerable<ApiChucVu> apiChucVus = Mapper.Map<IEnumerable<ChucVu>, IEnumerable<ApiChucVu>>(NDContext.ChucVus.All());
                 foreach (var nhanVien in nhanViens)
                 {
-                    foreach (var nhanVienChucVu in nhanViens)
+                    foreach (var nhanVienChucVu in nhanViens.Where(t => t.Id == nhanVien.Id))
                     {
                         var apiNhanVienPhongBanChucVu = new ApiNhanVienPhongBanChucVu();
-                        apiNhanVienPhongBanChucVu.ApiPhongBan = apiPhongBans.Where(t => t.Id == nhanVien.PhongBanId).Single();
-                        apiNhanVienPhongBanChucVu.ApiChucVu = apiChucVus.Where(t => t.Id == nhanVienChucVu.ChucVuId).Single();
+                        apiNhanVienPhongBanChucVu.ApiPhongBan = apiPhongBans.Where(t => t.Id == nhanVien.PhongBanId).SingleOrDefault();
+                        apiNhanVienPhongBanChucVu.ApiChucVu = apiChucVus.Where(t => t.Id == nhanVienChucVu.ChucVuId).SingleOrDefault();
                         apiThemNhanVien.ApiNhanVienChucVus.Add(apiNhanVienPhongBanChucVu);
                     }
                 }
@@ -59,9 +59,9 @@ namespace QUADARIO.Security.Rest.v1
                 giatrifk["ApiNguoiDungs"] = Mapper.Map<IEnumerable<NguoiDung>, IEnumerable<ApiNguoiDung>>(NDContext.NguoiDungs.All("Id != " + id.ToString()));
                 return giatrifk;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw new Exception(ex.Message);
+                throw;
             }
         }
 
@@ -128,8 +128,8 @@ namespace QUADARIO.Security.Rest.v1
                     {
                         NhanVien nhanVien = new NhanVien();
                         nhanVien.NguoiDungId = nguoiDung.Id;
-                        nhanVien.PhongBanId = item.ApiPhongBan.Id;
-                        nhanVien.ChucVuId = item.ApiChucVu.Id;
+                        nhanVien.PhongBanId = item.ApiPhongBan?.Id;
+                        nhanVien.ChucVuId = item.ApiChucVu?.Id;
                         unitOfWork.Insert(nhanVien);
                     }
                     unitOfWork.Complete();

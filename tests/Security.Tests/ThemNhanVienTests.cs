@@ -15,10 +15,10 @@ namespace Security.Tests
         public void StaffAreAddedAndEditedWithPositionsAndGroups()
         {
             PhongBan pb = new PhongBan { Ten = Unique("pb"), Loai = "phong", ThuocDonViId = 1 }, pb2 = new PhongBan { Ten = Unique("pb"), Loai = "phong", ThuocDonViId = 1 };
-            var chucVu = new ChucVu { Ten = Unique("cv") };
+            ChucVu chucVu = new ChucVu { Ten = Unique("cv") }, chucVu2 = new ChucVu { Ten = Unique("cv") };
             NhomQuyen nq = new NhomQuyen { Ten = Unique("nq") }, nq2 = new NhomQuyen { Ten = Unique("nq") };
             NhomLamViec nlv = new NhomLamViec { Ten = Unique("nlv") }, nlv2 = new NhomLamViec { Ten = Unique("nlv") };
-            pb.Insert(); pb2.Insert(); chucVu.Insert(); nq.Insert(); nq2.Insert(); nlv.Insert(); nlv2.Insert();
+            pb.Insert(); pb2.Insert(); chucVu.Insert(); chucVu2.Insert(); nq.Insert(); nq2.Insert(); nlv.Insert(); nlv2.Insert();
 
             var template = Get("api/v1/ThemNhanVien");
             Assert.Contains(template["ApiDonVis"], d => (int)d["Id"] == 1);
@@ -57,6 +57,18 @@ namespace Security.Tests
             Assert.Equal(nlv2.Id, NDContext.NguoiDungThamGiaNhoms.All("NguoiDungId = @0", null, 0, nd.Id).Single().NhomLamViecId);
             Assert.Equal(pb2.Id, NDContext.NhanViens.All("NguoiDungId = @0", null, 0, nd.Id).Single().PhongBanId);
             Assert.Equal(chucVu.Ten, (string)Get("api/v1/HieuChinhNhanViens/" + nd.Id)["ApiThemNhanVien"]["ApiNhanVienChucVus"].Single()["ApiChucVu"]["Ten"]);
+
+            // two positions come back as the two pairs stored; a row without a position comes back without one
+            them["ApiNhanVienChucVus"] = JArray.FromObject(new object[] { new { ApiPhongBan = new { pb.Id }, ApiChucVu = new { chucVu.Id } }, new { ApiPhongBan = new { pb2.Id }, ApiChucVu = new { chucVu2.Id } } });
+            Put("api/v1/HieuChinhNhanViens/" + nd.Id, them);
+            var pairs = Get("api/v1/HieuChinhNhanViens/" + nd.Id)["ApiThemNhanVien"]["ApiNhanVienChucVus"].Select(p => (int)p["ApiPhongBan"]["Id"] + "/" + (int)p["ApiChucVu"]["Id"]);
+            Assert.Equal(new[] { pb.Id + "/" + chucVu.Id, pb2.Id + "/" + chucVu2.Id }.OrderBy(p => p), pairs.OrderBy(p => p));
+            them["ApiNhanVienChucVus"] = JArray.FromObject(new[] { new { ApiPhongBan = new { pb.Id }, ApiChucVu = (object)null } });
+            Put("api/v1/HieuChinhNhanViens/" + nd.Id, them);
+            them = Get("api/v1/HieuChinhNhanViens/" + nd.Id)["ApiThemNhanVien"];
+            Assert.Equal(JTokenType.Null, them["ApiNhanVienChucVus"].Single()["ApiChucVu"].Type);
+            Put("api/v1/HieuChinhNhanViens/" + nd.Id, them);
+            Assert.Null(NDContext.NhanViens.All("NguoiDungId = @0", null, 0, nd.Id).Single().ChucVuId);
         }
     }
 }
