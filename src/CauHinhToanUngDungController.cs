@@ -515,9 +515,12 @@ namespace QUADARIO.Security.Rest.v1
                                                         int Check = NDContext.NguoiDungs.Count("TenDangNhap= @0", nguoiDung.TenDangNhap);
                                                         if (Check > 0)
                                                         {
-                                                            string[] Hos = hoSoResult.Ho.Split(' ');
-                                                            string HoVietTat =  Hos.Aggregate((current, next) => current[0]+next[0].ToString());                                                     
+                                                            string[] Hos = hoSoResult.Ho.Trim().Split(' ');
+                                                            string HoVietTat = string.Join("", Hos.Select(s => s.Substring(0, 1)));
                                                             nguoiDung.TenDangNhap = (HoVietTat + hoSoResult.Ten).AsNonUnicode();
+                                                            //tên viết tắt cũng đã có người dùng thì thêm số thứ tự
+                                                            for (int so = 1; NDContext.NguoiDungs.Count("TenDangNhap= @0", nguoiDung.TenDangNhap) > 0; so++)
+                                                                nguoiDung.TenDangNhap = (HoVietTat + hoSoResult.Ten).AsNonUnicode() + so;
                                                         }
                                                         nguoiDung.Insert();
                                                     }
@@ -534,9 +537,12 @@ namespace QUADARIO.Security.Rest.v1
                                                         int Check = NDContext.NguoiDungs.Count("TenDangNhap= @0" + " and Id != " + nguoiDung2.Id.ToString(), nguoiDung2.TenDangNhap);
                                                         if (Check > 0)
                                                         {
-                                                            string[] Hos = hoSoResult.Ho.Split(' ');
-                                                            string HoVietTat = Hos.Aggregate((current, next) => current[0] + next[0].ToString());
+                                                            string[] Hos = hoSoResult.Ho.Trim().Split(' ');
+                                                            string HoVietTat = string.Join("", Hos.Select(s => s.Substring(0, 1)));
                                                             nguoiDung2.TenDangNhap = (HoVietTat + hoSoResult.Ten).AsNonUnicode();
+                                                            //tên viết tắt cũng đã có người dùng thì thêm số thứ tự
+                                                            for (int so = 1; NDContext.NguoiDungs.Count("TenDangNhap= @0 and Id != @1", nguoiDung2.TenDangNhap, nguoiDung2.Id) > 0; so++)
+                                                                nguoiDung2.TenDangNhap = (HoVietTat + hoSoResult.Ten).AsNonUnicode() + so;
                                                         }
                                                         nguoiDung2.NgaySinh = hoSoResult.NgaySinh;
                                                         nguoiDung2.Email = hoSoResult.Email;
@@ -643,8 +649,11 @@ namespace QUADARIO.Security.Rest.v1
                                                         if (Check > 0)
                                                         {
                                                             string[] Hos = hoSoResult.Ho.Trim().Split(' ');
-                                                            string HoVietTat =  Hos.Aggregate((current, next) => current[0] + next[0].ToString());                                                     
+                                                            string HoVietTat = string.Join("", Hos.Select(s => s.Substring(0, 1)));
                                                             nguoiDung.TenDangNhap = (HoVietTat + hoSoResult.Ten).AsNonUnicode();
+                                                            //tên viết tắt cũng đã có người dùng thì thêm số thứ tự
+                                                            for (int so = 1; NDContext.NguoiDungs.Count("TenDangNhap= @0", nguoiDung.TenDangNhap) > 0; so++)
+                                                                nguoiDung.TenDangNhap = (HoVietTat + hoSoResult.Ten).AsNonUnicode() + so;
                                                         }
                                                         nguoiDung.Insert();
                                                     }
@@ -662,8 +671,11 @@ namespace QUADARIO.Security.Rest.v1
                                                         if (Check > 0)
                                                         {
                                                             string[] Hos = hoSoResult.Ho.Trim().Split(' ');
-                                                            string HoVietTat =  Hos.Aggregate((current, next) => current[0] + next[0].ToString());                                                     
+                                                            string HoVietTat = string.Join("", Hos.Select(s => s.Substring(0, 1)));
                                                             nguoiDung2.TenDangNhap = (HoVietTat + hoSoResult.Ten).AsNonUnicode();
+                                                            //tên viết tắt cũng đã có người dùng thì thêm số thứ tự
+                                                            for (int so = 1; NDContext.NguoiDungs.Count("TenDangNhap= @0 and Id != @1", nguoiDung2.TenDangNhap, nguoiDung2.Id) > 0; so++)
+                                                                nguoiDung2.TenDangNhap = (HoVietTat + hoSoResult.Ten).AsNonUnicode() + so;
                                                         }
                                                         nguoiDung2.NgaySinh = hoSoResult.NgaySinh;
                                                         nguoiDung2.Email = hoSoResult.Email;

@@ -24,6 +24,13 @@ namespace Security.Tests
                 Hrm("INSERT INTO HoSo (Oid, Ho, Ten, Email) VALUES ('" + staff[i] + "', 'Lê " + n + "', 'Nhân" + i + "', 'hrm" + i + "@x.vn')",
                     "INSERT INTO NhanVien VALUES ('" + staff[i] + "', '" + (i == 1 ? d2 : d1) + "', '" + (i == 2 ? off : on) + "')",
                     "INSERT INTO ThongTinNhanVien VALUES ('" + staff[i] + "', '" + cv + "')");
+            // a family name of three words with a trailing space, whose login and abbreviated login are taken
+            Guid ttm = Guid.NewGuid();
+            string anh = "Anh" + Guid.NewGuid().ToString("n").Substring(0, 8);
+            Hrm("INSERT INTO HoSo (Oid, Ho, Ten, Email) VALUES ('" + ttm + "', 'Trần Thị Minh ', '" + anh + "', '" + anh + "@x.vn')",
+                "INSERT INTO NhanVien VALUES ('" + ttm + "', '" + d1 + "', '" + on + "')", "INSERT INTO ThongTinNhanVien VALUES ('" + ttm + "', '" + cv + "')");
+            foreach (string taken in new[] { "tran thi minh " + anh.ToLower(), "TTM" + anh })
+                new NguoiDung { TenDangNhap = taken, DonViId = 1 }.Insert();
 
             var found = Get("api/v1/CauHinhToanUngDung/GetDSTuHRM?keyword=" + Uri.EscapeDataString(n + " Khoa"));
             Assert.Equal(new[] { d1 + " " + n + " Khoa A", d2 + " " + n + " Khoa B" }, found.Select(t => t["id"] + " " + t["text"]));
@@ -46,6 +53,7 @@ namespace Security.Tests
             var nv = NDContext.NhanViens.All("HRMHoSoOid = @0", args: staff[1].ToString()).Single();
             Assert.Equal(new int?[] { khoaB.Id, chucVu.Id, b.Id }, new[] { nv.PhongBanId, nv.ChucVuId, nv.NguoiDungId });
             Assert.Equal(1, NDContext.NguoiDungs.Count("HRMOid = @0", staff[0].ToString()));
+            Assert.Equal("TTM" + anh + "1", NDContext.NguoiDungs.All("HRMOid = @0", args: ttm.ToString()).Single().TenDangNhap);
             Assert.Equal(0, NDContext.NguoiDungs.Count("HRMOid = @0", staff[2].ToString()) + NDContext.NhanViens.Count("HRMHoSoOid = @0", staff[2].ToString()));
 
             var unknown = Send("GET", "api/v1/CauHinhToanUngDung/ImportNguoiDungTuHRM?idDonVi=" + Guid.NewGuid());
