@@ -76,6 +76,9 @@ namespace Security.Tests
             page = Get("api/v1/NguoiDungs/GetDSNguoiDungTheoNhomLamViec?phongBanId=" + o.U + "&filter=1=1&nhomId=" + o.Nlv + "&pageSize=10");
             Assert.Equal(2, (int)page["ToTalRow"]);
             Assert.Equal(new[] { o.A, o.B }, Ids(page["ApiNhanViens"]));
+            page = Get("api/v1/NguoiDungs/GetDSNguoiDungTheoNhomLamViec?phongBanId=" + o.D1 + "&filter=1=1&nhomId=" + o.Nlv + "&pageSize=10");
+            Assert.Equal(1, (int)page["ToTalRow"]);
+            Assert.Equal(new[] { o.A }, Ids(page["ApiNhanViens"]));
 
             page = Get("api/v1/NguoiDungs/GetDSNguoiDungTheoNhomQuyen?phongBanId=" + o.U + "&nhomQuyenId=" + o.Nq + "&pageSize=10");
             Assert.Equal(3, (int)page["ToTalRow"]);

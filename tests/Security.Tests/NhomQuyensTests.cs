@@ -1,4 +1,5 @@
 using QUADARIO.Security;
+using System;
 using System.Linq;
 using System.Net;
 using Xunit;
@@ -41,6 +42,10 @@ namespace Security.Tests
             Assert.Equal(count, (int)Get("api/v1/NhomQuyens?pageSize=10&filter=1=1")["ToTalRow"]);
             var seen = Get("api/v1/NhomQuyens?pageSize=10&filter=1=1&sort=Id", Token(email))["ApiNhomQuyens"];
             Assert.DoesNotContain(seen, g => (string)g["Ten"] == "Administrators");
+            // without a filter, with a filter of two choices, with a list of groups asked for by expand
+            Assert.Equal(count - 1, (int)Get("api/v1/NhomQuyens?pageSize=10", Token(email))["ToTalRow"]);
+            foreach (string query in new[] { "filter=" + Uri.EscapeDataString("Ten LIKE '%Admin%' OR MoTa LIKE '%Admin%'"), "expand=" + Uri.EscapeDataString("Id > 0") })
+                Assert.DoesNotContain(Get("api/v1/NhomQuyens?pageSize=100&" + query, Token(email))["ApiNhomQuyens"], g => (string)g["Ten"] == "Administrators");
         }
 
         [Fact]
