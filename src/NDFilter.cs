@@ -11,13 +11,15 @@ namespace QUADARIO.Security
     /// The where and order-by texts that clients send as "filter" and "sort" (for example
     /// "Ten = N'A' AND Id IN (1, 2)", "CreatedOn DESC"), read as conditions on columns before they
     /// reach the SQL: each literal becomes a parameter, and a text that holds anything other than
-    /// columns, literals, comparisons, LIKE, IN, IS [NOT] NULL, BETWEEN, AND, OR, NOT and brackets
-    /// is refused. The password column is never a condition.
+    /// columns, literals, comparisons, LIKE, IN, IS [NOT] NULL, BETWEEN, AND, OR, NOT, brackets and
+    /// the functions ISNULL, LOWER, UPPER, YEAR, MONTH and DAY is refused. The password column is
+    /// never a condition.
     /// </summary>
     public static class NDFilter
     {
         private static readonly string[] TuKhoa = { "AND", "OR", "NOT", "LIKE", "IN", "IS", "NULL", "BETWEEN", "ASC", "DESC" };
         private static readonly string[] SoSanh = { "=", "<>", "!=", "<", ">", "<=", ">=" };
+        private static readonly string[] Ham = { "ISNULL", "LOWER", "UPPER", "YEAR", "MONTH", "DAY" };
 
         /// <summary>
         /// The filter as "(condition)" with its literals as "@n" parameters numbered after the
@@ -260,7 +262,7 @@ namespace QUADARIO.Security
                 return left + " " + sign + " " + Operand();
             }
 
-            // a column, a literal (as a parameter) or NULL
+            // a column, a literal (as a parameter), NULL or one of the functions on operands
             private string Operand()
             {
                 if (End) throw Invalid();
@@ -273,6 +275,19 @@ namespace QUADARIO.Security
                 {
                     Next();
                     return "NULL";
+                }
+                if (Ham.Contains(tokens[position].ToUpperInvariant()) && position + 1 < tokens.Count && tokens[position + 1] == "(")
+                {
+                    var ham = Next().ToUpperInvariant();
+                    Next();
+                    var items = new List<string> { Operand() };
+                    while (Is(","))
+                    {
+                        Next();
+                        items.Add(Operand());
+                    }
+                    Expect(")");
+                    return ham + "(" + string.Join(", ", items) + ")";
                 }
                 return Column();
             }
