@@ -287,7 +287,8 @@ namespace QUADARIO.Security.Rest.v1
             try
             {
                 var pathFolder = EnsureInsideRoot(HttpContext.Current.Server.MapPath("~/") + url);
-                if (Path.GetFullPath(pathFolder).TrimEnd(Path.DirectorySeparatorChar) == Path.GetFullPath(HttpContext.Current.Server.MapPath("~/")).TrimEnd(Path.DirectorySeparatorChar))
+                if (string.Equals(Path.GetFullPath(pathFolder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar),
+                    Path.GetFullPath(HttpContext.Current.Server.MapPath("~/")).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
                     return false;
                 Directory.Delete(pathFolder, true);
                 bool fff = Directory.Exists(pathFolder);
