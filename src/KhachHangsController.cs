@@ -181,8 +181,7 @@ namespace QUADARIO.Security.Rest.v1
             try
             {
                 apikhachhang.Id = id;
-                if (NDContext.NguoiDungs.Count("Id=@0 and Loai='khachhang'", id) == 0)
-                    throw new BusinessLayerException(500, "Không tìm được khách hàng", null);
+                KiemTraKhachHang(id);
                 if (apikhachhang.IsToChuc == true)
                 {
                     if (string.IsNullOrEmpty(apikhachhang.Ten)) throw new BusinessLayerException(500, "Vui lÃ²ng nháº­p tÃªn tá»• chá»©c", null);
@@ -288,8 +287,8 @@ namespace QUADARIO.Security.Rest.v1
             try
             {
                 var data = Mapper.Map<IEnumerable<ApiNguoiDung>, IEnumerable<NguoiDung>>(apikhachhangs);
-                if (data.Any(t => NDContext.NguoiDungs.Count("Id=@0 and Loai='khachhang'", t.Id) == 0))
-                    throw new BusinessLayerException(500, "Không tìm được khách hàng", null);
+                foreach (var item in data)
+                    KiemTraKhachHang(item.Id);
                 foreach (var item in data)
                 {
                     item.DaXoa = true;
@@ -332,6 +331,13 @@ namespace QUADARIO.Security.Rest.v1
             {
                 throw ex;
             }
+        }
+
+        //chỉ sửa, xóa người dùng là khách hàng qua các hàm của khách hàng
+        private static void KiemTraKhachHang(int? id)
+        {
+            if (NDContext.NguoiDungs.Count("Id=@0 and Loai='khachhang'", id) == 0)
+                throw new BusinessLayerException(500, "Không tìm được khách hàng", null);
         }
     }
 }

@@ -452,7 +452,7 @@ namespace QUADARIO.Security.Rest.v1
                 //ghép tiêu chí search thêm
                 var args = new object[] { page, pageSize };
                 if (filter != null)
-                    filter = " AND " + NDFilter.Where(filter, out args, page, pageSize);
+                    filter = " AND " + NDFilter.Where(filter, out args, args);
                 else filter = "";
                 sort = NDFilter.OrderBy(sort);
 

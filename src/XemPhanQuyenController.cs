@@ -19,7 +19,7 @@ namespace QUADARIO.Security.Rest.v1
             int? pageSize = null)
         {
             var where = NDFilter.Where(filter, out var args);
-            var results = pageSize.HasValue ? NDContext.PhanQuyens.Paged(out int totalRow, where, NDFilter.OrderBy(sort), page, pageSize.Value, args) : NDContext.PhanQuyens.All(where: where, orderBy: NDFilter.OrderBy(sort), args: args);
+            var results = pageSize.HasValue ? NDContext.PhanQuyens.Paged(out _, where, NDFilter.OrderBy(sort), page, pageSize.Value, args) : NDContext.PhanQuyens.All(where: where, orderBy: NDFilter.OrderBy(sort), args: args);
             return results;
         }
 
