@@ -27,8 +27,7 @@ namespace QUADARIO.Security.Rest.v1
             if (banDich == null)
                 throw new Exception("Không tìm thấy bản dịch bạn chọn");
 
-            var NgonNgu = AutoMapper.Mapper.Map<BanDich, ApiBanDich>(banDich);
-            return NgonNgu;
+            return AutoMapper.Mapper.Map<BanDich, ApiBanDich>(banDich);
         }
 
         [HttpPost]

@@ -58,8 +58,7 @@ namespace QUADARIO.Security.Rest.v1
                 }
                 else
                 {
-                    string tennn = (string)dt.Rows[i][5];
-                    chucvusApi.Add(tennn);
+                    chucvusApi.Add(chucvu);
                 }
                 ApiPhongBan phongbansapi = new ApiPhongBan
                 {
@@ -183,9 +182,8 @@ namespace QUADARIO.Security.Rest.v1
         private DataTable ReadExcelFile(string sheetName = "sheet1", string path = "")
         {
             DataTable dtResult = new DataTable();
-            string fileName = path;
             Spreadsheet spreadsheet = new Spreadsheet();
-            spreadsheet.LoadFromFile(fileName);
+            spreadsheet.LoadFromFile(path);
             var worksheet = spreadsheet.Workbook.Worksheets[0];
 
             for (int j = 0; j <= worksheet.Columns.LastFormatedColumn; j++)
@@ -213,13 +211,11 @@ namespace QUADARIO.Security.Rest.v1
                         }
                         try
                         {
-                            var result = cell.ValueAsString;
-                            NewRow[j] = result;
+                            NewRow[j] = cell.ValueAsString;
                         }
                         catch (Exception)
                         {
-                            var result = cell.ValueAsDouble;
-                            NewRow[j] = result;
+                            NewRow[j] = cell.ValueAsDouble;
                         }
 
                     }
@@ -239,9 +235,8 @@ namespace QUADARIO.Security.Rest.v1
             var file = HttpContext.Current.Request.Files[0];
             if (FileHelper.IsServerFile(file.FileName))
                 throw new ArgumentException("Không được tải lên loại tệp này", "file");
-            string model = path;
             var rootPath = System.IO.Path.GetFullPath(HttpContext.Current.Server.MapPath("~"));
-            var realPath = System.IO.Path.GetFullPath(rootPath + model);
+            var realPath = System.IO.Path.GetFullPath(rootPath + path);
             if (!IsInsideFolder(rootPath, realPath))
             {
                 throw new ArgumentException("Đường dẫn không hợp lệ", "path");
@@ -252,8 +247,8 @@ namespace QUADARIO.Security.Rest.v1
             }
             var filename = System.IO.Path.GetFileNameWithoutExtension(file.FileName);
             filename += DateTime.Now.Ticks.ToString();
-            var Msg = realPath + "/" + filename + System.IO.Path.GetExtension(file.FileName);
-            file.SaveAs(Msg);
+            var filePath = realPath + "/" + filename + System.IO.Path.GetExtension(file.FileName);
+            file.SaveAs(filePath);
             return path + "/" + filename + System.IO.Path.GetExtension(file.FileName);
         }
 

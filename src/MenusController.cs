@@ -32,8 +32,7 @@ namespace QUADARIO.Security.Rest.v1
         [Route("api/v1/Menus/LoadMenuPhanQuyen")]
         public List<ApiMenuTree> LoadMenuPhanQuyen()
         {
-            List<ApiMenuTree> allScreenList = new List<ApiMenuTree>();
-            return allScreenList;
+            return new List<ApiMenuTree>();
         }
 
 		// GET api/Menus/5

@@ -54,8 +54,7 @@ namespace QUADARIO.Security.Rest.v1
         [HttpGet]
         public ApiThemNhanVien Get(int? id, string expand = "")
         {
-            var kyban = new ApiThemNhanVien();
-            return kyban;
+            return new ApiThemNhanVien();
         }
         #endregion
 

@@ -291,7 +291,6 @@ namespace QUADARIO.Security.Rest.v1
                     Path.GetFullPath(HttpContext.Current.Server.MapPath("~/")).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
                     return false;
                 Directory.Delete(pathFolder, true);
-                bool fff = Directory.Exists(pathFolder);
             }
             catch (Exception ex)
             {

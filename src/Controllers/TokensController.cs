@@ -35,12 +35,12 @@ namespace QUADARIO.Security.Rest.v1.Controllers
                 ClientId = string.Empty,
                 Subject = String.Empty,
                 IssuedUtc = DateTime.Now,
-                ExpiresUtc = DateTime.Now.AddMinutes(Convert.ToDouble(2)),
+                ExpiresUtc = DateTime.Now.AddMinutes(2),
                 SessionId = string.Empty
             };
             // The insert result is not checked. The code is returned whether or not a row was
             // stored.
-            int inserted = NDContext.RefreshTokens.Insert(token);
+            NDContext.RefreshTokens.Insert(token);
             return access_tokenGuid;
         }
 
