@@ -425,14 +425,14 @@ namespace QUADARIO.Security.Rest.v1
                                 }
                                 else
                                 {
-                                    PhongBan bofo = NDContext.PhongBans.All(where: "HRMOid='" + bophan.BoPhanCha + "'").First();
+                                    PhongBan phongBanCha = NDContext.PhongBans.All(where: "HRMOid='" + bophan.BoPhanCha + "'").First();
                                     PhongBan phong = new PhongBan
                                     {
                                         Ten = bophan.TenBoPhan,
                                         MaPhongBan = bophan.MaQuanLy,
                                         HRMOid = bophan.Oid,
                                         HRMChaOid = bophan.BoPhanCha,
-                                        PhongBanParentId = bofo == null ? (int?)null : bofo.Id,
+                                        PhongBanParentId = phongBanCha == null ? (int?)null : phongBanCha.Id,
                                         Loai = "phongban"
                                     };
                                     unitOfWorkPhongBan.Insert<PhongBan>(phong);
@@ -455,12 +455,12 @@ namespace QUADARIO.Security.Rest.v1
                                 }
                                 else
                                 {
-                                    PhongBan bofo = NDContext.PhongBans.All(where: "HRMOid='" + bophan.BoPhanCha + "'").  First();
+                                    PhongBan phongBanCha = NDContext.PhongBans.All(where: "HRMOid='" + bophan.BoPhanCha + "'").  First();
                                     phong.Ten = bophan.TenBoPhan;
                                     phong.MaPhongBan = bophan.MaQuanLy;
                                     phong.HRMOid = bophan.Oid;
                                     phong.HRMChaOid = bophan.BoPhanCha;
-                                    phong.PhongBanParentId = bofo == null ? (int?)null : bofo.Id;
+                                    phong.PhongBanParentId = phongBanCha == null ? (int?)null : phongBanCha.Id;
                                     phong.Loai = "phongban";
                                     unitOfWorkPhongBan.Update<PhongBan>(phong);
                                 }

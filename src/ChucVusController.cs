@@ -136,7 +136,7 @@ namespace QUADARIO.Security.Rest.v1
                 if (string.IsNullOrWhiteSpace(apichucvu.Ten))
                     throw new BusinessLayerException(500, "Vui lòng nhập tên");
                 var chucvu = Mapper.Map<ApiChucVu, ChucVu>(apichucvu);
-                var registerInfo = SecurityCache.ChucVus.Single(t => t.Id == chucvu.Id);
+                var chucVuUpdate = SecurityCache.ChucVus.Single(t => t.Id == chucvu.Id);
                 
                 SetLog(IdNguoiDangNhap, NDContext.ChucVus.Single(id), chucvu);
 
@@ -164,11 +164,11 @@ namespace QUADARIO.Security.Rest.v1
         {
             try
             {
-                var apichucvu = NDContext.ChucVus.Single(id);
+                var chucvu = NDContext.ChucVus.Single(id);
 
-                SetLog(IdNguoiDangNhap, apichucvu, null);
+                SetLog(IdNguoiDangNhap, chucvu, null);
 
-                apichucvu.Delete();
+                chucvu.Delete();
 
                 Log.InfoFormat(string.Format("Xóa chức vụ - Id: {0}", id));
             }

@@ -152,9 +152,9 @@ namespace QUADARIO.Security.Rest.v1
         {
             try
             {
-                var smModel = NDContext.DanhSachNgayNghis.Single(id);
-                Log.Info(String.Format("Người thao tác {0}, Tên kỳ nghĩ được xóa {1} - Ngày bắt đầu : {2} - ngày kết thúc {3} - Id {4}", IdNguoiDangNhap, smModel.TenKyNghi, smModel.ThoiGianBatDau, smModel.ThoiGianKetThuc, smModel.Id));
-                smModel.Delete();
+                var danhsachngaynghi = NDContext.DanhSachNgayNghis.Single(id);
+                Log.Info(String.Format("Người thao tác {0}, Tên kỳ nghĩ được xóa {1} - Ngày bắt đầu : {2} - ngày kết thúc {3} - Id {4}", IdNguoiDangNhap, danhsachngaynghi.TenKyNghi, danhsachngaynghi.ThoiGianBatDau, danhsachngaynghi.ThoiGianKetThuc, danhsachngaynghi.Id));
+                danhsachngaynghi.Delete();
             }
             catch (BusinessLayerException ble)
             {

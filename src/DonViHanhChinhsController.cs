@@ -51,8 +51,8 @@ namespace QUADARIO.Security.Rest.v1
         {
             try
             {
-                var ahuy = SecurityCache.DonViHanhChinhTree.RenderDonViHanhChinhList(t => t);
-                return AutoMapper.Mapper.Map<DonViHanhChinh, ApiDonViHanhChinh>(ahuy);
+                var donViHanhChinhGoc = SecurityCache.DonViHanhChinhTree.RenderDonViHanhChinhList(t => t);
+                return AutoMapper.Mapper.Map<DonViHanhChinh, ApiDonViHanhChinh>(donViHanhChinhGoc);
             }
             catch (BusinessLayerException businessLayerException)
             {

@@ -17,8 +17,8 @@ namespace QUADARIO.Security.Rest.v1
             ApiMenu apimenu = null;
             try
             {
-                List<NhomQuyen> r = NDContext.NhomQuyens.LayDanhSachNhomQuyenTheoNguoiDung(EmailNguoiDangNhap).ToList();
-                apimenu = SecurityCache.MenuTreePermission(EmailNguoiDangNhap,r).RenderList(t => t.Id, t => t.Ten, t => t.DuongDan
+                List<NhomQuyen> nhomQuyens = NDContext.NhomQuyens.LayDanhSachNhomQuyenTheoNguoiDung(EmailNguoiDangNhap).ToList();
+                apimenu = SecurityCache.MenuTreePermission(EmailNguoiDangNhap,nhomQuyens).RenderList(t => t.Id, t => t.Ten, t => t.DuongDan
                      , t => t.An, t => t.MenuChaId, t => t.ThuTu,t=>t.TenIcon);
                 SecurityCache.ClearMenus();
             }

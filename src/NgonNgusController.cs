@@ -78,9 +78,9 @@ namespace QUADARIO.Security.Rest.v1
         [HttpDelete]
         public void Delete(int? id)
         {
-            var apiNgonNgu = NDContext.NgonNgus.Single(id);
-            if (apiNgonNgu == null) throw new Exception("Không tìm thấy ngôn ngữ bạn chọn");
-            apiNgonNgu.Delete();
+            var ngonNgu = NDContext.NgonNgus.Single(id);
+            if (ngonNgu == null) throw new Exception("Không tìm thấy ngôn ngữ bạn chọn");
+            ngonNgu.Delete();
         }
 
         // ------------DELETE LIST

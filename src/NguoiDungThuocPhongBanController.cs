@@ -51,8 +51,8 @@ namespace QUADARIO.Security.Rest.v1
                 NguoiDung nguoiDung = NDContext.NguoiDungs.Single(item.NguoiDungId);
                 apiNguoiDungThuocPhongBan.ApiNguoiDung = Mapper.Map<NguoiDung, ApiNguoiDung>(nguoiDung);
 
-                IEnumerable<NhanVien> nhanviendemo = NDContext.NhanViens.All("Id=@0", null, 0, item.Id);
-                var chucvuid = nhanviendemo.CommaSeparate(t=>t.ChucVuId);
+                IEnumerable<NhanVien> nhanVienTheoId = NDContext.NhanViens.All("Id=@0", null, 0, item.Id);
+                var chucvuid = nhanVienTheoId.CommaSeparate(t=>t.ChucVuId);
                 IEnumerable<ChucVu> chucVus2 = NDContext.ChucVus.All(chucvuid == "" ? "1=0" : " Id In (" + chucvuid + ")");
                 apiNguoiDungThuocPhongBan.ApiChucVus.AddRange(Mapper.Map<IEnumerable<ChucVu>, IEnumerable<ApiChucVu>>(chucVus2));
 

@@ -632,8 +632,8 @@ namespace QUADARIO.Security.Rest.v1
             {
                 if (id.HasValue)
                 {
-                    var ctr = NDContext.NguoiDungs.Single(id);
-                    var reVal = Mapper.Map<NguoiDung, ApiNguoiDung>(ctr);
+                    var nguoiDung = NDContext.NguoiDungs.Single(id);
+                    var reVal = Mapper.Map<NguoiDung, ApiNguoiDung>(nguoiDung);
                     var nhanvien = reVal.DanhSachThongTinNhanVienCuaNguoiDung.FirstOrDefault();
                     if (nhanvien != null && nhanvien.PhongBanId != null)
                     {

@@ -232,8 +232,8 @@ namespace QUADARIO.Security.Rest.v1
         {
             try
             {
-                var phongban = NDContext.NhomQuyens.Single(id);
-                var apinhomquyen = phongban.Map<NhomQuyen, ApiNhomQuyen>();
+                var nhomquyen = NDContext.NhomQuyens.Single(id);
+                var apinhomquyen = nhomquyen.Map<NhomQuyen, ApiNhomQuyen>();
                 CheckNhomQuyenHeThong(apinhomquyen, xoa: true);
 
                 if (!NguoiDungHienTaiIsSuperAdmin)
@@ -241,7 +241,7 @@ namespace QUADARIO.Security.Rest.v1
 
                     SetLog(IdNguoiDangNhap, oldobj: NDContext.NhomQuyens.Single(id), newobj: null);
                 }
-                phongban.Delete();
+                nhomquyen.Delete();
                 Log.InfoFormat($"Xóa nhóm quyền - Id: {id}");
             }
             catch (BusinessLayerException ex)

@@ -94,10 +94,10 @@ namespace QUADARIO.Security.Rest.v1
                 }
                 else
                 {
-                    var passMe = NDContext.PhanMems.Single(id);
-                    if (passMe == null)
+                    var phanMem = NDContext.PhanMems.Single(id);
+                    if (phanMem == null)
                         throw new BusinessLayerException(500, "Không tìm được phần mềm");
-                    apiPhanMem = Mapper.Map<PhanMem, ApiPhanMem>(passMe);
+                    apiPhanMem = Mapper.Map<PhanMem, ApiPhanMem>(phanMem);
                 }
             }
             catch (ArgumentNullException ane)
@@ -254,10 +254,10 @@ namespace QUADARIO.Security.Rest.v1
         public DataQuanLyPhanMem GetTreePhanMem(int? id)
         {
             DataQuanLyPhanMem PhanMemTrees = new DataQuanLyPhanMem();
-            var cyTrees = SecurityCache.PhanMemTree.First(t => t.Data.Id == id).
+            var cayPhanMem = SecurityCache.PhanMemTree.First(t => t.Data.Id == id).
                 RenderListPhanMem(t => t.Id, t => t.Ten, t => t.MoTa,
                 t => t.ParentId, t => t.AppId, t => t.Loai);
-            PhanMemTrees.ApiPhanMem = cyTrees;
+            PhanMemTrees.ApiPhanMem = cayPhanMem;
             return PhanMemTrees;
         }
     }

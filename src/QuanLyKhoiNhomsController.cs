@@ -28,10 +28,10 @@ namespace QUADARIO.Security.Rest.v1
             int pageSize = 10)
         {
             Dictionary<string, object> returnValue = new Dictionary<string, object>();
-            ApiNguoiDungThuocKhoiNhom apinguoidungthuocphongban = new ApiNguoiDungThuocKhoiNhom();
+            ApiNguoiDungThuocKhoiNhom apinguoidungthuockhoinhom = new ApiNguoiDungThuocKhoiNhom();
             var nhomlamviec = NDContext.NhomLamViecs.Single(id);
             var apinhomlamviec = Mapper.Map<NhomLamViec, ApiNhomLamViec>(nhomlamviec);
-            apinguoidungthuocphongban.ApiNhomLamViec = apinhomlamviec;
+            apinguoidungthuockhoinhom.ApiNhomLamViec = apinhomlamviec;
             var nguoiDungThamGiaNhoms = NDContext.NguoiDungThamGiaNhoms.All("NhomLamViecId=@0", NDFilter.OrderBy(sort), args: id); 
             var nguoidungthamgianhom = nguoiDungThamGiaNhoms.CommaSeparate(t => t.NguoiDungId);
             int totalRow = 0;
@@ -44,9 +44,9 @@ namespace QUADARIO.Security.Rest.v1
                 apinguoidungphongban.ApiNguoiDung = item;
                 var phongbans = NDContext.PhongBans.LayDanhSachPhongBanTheoNguoiDung(item.Id);
                 apinguoidungphongban.ApiPhongBans.AddRange(Mapper.Map<IEnumerable<PhongBan>, IEnumerable<ApiPhongBan>>(phongbans));
-                apinguoidungthuocphongban.ApiNguoiDungPhongBans.Add(apinguoidungphongban);
+                apinguoidungthuockhoinhom.ApiNguoiDungPhongBans.Add(apinguoidungphongban);
             }
-            returnValue["apiNguoiDungThuocKhoiNhom"] = apinguoidungthuocphongban;
+            returnValue["apiNguoiDungThuocKhoiNhom"] = apinguoidungthuockhoinhom;
             returnValue["totalLength"] = totalRow;
             var nguoidungs = NDContext.NguoiDungs.All(nguoidungthamgianhom == "" ? null : "Id Not In(" + nguoidungthamgianhom + ")");
             var apiNguoiDungs2 = Mapper.Map<IEnumerable<NguoiDung>, IEnumerable<ApiNguoiDung>>(nguoidungs);
@@ -101,8 +101,8 @@ namespace QUADARIO.Security.Rest.v1
         [Route("NguoiDungThuocKhoiNhom/DeleteNguoiDung")]
         public void DeleteguoiDung(int? idKhoiNhom, int? idNguoiDung)
         {
-            var nguoidungmoingay = NDContext.NguoiDungThamGiaNhoms.Single("NhomLamViecId=@0 and NguoiDungId=@1",idKhoiNhom, idNguoiDung);
-            nguoidungmoingay.Delete();
+            var nguoiDungThamGiaNhom = NDContext.NguoiDungThamGiaNhoms.Single("NhomLamViecId=@0 and NguoiDungId=@1",idKhoiNhom, idNguoiDung);
+            nguoiDungThamGiaNhom.Delete();
         }
     }
 }

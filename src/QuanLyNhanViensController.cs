@@ -108,7 +108,7 @@ namespace QUADARIO.Security.Rest.v1
         {
             try
             {
-                ObjSearch apiQuanLyKhoiNhom = new ObjSearch();
+                ObjSearch ketQua = new ObjSearch();
                 IEnumerable<ApiQuanLyNhanVien> apiNhanViens = Mapper.Map<IEnumerable<NguoiDung>, IEnumerable<ApiQuanLyNhanVien>>(GoLucene.Search(objSearch.StringSearch, ""));
                 foreach (ApiQuanLyNhanVien nguoiDung in apiNhanViens)
                 {
@@ -116,13 +116,13 @@ namespace QUADARIO.Security.Rest.v1
                     string nhomquyen = nguoiDungThuocNhomQuyen.CommaSeparate(t => t.NhomQuyenId);
                     nguoiDung.ApiNhomQuyens = Mapper.Map<IEnumerable<NhomQuyen>, IEnumerable<ApiNhomQuyen>>(NDContext.NhomQuyens.All(nhomquyen == "" ? "1=0" : "Id In (" + nhomquyen + ")")).ToList();
                 }
-                apiQuanLyKhoiNhom.ListApiNhanViens = apiNhanViens;
-                return apiQuanLyKhoiNhom;
+                ketQua.ListApiNhanViens = apiNhanViens;
+                return ketQua;
             }
             catch (Exception)
             {
-                ObjSearch apiQuanLyKhoiNhom = new ObjSearch();
-                return apiQuanLyKhoiNhom;
+                ObjSearch ketQua = new ObjSearch();
+                return ketQua;
             }
         }
 
@@ -134,10 +134,10 @@ namespace QUADARIO.Security.Rest.v1
             {
                 var nguoiDung = NDContext.NguoiDungs.Single(id);
                 nguoiDung.KhongChoDangNhap = apiQuanLyNhanVien.KhongChoDangNhap;
-                ApiQuanLyNhanVien olanhomquyen = Mapper.Map<NguoiDung, ApiQuanLyNhanVien>(nguoiDung);
+                ApiQuanLyNhanVien apiQuanLyNhanVienCu = Mapper.Map<NguoiDung, ApiQuanLyNhanVien>(nguoiDung);
                 string nhomquyensString = NDContext.NguoiDungThuocNhomQuyens.All("NguoiDungId = @0", null, 0, nguoiDung.Id).CommaSeparate(x => x.NhomQuyenId);
-                olanhomquyen.ApiNhomQuyens = Mapper.Map<List<NhomQuyen>, List<ApiNhomQuyen>>(NDContext.NhomQuyens.All(nhomquyensString == "" ? "1=0" : "Id In (" + nhomquyensString + ")").ToList());
-                SetLog(IdNguoiDangNhap, olanhomquyen, apiQuanLyNhanVien);
+                apiQuanLyNhanVienCu.ApiNhomQuyens = Mapper.Map<List<NhomQuyen>, List<ApiNhomQuyen>>(NDContext.NhomQuyens.All(nhomquyensString == "" ? "1=0" : "Id In (" + nhomquyensString + ")").ToList());
+                SetLog(IdNguoiDangNhap, apiQuanLyNhanVienCu, apiQuanLyNhanVien);
                 nguoiDung.Update();
                 IEnumerable<NguoiDungThuocNhomQuyen> nguoiDungThuocNhomQuyens = NDContext.NguoiDungThuocNhomQuyens.All("NguoiDungId=@0", null, 0, id);
                 foreach (var item in nguoiDungThuocNhomQuyens)

@@ -112,16 +112,16 @@ namespace QUADARIO.Security.Rest.v1
 
                 foreach (var doiTuongSuDung in apiphanquyen.ApiDoiTuongSuDungs)
                 {
-                    foreach (var apiChucNang in apiPhanMems)
+                    foreach (var apiPhanMem in apiPhanMems)
                     {
                         var apiDoiTuongSuDungVaChucNang = new ApiDoiTuongSuDungVaChucNang
                         {
-                            ApiPhanMem = apiChucNang
+                            ApiPhanMem = apiPhanMem
                         };
 
                         var phanQuyen =
                             phanQuyens.Where(
-                                t => t.TenDoiTuongSuDung == doiTuongSuDung.TenDoiTuongSuDung && t.ChucNangId == apiChucNang.Id).SingleOrDefault();
+                                t => t.TenDoiTuongSuDung == doiTuongSuDung.TenDoiTuongSuDung && t.ChucNangId == apiPhanMem.Id).SingleOrDefault();
 
                         if (phanQuyen == null)
                             apiDoiTuongSuDungVaChucNang.ChoPhep = null;
