@@ -85,7 +85,7 @@ namespace QUADARIO.Security.Rest.v1
 
         [HttpPost]
         [Route("api/v1/BanDichs/DeleteList")]
-        public void DeleteVB(List<ApiBanDich> apiBanDichs)
+        public void XoaDanhSach(List<ApiBanDich> apiBanDichs)
         {
             foreach (var item in apiBanDichs)
             {

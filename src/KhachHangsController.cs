@@ -282,7 +282,7 @@ namespace QUADARIO.Security.Rest.v1
         }
         [HttpPost]
         [Route("api/v1/KhachHangs/DeleteList")]
-        public void XoaDanhSachThuTuc([FromBody] IEnumerable<ApiNguoiDung> apikhachhangs)
+        public void XoaDanhSach([FromBody] IEnumerable<ApiNguoiDung> apikhachhangs)
         {
             try
             {

@@ -86,7 +86,7 @@ namespace QUADARIO.Security.Rest.v1
         // ------------DELETE LIST
         [HttpPost]
         [Route("api/v1/NgonNgus/DeleteList")]
-        public void DeleteVB(List<ApiNgonNgu> apiNgonNgu)
+        public void XoaDanhSach(List<ApiNgonNgu> apiNgonNgu)
         {
             foreach(var item in apiNgonNgu)
             {
