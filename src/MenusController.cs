@@ -22,7 +22,7 @@ namespace QUADARIO.Security.Rest.v1
                      , t => t.An, t => t.MenuChaId, t => t.ThuTu,t=>t.TenIcon);
                 SecurityCache.ClearMenus();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 			return apimenu;

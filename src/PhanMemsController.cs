@@ -100,11 +100,11 @@ namespace QUADARIO.Security.Rest.v1
                     apiPhanMem = Mapper.Map<PhanMem, ApiPhanMem>(phanMem);
                 }
             }
-            catch (ArgumentNullException ane)
+            catch (ArgumentNullException)
             {
                 throw new BusinessLayerException(500, "Lỗi Phần mềm không có giá trị.");
             }
-            catch (InvalidOperationException ioe)
+            catch (InvalidOperationException)
             {
                 throw new BusinessLayerException(500, "Lỗi  Phần mềm có nhiều id.");
             }

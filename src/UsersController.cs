@@ -216,7 +216,7 @@ namespace QUADARIO.Security.Rest.v1
                 }
                 return read;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
                 return "";
@@ -238,7 +238,7 @@ namespace QUADARIO.Security.Rest.v1
 
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -292,7 +292,7 @@ namespace QUADARIO.Security.Rest.v1
                     return false;
                 Directory.Delete(pathFolder, true);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
